@@ -1,0 +1,21 @@
+using Common;
+using Common.Define;
+using Common.Define.Configure;
+using Model;
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+
+namespace quaveria.admin.page.menu
+{
+    public partial class menu_list : BasePage
+    {
+        public bool isCheck = true;
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            CheckRole(HttpContext.Current.Request.FilePath, isCheck);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace quaveria.admin.page.serviceOrder
+{
+    public partial class serviceOrder_list
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.WebControls.TextBox txtOrderNO;
+        protected global::System.Web.UI.WebControls.TextBox txtName;
+        protected global::System.Web.UI.WebControls.DropDownList ddlShopId;
+        protected global::System.Web.UI.WebControls.DropDownList ddlOrderState;
+        protected global::System.Web.UI.WebControls.TextBox start;
+        protected global::System.Web.UI.WebControls.TextBox end;
+        protected global::System.Web.UI.WebControls.Button btnExcel;
+    }
+}

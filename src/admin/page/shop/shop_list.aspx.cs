@@ -1,0 +1,39 @@
+using quaveria.Models;
+using Common;
+using Common.Define;
+using Model;
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace quaveria.admin.page.shop
+{
+    public partial class shop_list : BasePage
+    {
+        private bool isCheck = true;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            //检查权限，10的权限是查看
+            CheckRole(HttpContext.Current.Request.FilePath, isCheck);
+            if (!IsPostBack)
+            {
+                //绑定页面数据
+                Bind();
+            }
+        }
+
+        private void Bind()
+        {
+            try
+            {
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog(this.GetType(), ex);
+                PageHelper.Alert("错误！", "页面初始化失败，请重试！");
+            }
+        }
+    }
+}
