@@ -16,7 +16,7 @@ namespace quaveria.admin.page.hFApply
     /// <summary>
     /// 功能描述：婚房定制
     /// </summary>
-    public class hFApply_list : Common.BasePage
+    public class hFApply_list : BasePage
     {
         protected HtmlHead Head1;
         protected HtmlForm form1;

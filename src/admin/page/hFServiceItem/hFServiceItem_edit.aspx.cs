@@ -12,7 +12,7 @@ namespace quaveria.admin.page.hFServiceItem
     /// <summary>
     /// 功能描述：婚房预约项编辑
     /// </summary>
-    public class hFServiceItem_edit : Common.BasePage
+    public class hFServiceItem_edit : BasePage
     {
         protected HtmlHead Head1;
         protected HtmlForm hFServiceItemForm;

@@ -7,7 +7,7 @@ namespace quaveria.admin.page.hFServiceItem
     /// <summary>
     /// 功能描述：婚房预约项管理
     /// </summary>
-    public class hFServiceItem_list : Common.BasePage
+    public class hFServiceItem_list : BasePage
     {
         protected HtmlHead Head1;
         protected HtmlForm form1;

@@ -12,7 +12,7 @@ namespace quaveria.admin.page.hSCulture
     /// <summary>
     /// 功能描述：婚俗文化管理
     /// </summary>
-    public class hSCulture_list : Common.BasePage
+    public class hSCulture_list : BasePage
     {
         protected HtmlHead Head1;
         protected HtmlForm hSCultureForm;
