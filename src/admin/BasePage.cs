@@ -6,6 +6,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Common.Define;
+using Configure = Common.Define.Configure;
 using Model;
 using Model.Models.SessionModel;
 using Common;

@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using Model;
 using Common;
 using Common.Define;
+using Configure = Common.Define.Configure;
 
 namespace quaveria.admin.page.admin
 {

@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Web.Security;
 using Model;
 using Common.Define;
+using Configure = Common.Define.Configure;
 
 namespace quaveria.admin.page.ashx
 {

@@ -9,6 +9,7 @@ using System.Web.UI.WebControls;
 using Common;
 using Common.API;
 using Common.Define;
+using Configure = Common.Define.Configure;
 using Model;
 using QRCoder;
 

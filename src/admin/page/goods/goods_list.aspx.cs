@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using Common;
 using Common.API;
 using Common.Define;
+using Configure = Common.Define.Configure;
 using Model;
 
 namespace quaveria.admin.page.goods

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using Common;
 using Common.API;
 using Common.Define;
+using Configure = Common.Define.Configure;
 
 namespace quaveria.admin.page.goodsType
 {

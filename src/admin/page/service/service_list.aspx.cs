@@ -1,6 +1,7 @@
 using quaveria.Models;
 using Common;
 using Common.Define;
+using Configure = Common.Define.Configure;
 using Model;
 using System;
 using System.Linq;

@@ -1,6 +1,7 @@
 using Common.API;
 using Common.Class;
 using Common.Define;
+using Configure = Common.Define.Configure;
 using MelsaVex.Util;
 using System;
 using System.Collections.Generic;

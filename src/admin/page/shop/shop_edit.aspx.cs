@@ -2,6 +2,7 @@ using quaveria.Models;
 using Common;
 using Common.API;
 using Common.Define;
+using Configure = Common.Define.Configure;
 using Model;
 using System;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Common;
 using Common.API;
 using Common.Define;
 using Model;
