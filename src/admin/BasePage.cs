@@ -89,7 +89,7 @@ namespace quaveria.admin
             string menuUrl = filePath.Split('/').Last().Split('?').First();
             if (flag)
             {
-                string menuUrl1 = filePath.Split('/').Last().Split('_').First() + "_list.aspx";//控制页和列表页共用权限,该写法有限制，仅适用于控制页命名中不含有下划线的页面
+                string menuUrl1 = filePath.Substring(0, filePath.LastIndexOf('/') + 1) + filePath.Split('/').Last().Split('_').First() + "_list.aspx";//控制页和列表页共用权限,该写法有限制，仅适用于控制页命名中不含有下划线的页面
 
                 Sys_Menu menu = db.Sys_Menu.FirstOrDefault(m => m.menuUrl == menuUrl1);
                 string menuSn = menu == null ? "" : menu.menuSn;
