@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="quaveria.admin.page.ashx.goods.goods" %>
