@@ -26,6 +26,7 @@ var List = (function () {
     }
     function render(d) {
         var rows = d == null ? [] : (d.rows || d), total = d == null ? 0 : (d.total != null ? d.total : rows.length);
+        if (o.parse) rows = o.parse(rows);   // optional: reorder/extend rows (tree lists)
         var h = '<thead><tr>' + (o.delRange ? '<th><input type="checkbox" onclick="List.checkAll(this)"></th>' : '');
         o.columns.forEach(function (c) {
             h += '<th' + (c.sortable ? ' style="cursor:pointer" onclick="List.sort(\'' + c.field + '\')"' : '') + '>' + c.title + '</th>';
