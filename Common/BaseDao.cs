@@ -82,7 +82,7 @@ namespace Common
                 if (p.PropertyType.IsValueType && Nullable.GetUnderlyingType(p.PropertyType) == null
                     && value.Equals(Activator.CreateInstance(p.PropertyType))) continue;
                 // the value goes through a closure-like holder so EF sends it as a parameter
-                var holder = Activator.CreateInstance(typeof(Holder<>).MakeGenericType(p.PropertyType), value);
+                var holder = Activator.CreateInstance(typeof(QueryValue<>).MakeGenericType(p.PropertyType), value);
                 var right = Expression.Field(Expression.Constant(holder), "Value");
                 var equal = Expression.Equal(Expression.Property(x, p), right);
                 body = body == null ? equal : Expression.AndAlso(body, equal);
@@ -90,12 +90,6 @@ namespace Common
             IQueryable<T> query = db.Set<T>();
             if (body != null) query = query.Where(Expression.Lambda<Func<T, bool>>(body, x));
             return query.FirstOrDefault();
-        }
-
-        private class Holder<TValue>
-        {
-            public readonly TValue Value;
-            public Holder(TValue value) { Value = value; }
         }
 
         private static bool IsColumn(Type type)
@@ -138,5 +132,11 @@ namespace Common
                 return false;
             }
         }
+    }
+
+    internal class QueryValue<TValue>
+    {
+        public readonly TValue Value;
+        public QueryValue(TValue value) { Value = value; }
     }
 }

@@ -111,7 +111,8 @@ namespace Common.Define
         {
             // the old model may be of another (base or derived) type: read the property by name
             var q = p.DeclaringType.IsInstanceOfType(model) ? p : model.GetType().GetProperty(p.Name);
-            return q == null ? null : Convert.ToString(q.GetValue(model));
+            var value = q == null ? null : q.GetValue(model);
+            return value == null ? null : Convert.ToString(value);
         }
     }
 }

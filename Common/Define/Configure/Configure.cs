@@ -1,15 +1,16 @@
 namespace Common.Define.Configure
 {
-    /// <summary>
-    /// Operation codes. Names sharing a value are aliases; the Chinese one comes first.
-    /// </summary>
+    // Names sharing a value are aliases. Enum.GetName/ToString binary-search the members in declaration order
+    // (ascending values), so the aliases are placed for that search to land on the Chinese name.
+
+    /// <summary>Operation codes.</summary>
     public enum OperatorType
     {
-        列表 = 10, 查看 = 10, GetList = 10, Query = 10,
+        查看 = 10, GetList = 10, Query = 10, 列表 = 10,
         添加 = 20,
         删除 = 30, Remove = 30, Delete = 30,
         修改 = 40, 编辑 = 40, Edit = 40, Update = 40,
-        批量删除 = 50, DeleteRange = 50,
+        DeleteRange = 50, 批量删除 = 50,
         取消 = 140,
         导出 = 190,
         到店 = 230,
@@ -22,7 +23,7 @@ namespace Common.Define.Configure
     /// <summary>Sys_ServiceOrder.orderState.</summary>
     public enum OrderState
     {
-        待接受 = 1, Stay_Appointment = 1,
+        Stay_Appointment = 1, 待接受 = 1,
         服务中 = 2, Already_Reached = 2,
         待洗护 = 3, Ended = 3,
         已取货 = 4,
