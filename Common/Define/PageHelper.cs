@@ -17,7 +17,10 @@ namespace Common.Define
         {
             var page = HttpContext.Current == null ? null : HttpContext.Current.Handler as Page;
             if (page == null) return;
-            ScriptManager.RegisterStartupScript(page, typeof(PageHelper), Guid.NewGuid().ToString(), js, true);
+            var key = Guid.NewGuid().ToString();
+            // through the ScriptManager when the page has one (partial postbacks); Mono's ScriptManager drops it otherwise
+            if (ScriptManager.GetCurrent(page) != null) ScriptManager.RegisterStartupScript(page, typeof(PageHelper), key, js, true);
+            else page.ClientScript.RegisterStartupScript(typeof(PageHelper), key, js, true);
         }
     }
 }
