@@ -9,7 +9,14 @@ RUN="$REPO/.run"; PGDIR="$RUN/pg"; PGBIN=/usr/lib/postgresql/15/bin; PGPORT=5432
 mkdir -p "$RUN"
 
 as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
-if [ "$(id -u)" = 0 ]; then chown postgres "$RUN" 2>/dev/null || true; mkdir -p "$PGDIR"; chown -R postgres "$PGDIR"; fi
+mkdir -p "$PGDIR"; chmod o+x "$RUN"
+if [ "$(id -u)" = 0 ]; then   # initdb refuses root: the cluster belongs to user postgres
+  chown -R postgres "$PGDIR"
+  if ! runuser -u postgres -- test -w "$PGDIR"; then   # repo below a folder postgres cannot enter
+    PGDIR="/var/tmp/quaveria-pg-$(printf %s "$REPO" | md5sum | cut -c1-8)"; mkdir -p "$PGDIR"; chown -R postgres "$PGDIR"
+    echo "note: $RUN/pg is not reachable for user postgres, cluster kept in $PGDIR"
+  fi
+fi
 
 if [ ! -f "$PGDIR/data/PG_VERSION" ]; then
   as_pg "$PGBIN/initdb" -D "$PGDIR/data" -U postgres --auth=trust -E UTF8 --locale=C.UTF-8 >"$RUN/pg-initdb.log"

@@ -119,7 +119,7 @@ namespace quaveria.admin.page.menu
         }
         private void SetValue(Sys_Menu menu)
         {
-            menu.menuSn = Guid.NewGuid().ToString();
+            menu.menuSn = menu.menuSn ?? Guid.NewGuid().ToString();
             menu.parentSn = ddlParentSn.SelectedValue == "0" ? null : ddlParentSn.SelectedValue;
             menu.menuName = txtMenuName.Text.Trim().ToString();
             menu.menuUrl = txtMenuUrl.Text.Trim().ToString();
