@@ -1,0 +1,242 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Common.API;
+using Common.Define;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace quaveria.Tests
+{
+    /// <summary>Back office: sign in/out, main frame, dashboard, password, administrators, roles, departments, menus, operation log.</summary>
+    public class BackOffice1Tests
+    {
+        const string SystemMenu = "6a7ead44-921d-5031-9fc9-5c7edf7d4b55", AdminMenu = "d5d9e76e-43e6-52cc-950b-ee10dc3795a9";
+
+        /// <summary>Logged-in browser whose requests come from the given page (the handlers log the referring page).</summary>
+        static Site Browser(string page, string adminName = "admin", string password = "admin123")
+        {
+            var site = new Site();
+            site.Login(adminName, password);
+            site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + page);
+            return site;
+        }
+
+        /// <summary>The list script's getList request.</summary>
+        static JToken List(Site site, string handler, params string[] filters)
+        {
+            var q = new[] { "act", "getList", "pageNumber", "1", "pageSize", "10" }.Concat(filters).ToArray();
+            return JToken.Parse(site.Get(handler + "?" + string.Join("&", Enumerable.Range(0, q.Length / 2)
+                .Select(i => q[2 * i] + "=" + Uri.EscapeDataString(q[2 * i + 1])))));
+        }
+
+        static string Html(HttpResponseMessage response)
+        {
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        static string Location(HttpResponseMessage response)
+        {
+            return response.Headers.Location == null ? "" : response.Headers.Location.ToString();
+        }
+
+        /// <summary>Where a GET of the page redirects to ("" if it doesn't).</summary>
+        static string Redirect(Site site, string path)
+        {
+            return Location(site.Http.GetAsync(path).Result);
+        }
+
+        static int NewAdmin(string name, string password, int roleId)
+        {
+            return Site.Insert("Sys_Admin", new { adminName = name, password = EncryPassword.Encrypt(password), roleId });
+        }
+
+        [Fact]
+        public void SignInRememberMeAndSignOut()
+        {
+            var site = new Site();
+            Assert.Contains("用户名或密码错误", Html(site.Login("admin", "wrong")));
+            Assert.EndsWith("/admin/page/index.aspx", Location(site.Login(rememberMe: true)));
+            string form = site.Get("/admin/page/login.aspx");
+            Assert.Matches("id=\"txtName\"[^>]*value=\"admin\"|value=\"admin\"[^>]*id=\"txtName\"", form);
+            Assert.Contains("admin123", form);
+
+            Assert.Equal("success", site.Post("/admin/page/ashx/admin/admin.ashx", "act", "loginOut"));
+            Assert.EndsWith("/admin/page/login.aspx", Redirect(site, "/admin/page/index.aspx"));
+        }
+
+        [Fact]
+        public void MainFrameShowsTheRoleMenusAndOpensWelcome()
+        {
+            Assert.EndsWith("/admin/page/login.aspx", Redirect(new Site(), "/admin/page/index.aspx"));
+            string html = Browser("/").Get("/admin/page/index.aspx");
+            Assert.Contains("系统管理", html);
+            Assert.Contains("href=\"/admin/page/admin/admin_list.aspx\" target=\"main\"", html);
+            Assert.DoesNotContain("operLogDtl_list.aspx", html);   // isShow 2
+            Assert.Contains("src=\"welcome.aspx\"", html);
+            Assert.Contains("admin/modify_password.aspx", html);
+            Assert.Contains("act=loginOut", html);
+        }
+
+        [Fact]
+        public void DashboardShowsTheYearFigures()
+        {
+            int year = 2200 + new Random().Next(700);
+            int orderId = Site.Insert("Order_Order", new { orderState = 1, totalPrice = 12.5m, insDateTime = year + "-03-15 10:00:00" });
+            Site.Insert("Order_OrderItem", new { orderId, goodsNum = 3m });
+            var site = Browser("/admin/page/welcome.aspx");
+            Assert.Contains("welcome.ashx?act=getList", site.Get("/admin/page/welcome.aspx"));
+
+            var d = JObject.Parse(site.Get("/admin/page/ashx/welcome/welcome.ashx?act=getList&year=" + year + "&month=0"));
+            Assert.Equal(1, (int)d["alldingdanStr"]);
+            Assert.Equal(1, (int)d["alltododingdanStr"]);
+            Assert.Equal(12.5m, (decimal)d["allshouruStr"]);
+            Assert.Equal(3m, (decimal)d["allxiaoliangStr"]);
+            Assert.Equal(new[] { 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, JArray.Parse((string)d["dingdanStr"]).Select(v => (int)v));
+        }
+
+        [Fact]
+        public void PasswordChangeChecksTheOldOneAndTheNewOneSignsIn()
+        {
+            string name = Site.Unique("pwd");
+            NewAdmin(name, "old123", 1);
+            var site = Browser("/admin/page/index.aspx", name, "old123");
+            const string page = "/admin/page/admin/modify_password.aspx";
+            Assert.Contains("旧密码错误", Html(site.PostBack(page, "txtPassword", "bad", "txtNewPassword", "new123", "txtNewPasswordConfirm", "new123", "btnSubmit", "保存")));
+            Assert.Contains("top.location.href='/admin/page/login.aspx'",
+                Html(site.PostBack(page, "txtPassword", "old123", "txtNewPassword", "new123", "txtNewPasswordConfirm", "new123", "btnSubmit", "保存")));
+            Assert.EndsWith("/admin/page/index.aspx", Location(new Site().Login(name, "new123")));
+        }
+
+        [Fact]
+        public void AdministratorsAreAddedEditedListedAndDeleted()
+        {
+            string name = Site.Unique("adm"), role2 = Site.Unique("角色");
+            int roleId = Site.Insert("Sys_Role", new { roleName = role2 });
+            var site = Browser("/admin/page/admin/admin_list.aspx");
+            const string handler = "/admin/page/ashx/admin/admin.ashx";
+            var add = new[] { "txtAdminName", name, "ddlRoleId", "1", "txtPassword", "p1", "btnSubmit", "保存" };
+            Assert.EndsWith("admin_list.aspx", Location(site.PostBack("/admin/page/admin/admin_edit.aspx", add)));
+            Assert.Contains("名称已存在", Html(site.PostBack("/admin/page/admin/admin_edit.aspx", add)));
+            int id = (int)Site.Sql("SELECT id FROM Sys_Admin WHERE adminName = @n AND password = @p", "@n", name, "@p", EncryPassword.Encrypt("p1"));
+
+            site.PostBack("/admin/page/admin/admin_edit.aspx?editId=" + id, "txtAdminName", name, "ddlRoleId", roleId.ToString(), "txtPassword", "p2", "btnSubmit", "保存");
+            var rows = List(site, handler, "adminName", name, "roleId", roleId.ToString(), "sortName", "a.id", "sortOrder", "desc");
+            Assert.Equal(1, (int)rows["total"]);
+            Assert.Equal(role2, (string)rows["rows"][0]["roleName"]);
+            Assert.Equal(0, (int)List(site, handler, "adminName", name, "roleId", "1")["total"]);
+
+            int other1 = NewAdmin(Site.Unique("adm"), "x", 1), other2 = NewAdmin(Site.Unique("adm"), "x", 1);
+            Assert.Equal(200, (int)JObject.Parse(site.Post(handler, "act", "del", "id", id.ToString()))["statusCode"]);
+            Assert.Equal(200, (int)JObject.Parse(site.Post(handler, "act", "delRange", "data", other1 + "," + other2))["statusCode"]);
+            Assert.Equal(0, (int)Site.Sql("SELECT COUNT(*) FROM Sys_Admin WHERE id IN (@a, @b, @c)", "@a", id, "@b", other1, "@c", other2));
+        }
+
+        [Fact]
+        public void RolePermissionsDecideTheMenusOfItsAdministrators()
+        {
+            string roleName = Site.Unique("角色"), adminName = Site.Unique("adm");
+            var site = Browser("/admin/page/role/role_list.aspx");
+            string tree = "[{\"menuSn\":\"" + SystemMenu + "\",\"menuList\":[{\"menuSn\":\"" + AdminMenu + "\",\"buttonIds\":\"10,40\"}]}]";
+            Assert.EndsWith("role_list.aspx", Location(site.PostBack("/admin/page/role/role_edit.aspx",
+                "txtRoleName", roleName, "txaDescription", "说明", "hfd", tree, "btnSubmit", "保存")));
+            int roleId = (int)Site.Sql("SELECT id FROM Sys_Role WHERE roleName = @n AND description = N'说明'", "@n", roleName);
+            Assert.Equal(1, (int)List(site, "/admin/page/ashx/role/role.ashx", "roleName", roleName)["total"]);
+
+            var menus = JObject.Parse(site.Get("/admin/page/ashx/role/role.ashx?act=getPermission&roleId=" + roleId))["body"]["menuPList"];
+            var buttons = menus.SelectMany(p => p["menuList"]).Single(m => (string)m["menuSn"] == AdminMenu)["menuButtonList"];
+            Assert.Equal(new[] { "10", "40" }, buttons.Where(b => (string)b["checkFlag"] == "checked").Select(b => (string)b["buttonId"]));
+
+            NewAdmin(adminName, "p", roleId);
+            string html = Browser("/", adminName, "p").Get("/admin/page/index.aspx");
+            Assert.Contains("/admin/page/admin/admin_list.aspx", html);
+            Assert.DoesNotContain("/admin/page/role/role_list.aspx", html);
+        }
+
+        [Fact]
+        public void AdministratorWithoutListOrDeleteRightIsRefused()
+        {
+            string adminName = Site.Unique("adm");
+            int roleId = Site.Insert("Sys_Role", new { roleName = Site.Unique("角色") });
+            Site.Insert("Sys_Permission", new { roleId, menuSn = SystemMenu, menuName = "系统管理", sort = 1 });
+            Site.Insert("Sys_Permission", new { roleId, menuSn = AdminMenu, menuUrl = "/admin/page/admin/admin_list.aspx", menuName = "管理员管理", sort = 1, parentSn = SystemMenu, buttonIds = "10" });
+            int victim = NewAdmin(Site.Unique("adm"), "p", 1);
+            NewAdmin(adminName, "p", roleId);
+            var site = Browser("/admin/page/admin/admin_list.aspx", adminName, "p");
+
+            Assert.Contains("location.href='../login.aspx'", site.Get("/admin/page/role/role_list.aspx"));
+            Assert.DoesNotContain("location.href='../login.aspx'", site.Get("/admin/page/admin/admin_list.aspx"));
+            var result = JObject.Parse(site.Post("/admin/page/ashx/admin/admin.ashx", "act", "del", "id", victim.ToString()));
+            Assert.Equal((int)StatusCodeEnum.Auth, (int)result["statusCode"]);
+            Assert.Equal(1, (int)Site.Sql("SELECT COUNT(*) FROM Sys_Admin WHERE id = @id", "@id", victim));
+        }
+
+        [Fact]
+        public void DepartmentsFormATreeWithTheirPermissions()
+        {
+            // dept_edit stores a department's permissions as Sys_Permission rows with roleId = the department's id:
+            // keep department ids clear of role ids (the stand-in moves the identity past an explicit id).
+            if ((int)Site.Sql("SELECT COUNT(*) FROM Sys_Dept WHERE id >= 1000000") == 0)
+                Site.Sql("SET IDENTITY_INSERT Sys_Dept ON\nINSERT INTO Sys_Dept (id, deptName, pId, deptLevel, sort) VALUES (1000000, N'-', 0, 1, 0)\n" +
+                    "SET IDENTITY_INSERT Sys_Dept OFF\nDELETE FROM Sys_Dept WHERE id = 1000000");
+            string name = Site.Unique("部门"), child = Site.Unique("部门");
+            var site = Browser("/admin/page/dept/dept_list.aspx");
+            string tree = "[{\"menuSn\":\"" + SystemMenu + "\",\"menuList\":[{\"menuSn\":\"" + AdminMenu + "\",\"buttonIds\":\"10,20\"}]}]";
+            Assert.EndsWith("dept_list.aspx", Location(site.PostBack("/admin/page/dept/dept_edit.aspx", "txtDeptName", name, "txtSort", "1", "hf", tree, "btnSubmit", "保存")));
+            int id = (int)Site.Sql("SELECT id FROM Sys_Dept WHERE deptName = @n", "@n", name);
+            Assert.True(id > 1000000);
+            Assert.EndsWith("dept_list.aspx?pId=" + id, Location(site.PostBack("/admin/page/dept/dept_edit.aspx?pId=" + id,
+                "txtDeptName", child, "txtSort", "1", "hf", tree, "btnSubmit", "保存")));
+
+            var rows = (JArray)List(site, "/admin/page/ashx/dept/dept.ashx");
+            var sub = rows.Single(r => (string)r["deptName"] == child);
+            Assert.Equal(id, (int)sub["pId"]);
+            Assert.Equal(2, (int)sub["deptLevel"]);
+            var menus = JObject.Parse(site.Get("/admin/page/ashx/dept/dept.ashx?act=getPermission&deptId=" + (int)sub["id"] + "&pId=" + id))["body"]["menuPList"];
+            Assert.Equal("checked", (string)menus.Single()["menuList"].Single()["checkFlag"]);
+        }
+
+        [Fact]
+        public void MenusAreAddedWithButtonsUnderAParentEditedAndDeleted()
+        {
+            string name = Site.Unique("菜单");
+            var site = Browser("/admin/page/menu/menu_list.aspx");
+            var fields = new[] { "ddlParentSn", SystemMenu, "txtMenuName", name, "hidButton", "10,30", "txtMenuUrl", "/admin/page/x/x_list.aspx", "txtSort", "9", "ddlIsShow", "1", "btnSubmit", "保存" };
+            Assert.EndsWith("menu_list.aspx", Location(site.PostBack("/admin/page/menu/menu_edit.aspx", fields)));
+            var row = List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
+            Assert.Equal(SystemMenu, (string)row["parentSn"]);
+            Assert.Equal("10,30", (string)row["buttonIds"]);
+            Assert.Contains("value=30 name=\"buttonId\" checked", site.Get("/admin/page/menu/menu_edit.aspx?editId=" + row["id"]));
+
+            fields[9] = "12";
+            site.PostBack("/admin/page/menu/menu_edit.aspx?editId=" + row["id"], fields);
+            var edited = List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
+            Assert.Equal(12, (int)edited["sort"]);
+            Assert.Equal((string)row["menuSn"], (string)edited["menuSn"]);   // permissions and children keep pointing at it
+            site.Post("/admin/page/ashx/menu/menu.ashx", "act", "del", "id", (string)row["id"]);
+            Assert.Empty(List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name));
+        }
+
+        [Fact]
+        public void OperationLogShowsWritesWithTheirDetails()
+        {
+            string name = Site.Unique("adm");
+            int id = NewAdmin(name, "p", 1);
+            var site = Browser("/admin/page/admin/admin_list.aspx");
+            site.Post("/admin/page/ashx/admin/admin.ashx", "act", "edit", "id", id.ToString(), "adminName", name + "x");
+
+            site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + "/admin/page/operLog/operLog_list.aspx");
+            Assert.DoesNotContain("login.aspx", site.Get("/admin/page/operLog/operLog_list.aspx"));
+            var log = List(site, "/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1", "start", "", "end", "")["rows"][0];
+            Assert.Equal("admin_list.aspx", (string)log["page"]);
+            Assert.Equal("Sys_Admin", (string)log["tableName"]);
+
+            Assert.DoesNotContain("login.aspx", site.Get("/admin/page/operLog/operLogDtl_list.aspx?operLogId=" + log["id"]));
+            var detail = List(site, "/admin/page/ashx/operLog/operLogDtl.ashx", "operLogId", (string)log["id"])["rows"].Single();
+            Assert.Equal("adminName", (string)detail["fieldName"]);
+            Assert.Equal(name, (string)detail["oldValue"]);
+            Assert.Equal(name + "x", (string)detail["newValue"]);
+        }
+    }
+}
