@@ -3,6 +3,8 @@ using System.Web;
 using System.Web.Http;
 using Swashbuckle.Application;
 
+[assembly: WebActivatorEx.PreApplicationStartMethod(typeof(quaveria.SwaggerConfig), "Register")]
+
 namespace quaveria
 {
     /// <summary>
