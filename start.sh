@@ -8,6 +8,7 @@ mkdir -p "$RUN"
 export MONO_IOMAP=all
 
 [ -f "$ROOT/src/bin/quaveria.dll" ] || dotnet build "$ROOT/src/quaveria.csproj" -v q -nologo
+[ -d "$ROOT/src/admin/js/node_modules" ] || npm install --prefix "$ROOT/src/admin/js" --no-audit --no-fund
 
 bash "$ROOT/stubs/SqlServer/start.sh" "$ROOT"
 
