@@ -15,8 +15,9 @@ CREATE TABLE Sys_Role (
     description nvarchar(500) NULL
 )
 GO
+-- Sys_Permission.roleId holds role ids and department ids alike: department ids start far above the role ids
 CREATE TABLE Sys_Dept (
-    id int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    id int IDENTITY(100000,1) NOT NULL PRIMARY KEY,
     deptName nvarchar(50) NULL,
     pId int NULL,
     deptLevel int NULL,

@@ -40,7 +40,7 @@ var List = (function () {
                 h += '<td>' + v + '</td>';
             });
             if (o.edit || o.del || o.actions) {
-                h += '<td>' + (o.edit ? '<a href="' + o.edit + '?id=' + r.id + '">编辑</a> ' : '') +
+                h += '<td>' + (o.edit ? '<a href="' + o.edit + '?editId=' + r.id + '">编辑</a> ' : '') +
                     (o.del ? '<a href="javascript:List.del(' + r.id + ')">删除</a> ' : '') + (o.actions ? o.actions(r) : '') + '</td>';
             }
             h += '</tr>';
