@@ -27,7 +27,7 @@ namespace quaveria.admin.page.service
         {
             try
             {
-                var serviceTypeList = db.Sys_ServiceType.Where(t => t.isDelete == Convert.ToInt32(IsDelete.N)).OrderByDescending(t => t.sort).ToList();
+                var serviceTypeList = db.Sys_ServiceType.Where(t => t.isDelete == (int)IsDelete.N).OrderByDescending(t => t.sort).ToList();
                 ddlServiceTypeId.DataSource = serviceTypeList;
                 ddlBind(ddlServiceTypeId, "serviceTypeName", "id", Configure.ChooseItem.All.ToString());
                 ddlIsShelves.DataSource = ListTypeForEnum<Configure.IsShelves>();
