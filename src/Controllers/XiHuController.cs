@@ -67,7 +67,7 @@ namespace quaveria.Controllers
                     orderStr = " order by " + kmStr;
                 }
                 pageStr += " SELECT top " + entity.pageSize + " * FROM ";
-                pageStr += " (SELECT ROW_NUMBER() OVER ( " + orderStr + " ) AS rownumber,*," + kmStr + " as distance_km from Sys_Shop " + whereStr;
+                pageStr += " (SELECT ROW_NUMBER() OVER ( " + orderStr + " ) AS rownumber,*," + (kmStr == "" ? "NULL" : kmStr) + " as distance_km from Sys_Shop " + whereStr;
                 pageStr += " ) A where rownumber >" + (entity.pageSize * (entity.pageIndex - 1));
                 List<ShopKM> shopList = db.Database.SqlQuery<ShopKM>(pageStr).ToList<ShopKM>();
                 string sql = "SELECT COUNT(*) FROM Sys_Shop " + whereStr;
