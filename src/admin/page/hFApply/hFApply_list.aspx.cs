@@ -82,14 +82,15 @@ namespace quaveria.admin.page.hFApply
                     // the SQL holds digits and commas alone; it is not quoted, so do not relax
                     // this filter.
                     string ids = string.Join(",", (hfsiIds ?? string.Empty).Split(',').Select(s => s.Trim()).Where(s => { int n; return int.TryParse(s, out n); }));
-                    // If no id survives the filter, this becomes "in ()", which is invalid SQL and
-                    // throws; the whole export then fails into the catch below.
-                    string sql = "select * from Sys_Service where id in (" + ids + ")";
-                    List<Sys_Service> logs = db.Database.SqlQuery<Sys_Service>(sql).ToList();
+                    // No id left: no names (an empty "in ()" would fail the whole export). The ids are
+                    // wedding-room service items (Sys_HFServiceItem), as stored by the API and listed by hFApply.ashx.
+                    if (ids == "") return string.Empty;
+                    string sql = "select * from Sys_HFServiceItem where id in (" + ids + ")";
+                    List<Sys_HFServiceItem> logs = db.Database.SqlQuery<Sys_HFServiceItem>(sql).ToList();
                     string retStr = string.Empty;
                     foreach (var item in logs)
                     {
-                        retStr += item.serviceName + " ";
+                        retStr += item.name + " ";
                     }
                     return retStr;
                 }
