@@ -23,8 +23,8 @@ namespace quaveria.Tests
         public void ResultsHaveTheTypesSqlServerGives()
         {
             int shopId = Site.Insert("Sys_Shop", new { shopName = Site.Unique("shop"), isDelete = 2 });
-            Site.Insert("Sys_ServiceOrder", new { userId = 1, shopId, totalPrice = 12.50m, score = 4 });
-            Site.Insert("Sys_ServiceOrder", new { userId = 1, shopId, totalPrice = 7.25m, score = 5 });
+            Site.Insert("Sys_ServiceOrder", new { userId = 1, shopId, orderState = 5, totalPrice = 12.50m, score = 4 });
+            Site.Insert("Sys_ServiceOrder", new { userId = 1, shopId, orderState = 5, totalPrice = 7.25m, score = 5 });
             Assert.IsType<int>(Site.Sql("select count(*) from Sys_ServiceOrder where shopId=" + shopId));
             Assert.Equal(19.75m, Site.Sql("select isnull(sum(totalPrice),0) from Sys_ServiceOrder where shopId=@s", "@s", shopId));
             Assert.Equal(9, Site.Sql("SELECT SUM(score) FROM Sys_ServiceOrder where shopId=" + shopId));
