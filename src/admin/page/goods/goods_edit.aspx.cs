@@ -104,6 +104,8 @@ namespace quaveria.admin.page.goods
                         // form, so an edit keeps the original value.
                         model.insDateTime= DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         bool b = baseDao.Insert(model);
+                        // The QR code is drawn again now that the new goods has its id (before the insert it encoded id=0).
+                        if (b) { SetValue(model); b = baseDao.Update(model); }
                         if (b)
                         {
                             SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "商品编辑", (int)OperLogEnum.添加, model);
