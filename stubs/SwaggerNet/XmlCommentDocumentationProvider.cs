@@ -31,7 +31,7 @@ namespace Swagger.Net
 
         public string GetDocumentation(HttpControllerDescriptor controllerDescriptor)
         {
-            return Text(Member("T:" + DocName(controllerDescriptor.ControllerType)), "summary");
+            return Text(Member("T:" + XmlDocNames.DocName(controllerDescriptor.ControllerType)), "summary");
         }
 
         public string GetDocumentation(HttpActionDescriptor actionDescriptor)
@@ -61,7 +61,7 @@ namespace Swagger.Net
         private XElement MethodMember(HttpActionDescriptor actionDescriptor)
         {
             var reflected = actionDescriptor as ReflectedHttpActionDescriptor;
-            return reflected == null ? null : Member(DocName(reflected.MethodInfo));
+            return reflected == null ? null : Member(XmlDocNames.DocName(reflected.MethodInfo));
         }
 
         private static string Text(XElement member, string element)
@@ -73,31 +73,6 @@ namespace Swagger.Net
         private static string Clean(string text)
         {
             return Regex.Replace(text, @"\s+", " ").Trim();
-        }
-
-        /// <summary>"M:Namespace.Type.Method(ParamType,...)" as the C# compiler writes it.</summary>
-        internal static string DocName(MethodInfo method)
-        {
-            string name = "M:" + DocName(method.DeclaringType) + "." + method.Name;
-            ParameterInfo[] parameters = method.GetParameters();
-            if (parameters.Length > 0)
-            {
-                name += "(" + string.Join(",", parameters.Select(p => DocName(p.ParameterType))) + ")";
-            }
-            return name;
-        }
-
-        internal static string DocName(Type type)
-        {
-            if (type.IsByRef) return DocName(type.GetElementType()) + "@";
-            if (type.IsArray) return DocName(type.GetElementType()) + "[" + new string(',', type.GetArrayRank() - 1) + "]";
-            if (type.IsGenericType && !type.IsGenericTypeDefinition)
-            {
-                string definition = type.GetGenericTypeDefinition().FullName;
-                return definition.Substring(0, definition.IndexOf('`')).Replace('+', '.')
-                    + "{" + string.Join(",", type.GetGenericArguments().Select(DocName)) + "}";
-            }
-            return (type.FullName ?? type.Name).Replace('+', '.');
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Swashbuckle.Application
         {
             XElement member = null;
             var reflected = api.ActionDescriptor as ReflectedHttpActionDescriptor;
-            if (reflected != null) comments.TryGetValue(DocName(reflected.MethodInfo), out member);
+            if (reflected != null) comments.TryGetValue(Swagger.Net.XmlDocNames.DocName(reflected.MethodInfo), out member);
             string summary = Text(member == null ? null : member.Element("summary"));
 
             var parameters = new JArray();
@@ -128,31 +128,6 @@ namespace Swashbuckle.Application
         private static string Text(XElement element)
         {
             return element == null ? null : Regex.Replace(element.Value, @"\s+", " ").Trim();
-        }
-
-        /// <summary>"M:Namespace.Type.Method(ParamType,...)" as the C# compiler writes it.</summary>
-        private static string DocName(MethodInfo method)
-        {
-            string name = "M:" + DocName(method.DeclaringType) + "." + method.Name;
-            ParameterInfo[] parameters = method.GetParameters();
-            if (parameters.Length > 0)
-            {
-                name += "(" + string.Join(",", parameters.Select(p => DocName(p.ParameterType))) + ")";
-            }
-            return name;
-        }
-
-        private static string DocName(Type type)
-        {
-            if (type.IsByRef) return DocName(type.GetElementType()) + "@";
-            if (type.IsArray) return DocName(type.GetElementType()) + "[" + new string(',', type.GetArrayRank() - 1) + "]";
-            if (type.IsGenericType && !type.IsGenericTypeDefinition)
-            {
-                string definition = type.GetGenericTypeDefinition().FullName;
-                return definition.Substring(0, definition.IndexOf('`')).Replace('+', '.')
-                    + "{" + string.Join(",", type.GetGenericArguments().Select(DocName)) + "}";
-            }
-            return (type.FullName ?? type.Name).Replace('+', '.');
         }
     }
 }
