@@ -14,21 +14,10 @@ namespace quaveria.Tests
     {
         const string SystemMenu = "6a7ead44-921d-5031-9fc9-5c7edf7d4b55", AdminMenu = "d5d9e76e-43e6-52cc-950b-ee10dc3795a9";
 
-        /// <summary>Logged-in browser whose requests come from the given page (the handlers log the referring page).</summary>
-        static Site Browser(string page, string adminName = "admin", string password = "admin123")
-        {
-            var site = new Site();
-            site.Login(adminName, password);
-            site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + page);
-            return site;
-        }
-
         /// <summary>The list script's getList request.</summary>
         static JToken List(Site site, string handler, params string[] filters)
         {
-            var q = new[] { "act", "getList", "pageNumber", "1", "pageSize", "10" }.Concat(filters).ToArray();
-            return JToken.Parse(site.Get(handler + "?" + string.Join("&", Enumerable.Range(0, q.Length / 2)
-                .Select(i => q[2 * i] + "=" + Uri.EscapeDataString(q[2 * i + 1])))));
+            return site.List(handler, filters);
         }
 
         static string Html(HttpResponseMessage response)
@@ -70,7 +59,7 @@ namespace quaveria.Tests
         public void MainFrameShowsTheRoleMenusAndOpensWelcome()
         {
             Assert.EndsWith("/admin/page/login.aspx", Redirect(new Site(), "/admin/page/index.aspx"));
-            string html = Browser("/").Get("/admin/page/index.aspx");
+            string html = Site.Browser("/").Get("/admin/page/index.aspx");
             Assert.Contains("系统管理", html);
             Assert.Contains("href=\"/admin/page/admin/admin_list.aspx\" target=\"main\"", html);
             Assert.DoesNotContain("operLogDtl_list.aspx", html);   // isShow 2
@@ -85,7 +74,7 @@ namespace quaveria.Tests
             int year = 2200 + new Random().Next(700);
             int orderId = Site.Insert("Order_Order", new { orderState = 1, totalPrice = 12.5m, insDateTime = year + "-03-15 10:00:00" });
             Site.Insert("Order_OrderItem", new { orderId, goodsNum = 3m });
-            var site = Browser("/admin/page/welcome.aspx");
+            var site = Site.Browser("/admin/page/welcome.aspx");
             Assert.Contains("welcome.ashx?act=getList", site.Get("/admin/page/welcome.aspx"));
 
             var d = JObject.Parse(site.Get("/admin/page/ashx/welcome/welcome.ashx?act=getList&year=" + year + "&month=0"));
@@ -101,7 +90,7 @@ namespace quaveria.Tests
         {
             string name = Site.Unique("pwd");
             NewAdmin(name, "old123", 1);
-            var site = Browser("/admin/page/index.aspx", name, "old123");
+            var site = Site.Browser("/admin/page/index.aspx", name, "old123");
             const string page = "/admin/page/admin/modify_password.aspx";
             Assert.Contains("旧密码错误", Html(site.PostBack(page, "txtPassword", "bad", "txtNewPassword", "new123", "txtNewPasswordConfirm", "new123", "btnSubmit", "保存")));
             Assert.Contains("top.location.href='/admin/page/login.aspx'",
@@ -114,7 +103,7 @@ namespace quaveria.Tests
         {
             string name = Site.Unique("adm"), role2 = Site.Unique("角色");
             int roleId = Site.Insert("Sys_Role", new { roleName = role2 });
-            var site = Browser("/admin/page/admin/admin_list.aspx");
+            var site = Site.Browser("/admin/page/admin/admin_list.aspx");
             const string handler = "/admin/page/ashx/admin/admin.ashx";
             var add = new[] { "txtAdminName", name, "ddlRoleId", "1", "txtPassword", "p1", "btnSubmit", "保存" };
             Assert.EndsWith("admin_list.aspx", Location(site.PostBack("/admin/page/admin/admin_edit.aspx", add)));
@@ -137,7 +126,7 @@ namespace quaveria.Tests
         public void RolePermissionsDecideTheMenusOfItsAdministrators()
         {
             string roleName = Site.Unique("角色"), adminName = Site.Unique("adm");
-            var site = Browser("/admin/page/role/role_list.aspx");
+            var site = Site.Browser("/admin/page/role/role_list.aspx");
             string tree = "[{\"menuSn\":\"" + SystemMenu + "\",\"menuList\":[{\"menuSn\":\"" + AdminMenu + "\",\"buttonIds\":\"10,40\"}]}]";
             Assert.EndsWith("role_list.aspx", Location(site.PostBack("/admin/page/role/role_edit.aspx",
                 "txtRoleName", roleName, "txaDescription", "说明", "hfd", tree, "btnSubmit", "保存")));
@@ -149,7 +138,7 @@ namespace quaveria.Tests
             Assert.Equal(new[] { "10", "40" }, buttons.Where(b => (string)b["checkFlag"] == "checked").Select(b => (string)b["buttonId"]));
 
             NewAdmin(adminName, "p", roleId);
-            string html = Browser("/", adminName, "p").Get("/admin/page/index.aspx");
+            string html = Site.Browser("/", adminName, "p").Get("/admin/page/index.aspx");
             Assert.Contains("/admin/page/admin/admin_list.aspx", html);
             Assert.DoesNotContain("/admin/page/role/role_list.aspx", html);
         }
@@ -163,7 +152,7 @@ namespace quaveria.Tests
             Site.Insert("Sys_Permission", new { roleId, menuSn = AdminMenu, menuUrl = "/admin/page/admin/admin_list.aspx", menuName = "管理员管理", sort = 1, parentSn = SystemMenu, buttonIds = "10" });
             int victim = NewAdmin(Site.Unique("adm"), "p", 1);
             NewAdmin(adminName, "p", roleId);
-            var site = Browser("/admin/page/admin/admin_list.aspx", adminName, "p");
+            var site = Site.Browser("/admin/page/admin/admin_list.aspx", adminName, "p");
 
             Assert.Contains("location.href='../login.aspx'", site.Get("/admin/page/role/role_list.aspx"));
             Assert.DoesNotContain("location.href='../login.aspx'", site.Get("/admin/page/admin/admin_list.aspx"));
@@ -181,7 +170,7 @@ namespace quaveria.Tests
                 Site.Sql("SET IDENTITY_INSERT Sys_Dept ON\nINSERT INTO Sys_Dept (id, deptName, pId, deptLevel, sort) VALUES (1000000, N'-', 0, 1, 0)\n" +
                     "SET IDENTITY_INSERT Sys_Dept OFF\nDELETE FROM Sys_Dept WHERE id = 1000000");
             string name = Site.Unique("部门"), child = Site.Unique("部门");
-            var site = Browser("/admin/page/dept/dept_list.aspx");
+            var site = Site.Browser("/admin/page/dept/dept_list.aspx");
             string tree = "[{\"menuSn\":\"" + SystemMenu + "\",\"menuList\":[{\"menuSn\":\"" + AdminMenu + "\",\"buttonIds\":\"10,20\"}]}]";
             Assert.EndsWith("dept_list.aspx", Location(site.PostBack("/admin/page/dept/dept_edit.aspx", "txtDeptName", name, "txtSort", "1", "hf", tree, "btnSubmit", "保存")));
             int id = (int)Site.Sql("SELECT id FROM Sys_Dept WHERE deptName = @n", "@n", name);
@@ -201,7 +190,7 @@ namespace quaveria.Tests
         public void MenusAreAddedWithButtonsUnderAParentEditedAndDeleted()
         {
             string name = Site.Unique("菜单");
-            var site = Browser("/admin/page/menu/menu_list.aspx");
+            var site = Site.Browser("/admin/page/menu/menu_list.aspx");
             var fields = new[] { "ddlParentSn", SystemMenu, "txtMenuName", name, "hidButton", "10,30", "txtMenuUrl", "/admin/page/x/x_list.aspx", "txtSort", "9", "ddlIsShow", "1", "btnSubmit", "保存" };
             Assert.EndsWith("menu_list.aspx", Location(site.PostBack("/admin/page/menu/menu_edit.aspx", fields)));
             var row = List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
@@ -223,7 +212,7 @@ namespace quaveria.Tests
         {
             string name = Site.Unique("adm");
             int id = NewAdmin(name, "p", 1);
-            var site = Browser("/admin/page/admin/admin_list.aspx");
+            var site = Site.Browser("/admin/page/admin/admin_list.aspx");
             site.Post("/admin/page/ashx/admin/admin.ashx", "act", "edit", "id", id.ToString(), "adminName", name + "x");
 
             site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + "/admin/page/operLog/operLog_list.aspx");

@@ -16,21 +16,10 @@ namespace quaveria.Tests
     {
         const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
 
-        /// <summary>Logged-in browser whose requests come from the given page (the handlers log the referring page).</summary>
-        static Site Browser(string page)
-        {
-            var site = new Site();
-            site.Login();
-            site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + page);
-            return site;
-        }
-
         /// <summary>The list script's getList request.</summary>
         static JToken List(Site site, string handler, params string[] filters)
         {
-            var q = new[] { "act", "getList", "pageNumber", "1", "pageSize", "10", "sortName", "id", "sortOrder", "desc" }.Concat(filters).ToArray();
-            return JToken.Parse(site.Get(handler + "?" + string.Join("&", Enumerable.Range(0, q.Length / 2)
-                .Select(i => q[2 * i] + "=" + Uri.EscapeDataString(q[2 * i + 1])))));
+            return site.List(handler, new[] { "sortName", "id", "sortOrder", "desc" }.Concat(filters).ToArray());
         }
 
         /// <summary>Posts the form of an already loaded page (its hidden fields plus the given fields).</summary>
@@ -74,7 +63,7 @@ namespace quaveria.Tests
         [Fact]
         public void GoodsAreAddedWithQrCodeListedEditedAndDeleted()
         {
-            var site = Browser("/admin/page/goods/goods_list.aspx");
+            var site = Site.Browser("/admin/page/goods/goods_list.aspx");
             int typeId = Site.Insert("Sys_GoodsType", new { goodsTypeName = Site.Unique("礼品"), pId = 0, goodsTypeLevel = 1, isView = 1, sort = 1, isDelete = 2 });
             int subTypeId = Site.Insert("Sys_GoodsType", new { goodsTypeName = Site.Unique("喜糖"), pId = typeId, goodsTypeLevel = 2, isView = 1, sort = 1, isDelete = 2 });
             string banner = UploadPng(site, "goods"), name = Site.Unique("喜糖礼盒");
@@ -105,7 +94,7 @@ namespace quaveria.Tests
         [Fact]
         public void GoodsTypesFormATreeThatTheGoodsApiShows()
         {
-            var site = Browser("/admin/page/goodsType/goodsType_list.aspx");
+            var site = Site.Browser("/admin/page/goodsType/goodsType_list.aspx");
             string parent = Site.Unique("家纺"), child = Site.Unique("床品");
             AssertSaved(site.PostBack("/admin/page/goodsType/goodsType_edit.aspx", "txtGoodsTypeName", parent, "ddlIsView", "1", "txtSort", "3", "btnSubmit", "保存"), "goodsType_list.aspx");
             var tree = List(site, "/admin/page/ashx/goodsType/goodsType.ashx");
@@ -123,7 +112,7 @@ namespace quaveria.Tests
         [Fact]
         public void ServicesAndServiceTypesAreSavedAndListed()
         {
-            var site = Browser("/admin/page/service/service_list.aspx");
+            var site = Site.Browser("/admin/page/service/service_list.aspx");
             string typeName = Site.Unique("洗护"), name = Site.Unique("干洗西装");
             AssertSaved(site.PostBack("/admin/page/serviceType/serviceType_edit.aspx", "txtServiceTypeName", typeName, "ddlIsView", "1", "txtSort", "2", "btnSubmit", "保存"), "serviceType_list.aspx");
             string typeId = (string)List(site, "/admin/page/ashx/serviceType/serviceType.ashx", "serviceTypeName", typeName, "isView", "1")["rows"].Single()["id"];
@@ -141,7 +130,7 @@ namespace quaveria.Tests
         [Fact]
         public void ShopsAreSavedWithRegionLocationAndTheirAdministrator()
         {
-            var site = Browser("/admin/page/shop/shop_list.aspx");
+            var site = Site.Browser("/admin/page/shop/shop_list.aspx");
             string name = Site.Unique("门店"), logo = UploadPng(site, "shop");
             AssertSaved(site.PostBack("/admin/page/shop/shop_edit.aspx", "txtShopName", name, "txtPhone", "13800000011", "txtTel", "0513-1234567",
                 "txtBusinessDateTime", "9:00-21:00", "hfdProv", "江苏省", "hfdCity", "南通市", "hfdArea", "崇川区", "txtAddress", "人民路8号",
@@ -160,7 +149,7 @@ namespace quaveria.Tests
         [Fact]
         public void InvestmentStaffAreSavedWithTheirRegion()
         {
-            var site = Browser("/admin/page/investment/investment_list.aspx");
+            var site = Site.Browser("/admin/page/investment/investment_list.aspx");
             string name = Site.Unique("招商");
             AssertSaved(site.PostBack("/admin/page/investment/investment_edit.aspx", "hfdProv", "浙江省", "hfdCity", "杭州市", "txtName", name,
                 "txtPhone", "13800000012", "btnSubmit", "保存"), "investment_list.aspx");
@@ -174,7 +163,7 @@ namespace quaveria.Tests
         [Fact]
         public void BrandPromotionSavesPicturesAndVideo()
         {
-            var site = Browser("/admin/page/brandPromotion/brandPromotion_list.aspx");
+            var site = Site.Browser("/admin/page/brandPromotion/brandPromotion_list.aspx");
             string id = (string)site.Api("HuanXin/GetBrandPromotion", new { })["body"]["id"];
             string title = Site.Unique("品牌推广"), pic = UploadPng(site, "brandPromotion"), video = Site.Unique("v") + ".mp4";
             Assert.Contains(video, Upload(site, "uploadVideo", "brandPromotion", new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 }, video, "video/mp4"));
@@ -190,7 +179,7 @@ namespace quaveria.Tests
         [Fact]
         public void WeddingRoomServiceItemsAreSavedAndOffered()
         {
-            var site = Browser("/admin/page/hFServiceItem/hFServiceItem_list.aspx");
+            var site = Site.Browser("/admin/page/hFServiceItem/hFServiceItem_list.aspx");
             string name = Site.Unique("婚房布置");
             AssertSaved(site.PostBack("/admin/page/hFServiceItem/hFServiceItem_edit.aspx", "txtName", name, "ddlIsView", "1", "txtSort", "4", "btnSubmit", "保存"), "hFServiceItem_list.aspx");
 
@@ -201,7 +190,7 @@ namespace quaveria.Tests
         [Fact]
         public void SingleRecordSettingsShowAndSaveTheSeededRow()
         {
-            var site = Browser("/admin/page/welcome.aspx");
+            var site = Site.Browser("/admin/page/welcome.aspx");
             string hs = UploadPng(site, "hSCulture"), gyj = UploadPng(site, "baseSet"), map = UploadPng(site, "index");
             Assert.Matches("value=\"7\"[^>]*id=\"txtPickDays\"", site.Get("/admin/page/baseSet/baseSet_list.aspx"));
 

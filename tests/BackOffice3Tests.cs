@@ -14,21 +14,10 @@ namespace quaveria.Tests
         static readonly string Today = DateTime.Now.ToString("yyyy-MM-dd");
         static readonly string Now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-        /// <summary>Logged-in browser whose requests come from the given list page (the handlers log the referring page).</summary>
-        static Site Browser(string page, string adminName = "admin", string password = "admin123")
-        {
-            var site = new Site();
-            site.Login(adminName, password);
-            site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + page);
-            return site;
-        }
-
         /// <summary>The list script's getList request.</summary>
         static JObject List(Site site, string handler, params string[] filters)
         {
-            var q = new[] { "act", "getList", "pageNumber", "1", "pageSize", "10", "sortName", "id", "sortOrder", "desc" }.Concat(filters).ToArray();
-            return JObject.Parse(site.Get(handler + "?" + string.Join("&", Enumerable.Range(0, q.Length / 2)
-                .Select(i => q[2 * i] + "=" + Uri.EscapeDataString(q[2 * i + 1])))));
+            return (JObject)site.List(handler, new[] { "sortName", "id", "sortOrder", "desc" }.Concat(filters).ToArray());
         }
 
         /// <summary>Clicks the page's export button; asserts an .xlsx came back and returns the text of its cells.</summary>
@@ -49,7 +38,7 @@ namespace quaveria.Tests
         {
             string name = Site.Unique("反馈人");
             Site.Insert("Sys_FeedBack", new { userId = 1, name, phone = "13800000001", content = name + "的建议", insDateTime = Now });
-            var site = Browser("/admin/page/feedBack/feedBack_list.aspx");
+            var site = Site.Browser("/admin/page/feedBack/feedBack_list.aspx");
 
             var list = List(site, "/admin/page/ashx/feedBack/feedBack.ashx", "name", name, "start", Today, "end", Today);
             Assert.Equal(1, (int)list["total"]);
@@ -71,7 +60,7 @@ namespace quaveria.Tests
                 city = "南通市", area = "崇川区", address = "人民路1号", hfsiIds = ids, insDateTime = Now });
             apply(name, itemId.ToString());
             apply(name + "b", "");
-            var site = Browser("/admin/page/hFApply/hFApply_list.aspx");
+            var site = Site.Browser("/admin/page/hFApply/hFApply_list.aspx");
 
             var list = List(site, "/admin/page/ashx/hFApply/hFApply.ashx", "name", name, "prov", "江苏省", "city", "南通市", "area", "崇川区", "start", Today, "end", Today);
             Assert.Equal(2, (int)list["total"]);
@@ -90,7 +79,7 @@ namespace quaveria.Tests
             Func<string, int> add = n => Site.Insert("Sys_JoinApply", new { userId = 1, name = n, phone = "13800000003", prov = "江苏省",
                 city = "南通市", area = "崇川区", address = "加盟路2号", insDateTime = Now });
             int kept = add(name), single = add(name + "b"), batch1 = add(name + "c"), batch2 = add(name + "d");
-            var site = Browser("/admin/page/joinApply/joinApply_list.aspx");
+            var site = Site.Browser("/admin/page/joinApply/joinApply_list.aspx");
             const string handler = "/admin/page/ashx/joinApply/joinApply.ashx";
 
             Assert.Equal(4, (int)List(site, handler, "name", name, "prov", "江苏省", "city", "南通市", "area", "", "start", Today, "end", Today)["total"]);
@@ -121,9 +110,9 @@ namespace quaveria.Tests
             const string handler = "/admin/page/ashx/serviceOrder/serviceOrder.ashx", page = "/admin/page/serviceOrder/serviceOrder_list.aspx";
             string[] byCustomer = { "OrderNO", "", "name", customer, "shopId", "0", "orderState", "0", "start", Today, "end", Today };
 
-            var admin = Browser(page);
+            var admin = Site.Browser(page);
             Assert.Equal(3, (int)List(admin, handler, byCustomer)["total"]);
-            var manager = Browser(page, shopName, "shop123");
+            var manager = Site.Browser(page, shopName, "shop123");
             Assert.Equal(new[] { o2, o1 }, List(manager, handler, byCustomer)["rows"].Select(r => (int)r["id"]).ToArray());
 
             manager.Post(handler, "act", "daodian", "id", o1.ToString());

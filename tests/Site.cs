@@ -61,6 +61,23 @@ namespace quaveria.Tests
             return Http.PostAsync(path, Fields(fields.ToArray())).Result;
         }
 
+        /// <summary>Logged-in browser whose requests come from the given page (the handlers log the referring page).</summary>
+        public static Site Browser(string page, string adminName = "admin", string password = "admin123")
+        {
+            var site = new Site();
+            site.Login(adminName, password);
+            site.Http.DefaultRequestHeaders.Referrer = new Uri(Url + page);
+            return site;
+        }
+
+        /// <summary>The list script's getList request.</summary>
+        public JToken List(string handler, params string[] filters)
+        {
+            var q = new[] { "act", "getList", "pageNumber", "1", "pageSize", "10" }.Concat(filters).ToArray();
+            return JToken.Parse(Get(handler + "?" + string.Join("&", Enumerable.Range(0, q.Length / 2)
+                .Select(i => q[2 * i] + "=" + Uri.EscapeDataString(q[2 * i + 1])))));
+        }
+
         public HttpResponseMessage Login(string adminName = "admin", string password = "admin123", bool rememberMe = false)
         {
             return PostBack("/admin/page/login.aspx", "txtName", adminName, "txtPassword", password,
