@@ -51,5 +51,15 @@ namespace quaveria.Tests
             }
             Assert.Equal(0, Site.Sql("select count(*) from Sys_Role where roleName=@n", "@n", name));
         }
+
+        [Fact]
+        public void NullsSortLowestAsInSqlServer()
+        {
+            string prefix = Site.Unique("item");
+            Site.Insert("Sys_HFServiceItem", new { name = prefix + "a", sort = (int?)null });
+            Site.Insert("Sys_HFServiceItem", new { name = prefix + "b", sort = (int?)3 });
+            Assert.Equal(prefix + "a", Site.Sql("select top 1 name from Sys_HFServiceItem where name like @p order by sort", "@p", prefix + "%"));
+            Assert.Equal(prefix + "b", Site.Sql("select top 1 name from Sys_HFServiceItem where name like @p order by sort desc", "@p", prefix + "%"));
+        }
     }
 }

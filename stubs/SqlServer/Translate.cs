@@ -169,6 +169,24 @@ static class Tsql
             t.RemoveRange(i, end - i + 1);
         }
 
+        // SQL Server sorts NULL lowest: NULLS FIRST ascending, NULLS LAST descending
+        for (int i = 0; i + 1 < t.Count; i++)
+        {
+            if (!t[i].Is("ORDER") || !t[i + 1].Is("BY")) continue;
+            for (int j = i + 2, depth = 0; ; j++)
+            {
+                bool end = j == t.Count || (depth == 0 && (t[j].Op(")") || t[j].Is("LIMIT") || t[j].Is("OFFSET") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT") || t[j].Is("FOR")));
+                if (end || (depth == 0 && t[j].Op(",")))
+                {
+                    if (!t[j - 1].Is("FIRST") && !t[j - 1].Is("LAST"))
+                    { t.InsertRange(j, new[] { new Tok(K.Word, "NULLS"), new Tok(K.Word, t[j - 1].Is("DESC") ? "LAST" : "FIRST") }); j += 2; }
+                    if (end) break;
+                }
+                else if (t[j].Op("(")) depth++;
+                else if (t[j].Op(")")) depth--;
+            }
+        }
+
         for (int i = 0; i < t.Count; i++)
         {
             var x = t[i]; var next = i + 1 < t.Count ? t[i + 1] : null; var prev = i > 0 ? t[i - 1] : null;
