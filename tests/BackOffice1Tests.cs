@@ -164,17 +164,14 @@ namespace quaveria.Tests
         [Fact]
         public void DepartmentsFormATreeWithTheirPermissions()
         {
-            // dept_edit stores a department's permissions as Sys_Permission rows with roleId = the department's id:
-            // keep department ids clear of role ids (the stand-in moves the identity past an explicit id).
-            if ((int)Site.Sql("SELECT COUNT(*) FROM Sys_Dept WHERE id >= 1000000") == 0)
-                Site.Sql("SET IDENTITY_INSERT Sys_Dept ON\nINSERT INTO Sys_Dept (id, deptName, pId, deptLevel, sort) VALUES (1000000, N'-', 0, 1, 0)\n" +
-                    "SET IDENTITY_INSERT Sys_Dept OFF\nDELETE FROM Sys_Dept WHERE id = 1000000");
+            // dept_edit stores a department's permissions as Sys_Permission rows with roleId = the department's id
+            const string AdminRights = "SELECT COUNT(*) FROM Sys_Permission WHERE roleId = 1";
+            int adminRights = (int)Site.Sql(AdminRights);
             string name = Site.Unique("部门"), child = Site.Unique("部门");
             var site = Site.Browser("/admin/page/dept/dept_list.aspx");
             string tree = "[{\"menuSn\":\"" + SystemMenu + "\",\"menuList\":[{\"menuSn\":\"" + AdminMenu + "\",\"buttonIds\":\"10,20\"}]}]";
             Assert.EndsWith("dept_list.aspx", Location(site.PostBack("/admin/page/dept/dept_edit.aspx", "txtDeptName", name, "txtSort", "1", "hf", tree, "btnSubmit", "保存")));
             int id = (int)Site.Sql("SELECT id FROM Sys_Dept WHERE deptName = @n", "@n", name);
-            Assert.True(id > 1000000);
             Assert.EndsWith("dept_list.aspx?pId=" + id, Location(site.PostBack("/admin/page/dept/dept_edit.aspx?pId=" + id,
                 "txtDeptName", child, "txtSort", "1", "hf", tree, "btnSubmit", "保存")));
 
@@ -184,6 +181,7 @@ namespace quaveria.Tests
             Assert.Equal(2, (int)sub["deptLevel"]);
             var menus = JObject.Parse(site.Get("/admin/page/ashx/dept/dept.ashx?act=getPermission&deptId=" + (int)sub["id"] + "&pId=" + id))["body"]["menuPList"];
             Assert.Equal("checked", (string)menus.Single()["menuList"].Single()["checkFlag"]);
+            Assert.Equal(adminRights, (int)Site.Sql(AdminRights));
         }
 
         [Fact]

@@ -165,6 +165,7 @@ namespace quaveria.Tests
         {
             var site = Site.Browser("/admin/page/brandPromotion/brandPromotion_list.aspx");
             string id = (string)site.Api("HuanXin/GetBrandPromotion", new { })["body"]["id"];
+            Site.Insert("Sys_BrandPromotion", new { title = Site.Unique("品牌推广") });   // the edited row must stay the one offered
             string title = Site.Unique("品牌推广"), pic = UploadPng(site, "brandPromotion"), video = Site.Unique("v") + ".mp4";
             Assert.Contains(video, Upload(site, "uploadVideo", "brandPromotion", new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 }, video, "video/mp4"));
 

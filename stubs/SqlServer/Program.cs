@@ -1,5 +1,6 @@
 // Stand-in replacing SQL Server for this project: entry point, PostgreSQL compatibility definitions and statement execution.
 // Usage: SqlServer [--load file.sql]   (env SQLSTUB_PG = Npgsql connection string, SQLSTUB_PORT = TDS port, SQLSTUB_TRACE=1 logs SQL)
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
@@ -94,13 +95,14 @@ static class Program
             CREATE OPERATOR tsql.!~~ (leftarg = int4, rightarg = text, function = tsql.int_nlike);
             CREATE OPERATOR tsql.+ (leftarg = text, rightarg = text, function = textcat);
             {{ops}}
-            -- after rows with explicit ids (SET IDENTITY_INSERT): move identity sequences past max(id)
+            -- after rows with explicit ids (SET IDENTITY_INSERT): move identity sequences past max(id), never below the declared seed
             CREATE FUNCTION tsql.reset_identity(t text) RETURNS void LANGUAGE plpgsql AS $$
-            DECLARE r record; BEGIN
+            DECLARE r record; s text; BEGIN
               FOR r IN SELECT table_name tn, column_name cn FROM information_schema.columns
                        WHERE is_identity = 'YES' AND table_schema = 'public' AND (t IS NULL OR table_name = t) LOOP
-                EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), coalesce((SELECT max(%I) FROM %I), 0) + 1, false)',
-                               quote_ident(r.tn), r.cn, r.cn, r.tn);
+                s := pg_get_serial_sequence(quote_ident(r.tn), r.cn);
+                EXECUTE format('SELECT setval(%L, greatest(coalesce((SELECT max(%I) FROM %I), 0) + 1,
+                                  (SELECT CASE WHEN is_called THEN last_value + 1 ELSE last_value END FROM %s)), false)', s, r.cn, r.tn, s);
               END LOOP;
             END $$;
             """, c).ExecuteNonQuery();
@@ -125,6 +127,21 @@ sealed class Engine : Tsql.ICtx
         "@@error" => "0",
         _ => throw new NotSupportedException("unsupported " + name),
     };
+
+    static readonly ConcurrentDictionary<string, List<string>> Keys = new();
+    public List<string> Key(string table)
+    {
+        if (Keys.TryGetValue(table, out var key)) return key;
+        using var cmd = new NpgsqlCommand("""
+            select a.attname from pg_index i join pg_attribute a on a.attrelid = i.indrelid and a.attnum = any(i.indkey)
+            where i.indrelid = to_regclass($1) and i.indisprimary order by array_position(i.indkey, a.attnum)
+            """, Pg);
+        cmd.Parameters.Add(new NpgsqlParameter { Value = table });
+        using var r = cmd.ExecuteReader();
+        key = new();
+        while (r.Read()) key.Add(r.GetString(0));
+        return key.Count == 0 ? null : Keys[table] = key;
+    }
 
     public IEnumerable<Outcome> Run(string sql, Dictionary<string, Prm> prms)
     {

@@ -124,7 +124,7 @@ static class Tsql
         ["uniqueidentifier"] = "uuid", ["varbinary"] = "bytea", ["binary"] = "bytea", ["image"] = "bytea", ["sysname"] = "varchar(128)",
     };
 
-    public interface ICtx { string Sys(string name); }
+    public interface ICtx { string Sys(string name); List<string> Key(string table); }
 
     /// <summary>Rewrites one statement. Parameters @x become $n (order recorded in Params).</summary>
     public static Stmt Translate(List<Tok> src, ICtx ctx)
@@ -168,6 +168,8 @@ static class Tsql
             t.InsertRange(e, cnt.Prepend(new Tok(K.Word, "LIMIT")));
             t.RemoveRange(i, end - i + 1);
         }
+
+        if (st.First == "SELECT") OrderByKey(t, ctx);
 
         // SQL Server sorts NULL lowest: NULLS FIRST ascending, NULLS LAST descending
         for (int i = 0; i + 1 < t.Count; i++)
@@ -220,6 +222,39 @@ static class Tsql
         }
         st.Sql = Render(t);
         return st;
+    }
+
+    static readonly string[] Aggregates = { "count", "sum", "avg", "min", "max" };
+    static readonly string[] NoAlias = { "WHERE", "LIMIT", "OFFSET", "FOR" };
+
+    /// <summary>SQL Server reads a single table without ORDER BY in the order of its clustered primary key, PostgreSQL in heap
+    /// order (an updated row moves to the end): such a read gets ORDER BY the key.</summary>
+    static void OrderByKey(List<Tok> t, ICtx ctx)
+    {
+        int from = -1, end = t.Count;
+        for (int i = 1, depth = 0; i < t.Count; i++)
+        {
+            if (t[i].Op("(")) depth++;
+            else if (t[i].Op(")")) depth--;
+            else if (from < 0 && i + 1 < t.Count && t[i + 1].Op("(") && Aggregates.Any(t[i].Is)) return;
+            else if (depth > 0) continue;
+            else if (t[i].Is("FROM") && from < 0) from = i;
+            else if (t[i].Is("LIMIT") || t[i].Is("OFFSET") || t[i].Is("FOR")) end = Math.Min(end, i);
+            else if (new[] { "ORDER", "GROUP", "HAVING", "UNION", "EXCEPT", "INTERSECT", "JOIN", "APPLY", "DISTINCT", "INTO" }.Any(t[i].Is) || (from > 0 && t[i].Op(","))) return;
+        }
+        if (from < 0 || from + 1 >= t.Count || !t[from + 1].Name) return;
+        var table = t[from + 1]; Tok alias = null;
+        if (from + 3 < t.Count && t[from + 2].Is("AS")) alias = t[from + 3];
+        else if (from + 2 < t.Count && t[from + 2].Name && !NoAlias.Any(t[from + 2].Is)) alias = t[from + 2];
+        var key = ctx.Key(Quote(table.T));
+        if (key == null) return;
+        var order = new List<Tok> { new(K.Word, "ORDER"), new(K.Word, "BY") };
+        foreach (var k in key)
+        {
+            if (order.Count > 2) order.Add(new Tok(K.Op, ","));
+            order.AddRange(new[] { new Tok(K.Ident, (alias ?? table).T), new Tok(K.Op, "."), new Tok(K.Ident, k) });
+        }
+        t.InsertRange(end, order);
     }
 
     static int Close(List<Tok> t, int open)
