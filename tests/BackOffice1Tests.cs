@@ -144,6 +144,18 @@ namespace quaveria.Tests
         }
 
         [Fact]
+        public void RoleNameThatExistsStaysOnThePageWithItsAlert()
+        {
+            string roleName = Site.Unique("角色");
+            Site.Insert("Sys_Role", new { roleName });
+            var response = Site.Browser("/admin/page/role/role_list.aspx").PostBack("/admin/page/role/role_edit.aspx",
+                "txtRoleName", roleName, "txaDescription", "", "hfd", "[]", "btnSubmit", "保存");
+            Assert.Equal("", Location(response));
+            Assert.Contains("权限名称已存在！", Html(response));
+            Assert.Equal(1, (int)Site.Sql("SELECT COUNT(*) FROM Sys_Role WHERE roleName = @n", "@n", roleName));
+        }
+
+        [Fact]
         public void AdministratorWithoutListOrDeleteRightIsRefused()
         {
             string adminName = Site.Unique("adm");

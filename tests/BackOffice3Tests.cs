@@ -33,6 +33,56 @@ namespace quaveria.Tests
                 .SelectMany(r => r.Cells).Select(c => c.StringCellValue));
         }
 
+        /// <summary>A waiting order of 2 x 40.50 + 1 x 100.00; returns the order's and its items' ids.</summary>
+        static int[] WaitingOrder()
+        {
+            int order = Site.Insert("Sys_ServiceOrder", new { orderNO = Site.Unique("SO"), userId = 1, shopId = 1, totalPrice = 181m, insDateTime = Now,
+                orderState = (int)Common.Define.Configure.OrderState.Stay_Appointment });
+            return new[] { order, Site.Insert("Sys_ServiceOrderItem", new { serviceOrderId = order, userId = 1, shopId = 1, serviceId = 1, num = 2, servicePrice = 40.5m }),
+                Site.Insert("Sys_ServiceOrderItem", new { serviceOrderId = order, userId = 1, shopId = 1, serviceId = 1, num = 1, servicePrice = 100m }) };
+        }
+
+        static decimal Total(int order)
+        {
+            return (decimal)Site.Sql("SELECT totalPrice FROM Sys_ServiceOrder WHERE id = @id", "@id", order);
+        }
+
+        [Fact]
+        public void OrderTotalFollowsAnItemsPriceEdit()
+        {
+            int[] ids = WaitingOrder();
+            var site = Site.Browser("/admin/page/serviceOrder/orderItem_list.aspx?orderId=" + ids[0]);
+            Assert.Contains("\"statusCode\":200", site.Post("/admin/page/ashx/serviceOrder/orderItem.ashx", "act", "edit", "id", ids[1].ToString(), "servicePrice", "50"));
+            Assert.Equal(200m, Total(ids[0]));
+        }
+
+        [Fact]
+        public void DeletingAnOrdersLastItemLeavesATotalOfZero()
+        {
+            int[] ids = WaitingOrder();
+            var site = Site.Browser("/admin/page/serviceOrder/orderItem_list.aspx?orderId=" + ids[0]);
+            foreach (int item in ids.Skip(1))
+                Assert.Contains("\"statusCode\":200", site.Post("/admin/page/ashx/serviceOrder/orderItem.ashx", "act", "del", "id", item.ToString()));
+            Assert.Equal(0m, Total(ids[0]));
+        }
+
+        [Fact]
+        public void ApplicationExportsKeepTheRegionFilter()
+        {
+            string name = Site.Unique("申请人");
+            foreach (string table in new[] { "Sys_HFApply", "Sys_JoinApply" })
+            {
+                Site.Insert(table, new { userId = 1, name = name + "杭", prov = "浙江省", city = "杭州市", area = "西湖区", insDateTime = Now });
+                Site.Insert(table, new { userId = 1, name = name + "宁", prov = "浙江省", city = "宁波市", area = "海曙区", insDateTime = Now });
+            }
+            foreach (string page in new[] { "/admin/page/hFApply/hFApply_list.aspx", "/admin/page/joinApply/joinApply_list.aspx" })
+            {
+                string sheet = Export(Site.Browser(page), page, "txtName", name, "ddlProv", "浙江省", "ddlCity", "杭州市", "ddlArea", "西湖区", "start", "", "end", "");
+                Assert.Contains(name + "杭", sheet);
+                Assert.DoesNotContain(name + "宁", sheet);
+            }
+        }
+
         [Fact]
         public void FeedbackListFiltersAndExports()
         {

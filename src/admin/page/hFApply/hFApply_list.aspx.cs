@@ -126,9 +126,9 @@ namespace quaveria.admin.page.hFApply
                 string end = this.end.Text.Trim();
                 // An empty selection is mapped to "0", the same value the checks below treat as
                 // "no filter", so both mean "any region".
-                string prov = string.IsNullOrEmpty(ddlProv.SelectedValue) ? "0" : ddlProv.SelectedValue;
-                string city = string.IsNullOrEmpty(ddlCity.SelectedValue) ? "0" : ddlCity.SelectedValue;
-                string area = string.IsNullOrEmpty(ddlArea.SelectedValue) ? "0" : ddlArea.SelectedValue;
+                string prov = string.IsNullOrEmpty(Request.Form[ddlProv.UniqueID]) ? "0" : Request.Form[ddlProv.UniqueID];
+                string city = string.IsNullOrEmpty(Request.Form[ddlCity.UniqueID]) ? "0" : Request.Form[ddlCity.UniqueID];
+                string area = string.IsNullOrEmpty(Request.Form[ddlArea.UniqueID]) ? "0" : Request.Form[ddlArea.UniqueID];
 
                 // " 1=1 " lets every later condition start with " and " whatever filters are set,
                 // including when none are.

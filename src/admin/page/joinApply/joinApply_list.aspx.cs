@@ -52,9 +52,9 @@ namespace quaveria.admin.page.joinApply
                 string name = txtName.Text.Trim();
                 string i_start = start.Text.Trim();
                 string i_end = end.Text.Trim();
-                string i_prov = string.IsNullOrEmpty(ddlProv.SelectedValue) ? "0" : ddlProv.SelectedValue;
-                string i_city = string.IsNullOrEmpty(ddlCity.SelectedValue) ? "0" : ddlCity.SelectedValue;
-                string i_area = string.IsNullOrEmpty(ddlArea.SelectedValue) ? "0" : ddlArea.SelectedValue;
+                string i_prov = string.IsNullOrEmpty(Request.Form[ddlProv.UniqueID]) ? "0" : Request.Form[ddlProv.UniqueID];
+                string i_city = string.IsNullOrEmpty(Request.Form[ddlCity.UniqueID]) ? "0" : Request.Form[ddlCity.UniqueID];
+                string i_area = string.IsNullOrEmpty(Request.Form[ddlArea.UniqueID]) ? "0" : Request.Form[ddlArea.UniqueID];
                 string sqlWhere = " 1=1 ";
                 List<SqlParameter> parameters = new List<SqlParameter>();
                        

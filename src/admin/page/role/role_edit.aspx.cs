@@ -96,11 +96,13 @@ namespace quaveria.admin.page.role
                             }
                             else
                             {
+                                result = false;
                                 PageHelper.Alert("提示！", "权限名称已存在！");
                             }
                         }
                         else
                         {
+                            result = false;
                             PageHelper.Alert("提示！", StatusCodeEnum.非法权限.GetEnumText());
                         }
                     }//添加
@@ -131,11 +133,13 @@ namespace quaveria.admin.page.role
                             }
                             else
                             {
+                                result = false;
                                 PageHelper.Alert("提示！", "权限名称已存在！");
                             }
                         }
                         else
                         {
+                            result = false;
                             PageHelper.Alert("提示！", StatusCodeEnum.非法权限.GetEnumText());
                         }
                     }//修改   

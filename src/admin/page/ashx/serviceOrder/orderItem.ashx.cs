@@ -83,7 +83,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                             {
                                 flag &= orderItemDao.Delete(entity);//删除订单项
                                 string orderItemStr = "select sum(servicePrice*num) as totalPrice from Sys_ServiceOrderItem where serviceOrderId=" + entity.serviceOrderId + "";
-                                var totalPrice = db.Database.SqlQuery<decimal>(orderItemStr).FirstOrDefault();
+                                var totalPrice = db.Database.SqlQuery<decimal?>(orderItemStr).FirstOrDefault() ?? 0;
                                 order.totalPrice = totalPrice;//服务订单 总金额
                                 flag &= serviceOrderDao.Update(order); //更新服务订单总金额
                                 if (flag)
@@ -170,12 +170,12 @@ namespace quaveria.admin.page.ashx.serviceOrder
                                                 propertyInfo.SetValue(entity, value);
 
                                         }
+                                        flag = orderItemDao.Update(entity);
                                         string strSql = "select sum(servicePrice*num) as totalPrice from Sys_ServiceOrderItem where serviceOrderId=" + entity.serviceOrderId + "";
                                         var totalPrice = db.Database.SqlQuery<decimal>(strSql).FirstOrDefault();
                                         order.totalPrice = totalPrice;//服务订单 总金额
                                         flag &= serviceOrderDao.Update(order); //更新服务订单总金额
 
-                                        flag = orderItemDao.Update(entity);
                                         if (flag)
                                             ts.Complete();
                                         else
