@@ -119,12 +119,14 @@ namespace quaveria.Tests
             Assert.Equal(Convert.ToInt32(Site.Sql("SELECT TOP 1 id FROM Sys_HSCulture ORDER BY id")), (int)culture["body"]["id"]);
 
             int sort = MaxSort("Sys_HFServiceItem");
-            string low = Site.Unique("项目"), high = Site.Unique("项目"), hidden = Site.Unique("项目");
+            string low = Site.Unique("项目"), high = Site.Unique("项目"), hidden = Site.Unique("项目"), unsorted = Site.Unique("项目");
+            Site.Insert("Sys_HFServiceItem", new { name = unsorted, isView = 1, isDelete = 2, sort = (int?)null });
             Site.Insert("Sys_HFServiceItem", new { name = low, isView = 1, isDelete = 2, sort = sort + 1 });
             Site.Insert("Sys_HFServiceItem", new { name = high, isView = 1, isDelete = 2, sort = sort + 2 });
             Site.Insert("Sys_HFServiceItem", new { name = hidden, isView = 2, isDelete = 2, sort = sort + 3 });
             var names = site.Api("HS/GetHSServiceItem", new { })["body"].Select(i => (string)i["name"]).ToList();
             Assert.Equal(new[] { high, low }, names.Take(2));
+            Assert.True(names.IndexOf(unsorted) > names.IndexOf(low));   // SQL Server sorts NULL lowest
             Assert.DoesNotContain(hidden, names);
         }
 

@@ -14,12 +14,6 @@ namespace quaveria.Tests
     {
         const string SystemMenu = "6a7ead44-921d-5031-9fc9-5c7edf7d4b55", AdminMenu = "d5d9e76e-43e6-52cc-950b-ee10dc3795a9";
 
-        /// <summary>The list script's getList request.</summary>
-        static JToken List(Site site, string handler, params string[] filters)
-        {
-            return site.List(handler, filters);
-        }
-
         static string Html(HttpResponseMessage response)
         {
             return response.Content.ReadAsStringAsync().Result;
@@ -111,10 +105,10 @@ namespace quaveria.Tests
             int id = (int)Site.Sql("SELECT id FROM Sys_Admin WHERE adminName = @n AND password = @p", "@n", name, "@p", EncryPassword.Encrypt("p1"));
 
             site.PostBack("/admin/page/admin/admin_edit.aspx?editId=" + id, "txtAdminName", name, "ddlRoleId", roleId.ToString(), "txtPassword", "p2", "btnSubmit", "保存");
-            var rows = List(site, handler, "adminName", name, "roleId", roleId.ToString(), "sortName", "a.id", "sortOrder", "desc");
+            var rows = site.List(handler, "adminName", name, "roleId", roleId.ToString(), "sortName", "a.id", "sortOrder", "desc");
             Assert.Equal(1, (int)rows["total"]);
             Assert.Equal(role2, (string)rows["rows"][0]["roleName"]);
-            Assert.Equal(0, (int)List(site, handler, "adminName", name, "roleId", "1")["total"]);
+            Assert.Equal(0, (int)site.List(handler, "adminName", name, "roleId", "1")["total"]);
 
             int other1 = NewAdmin(Site.Unique("adm"), "x", 1), other2 = NewAdmin(Site.Unique("adm"), "x", 1);
             Assert.Equal(200, (int)JObject.Parse(site.Post(handler, "act", "del", "id", id.ToString()))["statusCode"]);
@@ -131,7 +125,7 @@ namespace quaveria.Tests
             Assert.EndsWith("role_list.aspx", Location(site.PostBack("/admin/page/role/role_edit.aspx",
                 "txtRoleName", roleName, "txaDescription", "说明", "hfd", tree, "btnSubmit", "保存")));
             int roleId = (int)Site.Sql("SELECT id FROM Sys_Role WHERE roleName = @n AND description = N'说明'", "@n", roleName);
-            Assert.Equal(1, (int)List(site, "/admin/page/ashx/role/role.ashx", "roleName", roleName)["total"]);
+            Assert.Equal(1, (int)site.List("/admin/page/ashx/role/role.ashx", "roleName", roleName)["total"]);
 
             var menus = JObject.Parse(site.Get("/admin/page/ashx/role/role.ashx?act=getPermission&roleId=" + roleId))["body"]["menuPList"];
             var buttons = menus.SelectMany(p => p["menuList"]).Single(m => (string)m["menuSn"] == AdminMenu)["menuButtonList"];
@@ -187,7 +181,7 @@ namespace quaveria.Tests
             Assert.EndsWith("dept_list.aspx?pId=" + id, Location(site.PostBack("/admin/page/dept/dept_edit.aspx?pId=" + id,
                 "txtDeptName", child, "txtSort", "1", "hf", tree, "btnSubmit", "保存")));
 
-            var rows = (JArray)List(site, "/admin/page/ashx/dept/dept.ashx");
+            var rows = (JArray)site.List("/admin/page/ashx/dept/dept.ashx");
             var sub = rows.Single(r => (string)r["deptName"] == child);
             Assert.Equal(id, (int)sub["pId"]);
             Assert.Equal(2, (int)sub["deptLevel"]);
@@ -203,18 +197,18 @@ namespace quaveria.Tests
             var site = Site.Browser("/admin/page/menu/menu_list.aspx");
             var fields = new[] { "ddlParentSn", SystemMenu, "txtMenuName", name, "hidButton", "10,30", "txtMenuUrl", "/admin/page/x/x_list.aspx", "txtSort", "9", "ddlIsShow", "1", "btnSubmit", "保存" };
             Assert.EndsWith("menu_list.aspx", Location(site.PostBack("/admin/page/menu/menu_edit.aspx", fields)));
-            var row = List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
+            var row = site.List("/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
             Assert.Equal(SystemMenu, (string)row["parentSn"]);
             Assert.Equal("10,30", (string)row["buttonIds"]);
             Assert.Contains("value=30 name=\"buttonId\" checked", site.Get("/admin/page/menu/menu_edit.aspx?editId=" + row["id"]));
 
             fields[9] = "12";
             site.PostBack("/admin/page/menu/menu_edit.aspx?editId=" + row["id"], fields);
-            var edited = List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
+            var edited = site.List("/admin/page/ashx/menu/menu.ashx", "menuName", name).Single();
             Assert.Equal(12, (int)edited["sort"]);
             Assert.Equal((string)row["menuSn"], (string)edited["menuSn"]);   // permissions and children keep pointing at it
             site.Post("/admin/page/ashx/menu/menu.ashx", "act", "del", "id", (string)row["id"]);
-            Assert.Empty(List(site, "/admin/page/ashx/menu/menu.ashx", "menuName", name));
+            Assert.Empty(site.List("/admin/page/ashx/menu/menu.ashx", "menuName", name));
         }
 
         [Fact]
@@ -227,12 +221,12 @@ namespace quaveria.Tests
 
             site.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + "/admin/page/operLog/operLog_list.aspx");
             Assert.DoesNotContain("login.aspx", site.Get("/admin/page/operLog/operLog_list.aspx"));
-            var log = List(site, "/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1", "start", "", "end", "")["rows"][0];
+            var log = site.List("/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1", "start", "", "end", "")["rows"][0];
             Assert.Equal("admin_list.aspx", (string)log["page"]);
             Assert.Equal("Sys_Admin", (string)log["tableName"]);
 
             Assert.DoesNotContain("login.aspx", site.Get("/admin/page/operLog/operLogDtl_list.aspx?operLogId=" + log["id"]));
-            var detail = List(site, "/admin/page/ashx/operLog/operLogDtl.ashx", "operLogId", (string)log["id"])["rows"].Single();
+            var detail = site.List("/admin/page/ashx/operLog/operLogDtl.ashx", "operLogId", (string)log["id"])["rows"].Single();
             Assert.Equal("adminName", (string)detail["fieldName"]);
             Assert.Equal(name, (string)detail["oldValue"]);
             Assert.Equal(name + "x", (string)detail["newValue"]);

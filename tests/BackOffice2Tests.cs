@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,20 +18,6 @@ namespace quaveria.Tests
         static JToken List(Site site, string handler, params string[] filters)
         {
             return site.List(handler, new[] { "sortName", "id", "sortOrder", "desc" }.Concat(filters).ToArray());
-        }
-
-        /// <summary>Posts the form of an already loaded page (its hidden fields plus the given fields).</summary>
-        static HttpResponseMessage Submit(Site site, string path, string html, params string[] nameValues)
-        {
-            var fields = new List<KeyValuePair<string, string>>();
-            foreach (Match m in Regex.Matches(html, "<input[^>]*type=\"hidden\"[^>]*>"))
-            {
-                string name = Regex.Match(m.Value, "name=\"([^\"]*)\"").Groups[1].Value;
-                if (name != "" && !nameValues.Where((v, i) => i % 2 == 0).Contains(name))
-                    fields.Add(new KeyValuePair<string, string>(name, WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value)));
-            }
-            for (int i = 0; i < nameValues.Length; i += 2) fields.Add(new KeyValuePair<string, string>(nameValues[i], nameValues[i + 1]));
-            return site.Http.PostAsync(path, new FormUrlEncodedContent(fields)).Result;
         }
 
         /// <summary>Posts a file to upload.ashx as the pages' upload script does; returns the body.</summary>
@@ -70,10 +54,10 @@ namespace quaveria.Tests
 
             // choosing the type fills the sub-type list (postback of ddlTypeId), then the form is saved
             const string edit = "/admin/page/goods/goods_edit.aspx?typeIdP=0&subTypeIdP=0";
-            string html = Submit(site, edit, site.Get(edit), "__EVENTTARGET", "ddlTypeId", "ddlTypeId", typeId.ToString())
+            string html = site.Submit(edit, site.Get(edit), "__EVENTTARGET", "ddlTypeId", "ddlTypeId", typeId.ToString())
                 .Content.ReadAsStringAsync().Result;
             Assert.Contains("value=\"" + subTypeId + "\"", html);
-            AssertSaved(Submit(site, edit, html, "ddlTypeId", typeId.ToString(), "ddlSubTypeId", subTypeId.ToString(), "txtGoodsName", name,
+            AssertSaved(site.Submit(edit, html, "ddlTypeId", typeId.ToString(), "ddlSubTypeId", subTypeId.ToString(), "txtGoodsName", name,
                 "txtDescription", "描述", "txtGoodsPrice", "19.90", "txtSort", "5", "ddlIsShelves", "1", "hfdgoodsBanner", banner + "|" + banner,
                 "hfdgoodsDetail", banner, "btnSubmit", "保存"), "goods_list.aspx?typeIdP=0&subTypeIdP=0");
 

@@ -48,7 +48,12 @@ namespace quaveria.Tests
         /// <summary>GET a WebForms page, then post it back with its hidden fields, the given fields and the clicked button.</summary>
         public HttpResponseMessage PostBack(string path, params string[] nameValues)
         {
-            string html = Get(path);
+            return Submit(path, Get(path), nameValues);
+        }
+
+        /// <summary>Post back an already loaded page (its hidden fields plus the given fields).</summary>
+        public HttpResponseMessage Submit(string path, string html, params string[] nameValues)
+        {
             var fields = new List<string>();
             foreach (Match m in Regex.Matches(html, "<input[^>]*type=\"hidden\"[^>]*>"))
             {

@@ -6,7 +6,5 @@ namespace Common.API
     public class Token
     {
         public Guid SignToken { get; set; }
-        public int StaffId { get; set; }
-        public DateTime ExpireTime { get; set; }
     }
 }
