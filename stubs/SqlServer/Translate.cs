@@ -226,6 +226,7 @@ static class Tsql
 
     static readonly string[] Aggregates = { "count", "sum", "avg", "min", "max" };
     static readonly string[] NoAlias = { "WHERE", "LIMIT", "OFFSET", "FOR" };
+    static readonly string[] NotOneTable = { "ORDER", "GROUP", "HAVING", "UNION", "EXCEPT", "INTERSECT", "JOIN", "APPLY", "DISTINCT", "INTO" };
 
     /// <summary>SQL Server reads a single table without ORDER BY in the order of its clustered primary key, PostgreSQL in heap
     /// order (an updated row moves to the end): such a read gets ORDER BY the key.</summary>
@@ -240,7 +241,7 @@ static class Tsql
             else if (depth > 0) continue;
             else if (t[i].Is("FROM") && from < 0) from = i;
             else if (t[i].Is("LIMIT") || t[i].Is("OFFSET") || t[i].Is("FOR")) end = Math.Min(end, i);
-            else if (new[] { "ORDER", "GROUP", "HAVING", "UNION", "EXCEPT", "INTERSECT", "JOIN", "APPLY", "DISTINCT", "INTO" }.Any(t[i].Is) || (from > 0 && t[i].Op(","))) return;
+            else if (NotOneTable.Any(t[i].Is) || (from > 0 && t[i].Op(","))) return;
         }
         if (from < 0 || from + 1 >= t.Count || !t[from + 1].Name) return;
         var table = t[from + 1]; Tok alias = null;
