@@ -1,5 +1,5 @@
 // Shared list script of the back office: loads rows from a page's handler
-// (act=getList&pageNumber&pageSize&sortName&sortOrder&<filters> -> {"total":N,"rows":[...]} or a bare array for trees)
+// (act=getList&pageNumber&pageSize&sortName&sortOrder&<filters> -> {"total":N,"rows":[...]} or a bare array for trees, {statusCode, info} on failure)
 // and offers the row actions the handler has (edit link, del, delRange, inline edit through act=edit).
 var List = (function () {
     var o, page = 1;
@@ -25,6 +25,7 @@ var List = (function () {
         request('GET', params, render);
     }
     function render(d) {
+        if (d && d.statusCode) { alert(d.info); d = null; }   // a failed getList answers the handler's {statusCode, info}
         var rows = d == null ? [] : (d.rows || d), total = d == null ? 0 : (d.total != null ? d.total : rows.length);
         if (o.parse) rows = o.parse(rows);   // optional: reorder/extend rows (tree lists)
         var h = '<thead><tr>' + (o.delRange ? '<th><input type="checkbox" onclick="List.checkAll(this)"></th>' : '');
