@@ -210,6 +210,10 @@ namespace quaveria.Tests
             int firstId = (int)first["id"], otherId = (int)cart.Single(c => (int)c["serviceId"] == other)["id"];
             Assert.Equal(200, (int)site.Api("XiHu/EditDelShoppingCart", new { userId = user, id = firstId, num = 5 })["statusCode"]);
             Assert.Equal(5, Count("SELECT num FROM Sys_ShoppingCart WHERE id=@id", "@id", firstId));
+            int stranger = NewUser();   // another user's cart line is neither changed nor deleted
+            Assert.Equal(3003, (int)site.Api("XiHu/EditDelShoppingCart", new { userId = stranger, id = firstId, num = 9 })["statusCode"]);
+            Assert.Equal(3003, (int)site.Api("XiHu/EditDelShoppingCart", new { userId = stranger, id = firstId, num = 0 })["statusCode"]);
+            Assert.Equal(5, Count("SELECT num FROM Sys_ShoppingCart WHERE id=@id", "@id", firstId));
             Assert.Equal(200, (int)site.Api("XiHu/EditDelShoppingCart", new { userId = user, id = otherId, num = 0 })["statusCode"]);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM Sys_ShoppingCart WHERE id=@id", "@id", otherId));
 
@@ -264,6 +268,12 @@ namespace quaveria.Tests
             Assert.Equal(shop, (int)detail["shop"]["id"]);
             Assert.Single(detail["orderItemList"]);
 
+            // another user's order is neither shown nor changed: the owner's steps below still find it as it was
+            var theirs = new { userId = NewUser(), id = order, score = 1, evaluationContent = "脏" };
+            Assert.Equal(2007, (int)site.Api("XiHu/GetOrderDetailById", theirs)["statusCode"]);
+            Assert.Equal(3006, (int)site.Api("XiHu/CancelOrder", theirs)["statusCode"]);
+            Assert.Equal(2007, (int)site.Api("XiHu/DaoDianOrder", theirs)["statusCode"]);
+
             var ask = new { userId = user, id = order, score = 4, evaluationContent = "干净" };
             Assert.Equal(2008, (int)site.Api("XiHu/PickUpOrder", ask)["statusCode"]);
             Assert.Equal(200, (int)site.Api("XiHu/DaoDianOrder", ask)["statusCode"]);
@@ -271,7 +281,9 @@ namespace quaveria.Tests
             Assert.Equal(3006, (int)site.Api("XiHu/CancelOrder", ask)["statusCode"]);
             Assert.Equal(2009, (int)site.Api("XiHu/EvaluateOrder", ask)["statusCode"]);
             Site.Sql("UPDATE Sys_ServiceOrder SET orderState=3 WHERE id=@id", "@id", order); // the back office ends the service
+            Assert.Equal(2008, (int)site.Api("XiHu/PickUpOrder", theirs)["statusCode"]);
             Assert.Equal(200, (int)site.Api("XiHu/PickUpOrder", ask)["statusCode"]);
+            Assert.Equal(2009, (int)site.Api("XiHu/EvaluateOrder", theirs)["statusCode"]);
             Assert.Equal(200, (int)site.Api("XiHu/EvaluateOrder", ask)["statusCode"]);
             Assert.Equal(200, (int)site.Api("XiHu/CancelOrder", new { userId = user, id = cancelled })["statusCode"]);
             Assert.Equal(1, Count("SELECT COUNT(*) FROM Sys_ServiceOrder WHERE id=@id AND orderState=5 AND score=4 AND evaluationContent=N'干净'", "@id", order));

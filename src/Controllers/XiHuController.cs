@@ -302,7 +302,7 @@ namespace quaveria.Controllers
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
                 if (userInfo != null)
                 {
-                    Sys_ShoppingCart shoppingCart = db.Sys_ShoppingCart.FirstOrDefault(s => s.id == entity.id);
+                    Sys_ShoppingCart shoppingCart = db.Sys_ShoppingCart.FirstOrDefault(s => s.id == entity.id && s.userId == entity.userId);
                     if (shoppingCart != null)
                     {
                         bool flag = false;
@@ -325,6 +325,11 @@ namespace quaveria.Controllers
                                 info = StatusCodeEnum.购物车更新失败.GetEnumText();
                             }
                         }
+                    }
+                    else
+                    {
+                        statusCode = (int)StatusCodeEnum.购物车更新失败;
+                        info = StatusCodeEnum.购物车更新失败.GetEnumText();
                     }
                 }
                 else
@@ -629,7 +634,7 @@ namespace quaveria.Controllers
                 if (userInfo != null)
                 {
                     int orderState = (int)OrderState.待接受;
-                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.orderState == orderState); //通过id找到要修改的
+                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.userId == entity.userId && o.orderState == orderState); //通过id找到要修改的
                     if (model != null)
                     {
                         model.orderState = (int)OrderState.已取消;
@@ -683,7 +688,7 @@ namespace quaveria.Controllers
                 if (userInfo != null)
                 {
                     int orderState = (int)OrderState.待接受;
-                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.orderState == orderState); //通过id找到要修改的
+                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.userId == entity.userId && o.orderState == orderState); //通过id找到要修改的
                     if (model != null)
                     {
                         model.orderState = (int)OrderState.服务中;
@@ -737,7 +742,7 @@ namespace quaveria.Controllers
                 if (userInfo != null)
                 {
                     int orderState = (int)OrderState.待洗护;
-                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.orderState == orderState); //通过id找到要修改的
+                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.userId == entity.userId && o.orderState == orderState); //通过id找到要修改的
                     if (model != null)
                     {
                         model.score = entity.score;
@@ -788,7 +793,7 @@ namespace quaveria.Controllers
                 if (userInfo != null)
                 {
                     int orderState = (int)OrderState.已取货;
-                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.orderState == orderState); //通过id找到要修改的
+                    Sys_ServiceOrder model = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == entity.id && o.userId == entity.userId && o.orderState == orderState); //通过id找到要修改的
                     if (model != null)
                     {
                         model.score = entity.score;
@@ -842,16 +847,24 @@ namespace quaveria.Controllers
                     OrderDetailResult orderDetailResult = new OrderDetailResult(); //订单详情
                     string orderSql = "select * from Sys_ServiceOrder where id=" + entity.id;
                     orderDetailResult = db.Database.SqlQuery<OrderDetailResult>(orderSql).FirstOrDefault<OrderDetailResult>();
-                    string orderItemSql = "";
-                    orderItemSql += "select i.*,i.id as orderItemId,s.serviceName,s.servicePic ";
-                    orderItemSql += " from Sys_ServiceOrderItem i ";
-                    orderItemSql += " inner join Sys_Service s on i.serviceId = s.id ";
-                    orderItemSql += " where i.serviceOrderId=" + entity.id;
-                    List<OrderItem> orderItemList = db.Database.SqlQuery<OrderItem>(orderItemSql).ToList<OrderItem>();
-                    orderDetailResult.orderItemList = orderItemList;
-                    Sys_Shop shopInfo = db.Sys_Shop.FirstOrDefault(s => s.id == orderDetailResult.shopId);
-                    orderDetailResult.shop = shopInfo;
-                    result.body = orderDetailResult;
+                    if (orderDetailResult != null && orderDetailResult.userId == entity.userId) //只能查看自己的订单
+                    {
+                        string orderItemSql = "";
+                        orderItemSql += "select i.*,i.id as orderItemId,s.serviceName,s.servicePic ";
+                        orderItemSql += " from Sys_ServiceOrderItem i ";
+                        orderItemSql += " inner join Sys_Service s on i.serviceId = s.id ";
+                        orderItemSql += " where i.serviceOrderId=" + entity.id;
+                        List<OrderItem> orderItemList = db.Database.SqlQuery<OrderItem>(orderItemSql).ToList<OrderItem>();
+                        orderDetailResult.orderItemList = orderItemList;
+                        Sys_Shop shopInfo = db.Sys_Shop.FirstOrDefault(s => s.id == orderDetailResult.shopId);
+                        orderDetailResult.shop = shopInfo;
+                        result.body = orderDetailResult;
+                    }
+                    else
+                    {
+                        statusCode = (int)StatusCodeEnum.订单不存在;
+                        info = ((StatusCodeEnum)StatusCodeEnum.订单不存在).GetEnumText();
+                    }
                 }
                 else
                 {
