@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using System.Web.Http;
+using System.Web.Hosting;
 using System.Web.Http.Filters;
 using Newtonsoft.Json.Linq;
 using quaveria.Filters;
@@ -20,6 +21,20 @@ namespace quaveria.Tests
     {
         [HttpGet]
         public string Ping() { return "pong"; }
+
+        [HttpPost]
+        public string Pong(JObject body) { return "pong"; }
+    }
+
+    /// <summary>A POST whose body the hosted site hands to Web API through Request.InputStream.</summary>
+    public class PostedRequest : SimpleWorkerRequest
+    {
+        readonly byte[] body;
+        public PostedRequest(string body) : base("api/Signed/Pong", "", new StringWriter()) { this.body = Encoding.UTF8.GetBytes(body); }
+        public override string GetHttpVerbName() { return "POST"; }
+        public override string GetKnownRequestHeader(int index) { return index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index); }
+        public override byte[] GetPreloadedEntityBody() { return body; }
+        public override bool IsEntireEntityBodyIsPreloaded() { return true; }
     }
 
     /// <summary>Mini-program Web API (/api/{controller}/{action}) against the running site and its database.</summary>
@@ -312,17 +327,22 @@ namespace quaveria.Tests
             Assert.Contains("POST", response.Headers.GetValues("Access-Control-Allow-Methods").Single());
         }
 
-        /// <summary>GET /api/Signed/Ping?b=2&amp;a=1 through Web API with the filter; the answer's statusCode, or 200 when the action ran.</summary>
-        static int Signed(IActionFilter filter, string staffId, long timestamp, string nonce, string signature)
+        /// <summary>GET /api/Signed/Ping?b=2&amp;a=1, or with a posted body send it to /api/Signed/Pong from Request.InputStream as the site does,
+        /// through Web API with the filter; the answer's statusCode, or 200 when the action ran.</summary>
+        static int Signed(IActionFilter filter, string staffId, long timestamp, string nonce, string signature, string posted = null)
         {
             var config = new HttpConfiguration();
             config.Routes.MapHttpRoute("api", "api/{controller}/{action}");
             config.Filters.Add(filter);
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/api/Signed/Ping?b=2&a=1", "b=2&a=1"), new HttpResponse(new StringWriter()));
+            HttpContext.Current = posted == null
+                ? new HttpContext(new HttpRequest("", "http://localhost/api/Signed/Ping?b=2&a=1", "b=2&a=1"), new HttpResponse(new StringWriter()))
+                : new HttpContext(new PostedRequest(posted));
             using (var server = new HttpServer(config))
             using (var client = new HttpClient(server))
             {
-                var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/Signed/Ping?b=2&a=1");
+                var request = posted == null ? new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/Signed/Ping?b=2&a=1")
+                    : new HttpRequestMessage(HttpMethod.Post, "http://localhost/api/Signed/Pong") { Content = new StreamContent(HttpContext.Current.Request.InputStream) };
+                if (posted != null) request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                 request.Headers.Add("staffid", staffId);
                 request.Headers.Add("timestamp", timestamp.ToString());
                 request.Headers.Add("nonce", nonce);
@@ -332,11 +352,11 @@ namespace quaveria.Tests
             }
         }
 
-        /// <summary>Upper-case hex MD5 of timestamp + nonce + staffId + signToken + "a1b2" (the sorted query).</summary>
-        static string Sign(long timestamp, string nonce, string staffId, string signToken)
+        /// <summary>Upper-case hex MD5 of timestamp + nonce + staffId + signToken + the signed text ("a1b2", the sorted query, or the POST body).</summary>
+        static string Sign(long timestamp, string nonce, string staffId, string signToken, string text = "a1b2")
         {
             using (var md5 = MD5.Create())
-                return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(timestamp + nonce + staffId + signToken + "a1b2"))).Replace("-", "");
+                return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(timestamp + nonce + staffId + signToken + text))).Replace("-", "");
         }
 
         [Fact]
@@ -360,6 +380,15 @@ namespace quaveria.Tests
 
             string other = Guid.NewGuid().ToString("N");
             Assert.Equal(1103, Signed(new ApiSecurityFilter(), staff, now, other, Sign(now, other, staff, "")));
+
+            // a POST body is bound to the action's parameter before the filter reads it: the signed text is still the whole body
+            string body = "{\"userId\":1}";
+            Assert.Equal(200, Signed(pub, staff, now, other, Sign(now, other, staff, "", body), body));
+            string empty = Guid.NewGuid().ToString("N");
+            Assert.Equal(1105, Signed(pub, staff, now, empty, Sign(now, empty, staff, "", ""), body));
+            var token = Guid.NewGuid();
+            HttpRuntime.Cache.Insert(staff, new Common.API.Token { SignToken = token });
+            Assert.Equal(200, Signed(new ApiSecurityFilter(), staff, now, other, Sign(now, other, staff, token.ToString(), body), body));
         }
     }
 }

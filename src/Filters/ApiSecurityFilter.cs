@@ -157,8 +157,9 @@ namespace quaveria.Filters
                     Stream stream = HttpContext.Current.Request.InputStream;
 
                     // The whole raw body is the signed text for POST, so the client must sign the
-                    // exact bytes it sends. The reader is never disposed and does not rewind the
-                    // stream.
+                    // exact bytes it sends. The body parameters were bound from the stream before
+                    // this filter runs, so it is rewound first; the reader is never disposed.
+                    stream.Position = 0;
                     StreamReader reader = new StreamReader(stream);
                     query = reader.ReadToEnd();
                     break;

@@ -97,8 +97,10 @@ namespace quaveria.Filters
                 case "POST":
                     //接口地址body参数
                     Stream stream = HttpContext.Current.Request.InputStream;
-                    // The whole raw body is the signed text for POST; the reader is not disposed
-                    // and does not rewind the stream.
+                    // The whole raw body is the signed text for POST; the stream is rewound, as the
+                    // body parameters were bound from it before this filter runs, and the reader is
+                    // not disposed.
+                    stream.Position = 0;
                     StreamReader reader = new StreamReader(stream);
                     query = reader.ReadToEnd();
                     break;
