@@ -150,8 +150,8 @@ namespace quaveria.Tests
             var site = Site.Browser("/admin/page/brandPromotion/brandPromotion_list.aspx");
             string id = (string)site.Api("HuanXin/GetBrandPromotion", new { })["body"]["id"];
             Site.Insert("Sys_BrandPromotion", new { title = Site.Unique("品牌推广") });   // the edited row must stay the one offered
-            string title = Site.Unique("品牌推广"), pic = UploadPng(site, "brandPromotion"), video = Site.Unique("v") + ".mp4";
-            Assert.Contains(video, Upload(site, "uploadVideo", "brandPromotion", new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 }, video, "video/mp4"));
+            string title = Site.Unique("品牌推广"), pic = UploadPng(site, "brandPromotion");
+            string video = (string)JObject.Parse(Upload(site, "uploadVideo", "brandPromotion", new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 }, "v.mp4", "video/mp4"))["id"];
 
             AssertSaved(site.PostBack("/admin/page/brandPromotion/brandPromotion_edit.aspx?editId=" + id, "txtTitle", title, "hfdpics1", pic + "|" + pic,
                 "hfdVideo", video, "hfdpics2", pic, "btnSubmit", "保存"), "brandPromotion_list.aspx?editId=" + id);
@@ -201,8 +201,16 @@ namespace quaveria.Tests
             Assert.Equal(png, get("/upload/t/" + file(Upload(site, "upload", "t", png, "a.png", "image/png"))));
             Assert.True(get("/upload/t/" + file(Upload(site, "uploadm", "t", png, "a.png", "image/png", "maxWidth", "1"))).Length > 0);
             Assert.Equal(png, get("/upload/t/" + file(Upload(site, "uploadFile", "t", png, "a.png", "image/png"))));
-            string video = Site.Unique("v") + ".mp4";
-            Assert.Equal(video, file(Upload(site, "uploadVideo", "t", png, video, "video/mp4")));
+            // the server names every file, with an extension of the action's kind (a second upload of a name overwrites nothing)
+            string video1 = file(Upload(site, "uploadVideo", "t", new byte[] { 1 }, "same.mp4", "video/mp4")), video2 = file(Upload(site, "uploadVideo", "t", new byte[] { 2 }, "same.mp4", "video/mp4"));
+            Assert.EndsWith(".mp4", video2);
+            Assert.Equal(new byte[] { 1 }, get("/upload/t/" + video1));
+            Assert.EndsWith(".jpg", file(Upload(site, "uploadm", "t", png, "a.jpg", "image/jpeg", "maxWidth", "1")));
+            Assert.EndsWith(".png", file(Upload(site, "upload", "t", png, "a.png", "image/png", "name", "photo.v2.png")));
+            Assert.EndsWith(".png", file(Upload(site, "upload", "t", png, "a.png", "image/png", "name", "photo")));
+            Assert.Equal("error", (string)JObject.Parse(Upload(site, "upload", "t", png, "a.png", "image/png", "name", "notes.txt"))["result"]);
+            Assert.Equal("error", (string)JObject.Parse(Upload(site, "uploadVideo", "t", new byte[] { 1 }, "notes.txt", "text/plain"))["result"]);
+            Assert.Equal("error", (string)JObject.Parse(Upload(site, "uploadFile", "t", new byte[] { 1 }, "notes.txt", "text/html"))["result"]);
             string saved = site.Post("/admin/page/ashx/common/upload.ashx", "act", "saveBase64Image", "dic", "t", "image", "data:image/png;base64," + Png);
             Assert.StartsWith("/upload/t/", saved);
             Assert.True(get(saved).Length > 0);

@@ -66,7 +66,7 @@ namespace quaveria.admin.page.ashx.common
                     Directory.CreateDirectory(urlPath);
 
                 var contentType = files[0].ContentType.Split('/');
-                var savedExt = contentType[1];
+                var savedExt = CheckExt(contentType[1], PictureExts, VideoExts);
                 fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + savedExt;
                 var fileUrl = urlPath + fileName;
                 CheckInFolder(urlPath, fileUrl);
@@ -98,7 +98,7 @@ namespace quaveria.admin.page.ashx.common
 
                 var contentType = files[0].ContentType.Split('/');
                 var savedExt = contentType[1];
-                fileName = Path.GetFileName(files[0].FileName);
+                fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + CheckExt(Path.GetExtension(files[0].FileName), VideoExts);
                 var fileUrl = urlPath + fileName;
                 CheckInFolder(urlPath, fileUrl);
                 files[0].SaveAs(fileUrl);
@@ -133,13 +133,13 @@ namespace quaveria.admin.page.ashx.common
 
                 var name = HttpContext.Current.Request["name"];
 
-                if (!string.IsNullOrEmpty(name))
+                if (!string.IsNullOrEmpty(Path.GetExtension(name)))
                 {
-                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + name.Split('.')[1];
+                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + CheckExt(Path.GetExtension(name), PictureExts);
                 }
                 else
                 {
-                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + savedExt;
+                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + CheckExt(savedExt, PictureExts);
                 }
                 var fileUrl = urlPath + fileName;
                 CheckInFolder(urlPath, fileUrl);
@@ -171,15 +171,16 @@ namespace quaveria.admin.page.ashx.common
 
                 var contentType = files[0].ContentType.Split('/');
                 var savedExt = contentType[1].Equals("jpeg", StringComparison.CurrentCultureIgnoreCase) ? "" : contentType[1];
+                savedExt = (string.IsNullOrEmpty(savedExt)) ? "jpg" : savedExt;
                 var name = HttpContext.Current.Request["name"];
 
-                if (!string.IsNullOrEmpty(name))
+                if (!string.IsNullOrEmpty(Path.GetExtension(name)))
                 {
-                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + name.Split('.')[1];
+                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + CheckExt(Path.GetExtension(name), PictureExts);
                 }
                 else
                 {
-                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + savedExt;
+                    fileName = Guid.NewGuid().ToString().Replace("-", "") + "." + CheckExt(savedExt, PictureExts);
                 }
                 var fileUrl = urlPath + fileName;
                 CheckInFolder(urlPath, fileUrl);
@@ -292,6 +293,24 @@ namespace quaveria.admin.page.ashx.common
                 return null;
             }
 
+        }
+
+        // 可保存的扩展名：图片、视频
+        private static readonly string[] PictureExts = { "jpg", "jpeg", "png", "gif", "bmp", "webp" };
+        private static readonly string[] VideoExts = { "mp4", "m4v", "mov", "webm", "ogv", "avi", "wmv", "flv", "3gp", "mkv" };
+
+        // 扩展名须为所列的一种（不分大小写），否则抛出异常
+        private static string CheckExt(string ext, params string[][] allowed)
+        {
+            ext = (ext ?? "").TrimStart('.').ToLowerInvariant();
+            foreach (var exts in allowed)
+            {
+                if (Array.IndexOf(exts, ext) > -1)
+                {
+                    return ext;
+                }
+            }
+            throw new ArgumentException("ext");
         }
 
         private static void CheckInFolder(string baseFolder, string path)
