@@ -229,6 +229,8 @@ namespace quaveria.admin.page.goods
             // Saving again with the same name overwrites the file.
             filePath = ResolveInFolder(Server.MapPath(filePath), goods.goodsName + ".jpg");
             bitmap.Save(filePath);
+            bitmap.Dispose();
+            if (icon != null) icon.Dispose();
 
             #endregion
 

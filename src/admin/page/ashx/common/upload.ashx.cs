@@ -194,6 +194,8 @@ namespace quaveria.admin.page.ashx.common
                 var fineImage = SizeImageWithOldPercent(image, maxWidth, newHeight);//原始尺寸缩略图
 
                 fineImage.Save(urlPath + "m" + fileName, System.Drawing.Imaging.ImageFormat.Gif);//生成的缩略图
+                fineImage.Dispose();
+                image.Dispose();
 
                 var result = "{\"jsonrpc\" : \"2.0\", \"result\" : \"success\", \"id\" : \"m" + fileName + "\"}";
                 System.Web.HttpContext.Current.Response.Write(result);
@@ -406,6 +408,7 @@ namespace quaveria.admin.page.ashx.common
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Default;
                 g.DrawImage(newBitMap, new Rectangle(0, 0, iWidth, iHeight), new Rectangle(0, 0, newBitMap.Width, newBitMap.Height), GraphicsUnit.Pixel);
                 g.Dispose();
+                newBitMap.Dispose();
                 return newBitMap1;
             }
             catch (Exception ex)
