@@ -126,8 +126,20 @@ namespace quaveria.Tests
             Assert.Equal("31.981", (string)row["latitude"]);
             var shops = site.Api("Index/GetInvestmentAndShop", new { prov = "江苏省", city = "南通市", area = "崇川区" })["body"]["shopList"];
             Assert.Contains(shops, s => (string)s["shopName"] == name);
+
+            // the edit page does not send the stored password back; saved with the box left empty, the password stays
+            string id = (string)row["id"], edit = "/admin/page/shop/shop_edit.aspx?editId=" + id, html = site.Get(edit);
+            Assert.DoesNotContain("shop123", html);
+            AssertSaved(site.Submit(edit, html, "txtShopName", name, "txtLnglat", "120.894,31.981", "txtPassword", "", "btnSubmit", "保存"), "shop_list.aspx?editId=" + id);
             var shopAdmin = new Site();
             Assert.Equal("index.aspx", shopAdmin.Login(name, "shop123").Headers.Location.ToString().Split('/').Last());
+
+            // deleting shops in a batch removes their logins, as deleting one does
+            string other = Site.Unique("门店");
+            int otherId = Site.Insert("Sys_Shop", new { shopName = other, isDelete = 2, isView = 1, isService = 1, sort = 1 });
+            Site.Insert("Sys_Admin", new { adminName = other, password = Common.Define.EncryPassword.Encrypt("shop123"), roleId = 2 });
+            site.Post("/admin/page/ashx/shop/shop.ashx", "act", "delRange", "data", id + "," + otherId);
+            Assert.Equal(0, (int)Site.Sql("SELECT COUNT(*) FROM Sys_Admin WHERE adminName IN (@a, @b)", "@a", name, "@b", other));
         }
 
         [Fact]

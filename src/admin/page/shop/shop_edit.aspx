@@ -43,7 +43,7 @@
             var f = function (id) { return document.getElementById(id).value.trim(); };
             if (f('txtShopName') == '') { alert('请输入门店名称'); return false; }
             if (!/^-?\d+(\.\d+)?,-?\d+(\.\d+)?$/.test(f('txtLnglat').replace(/\s/g, ''))) { alert('经纬度格式：经度,纬度'); return false; }
-            if (f('txtPassword') == '') { alert('请输入管理员密码'); return false; }
+            if (f('txtPassword') == '' && !/[?&]editId=[1-9]/.test(location.search)) { alert('请输入管理员密码'); return false; }
             document.getElementById('txtLnglat').value = f('txtLnglat').replace(/\s/g, '');
             return true;
         }

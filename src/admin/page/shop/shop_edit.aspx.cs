@@ -39,7 +39,6 @@ namespace quaveria.admin.page.shop
                 {
                     Sys_Shop model = baseDao.GetById(editId);
                     BindHelper.EntityBindingToControls(model, this.Page.Controls);
-                    txtPassword.Attributes.Add("Value", EncryPassword.Decrypt(model.password));
                     txtLnglat.Text = model.longitude + "," + model.latitude;
                 }
             }
@@ -147,9 +146,11 @@ namespace quaveria.admin.page.shop
         private void SetValue(Sys_Shop shop)
         {
             Sys_Admin admin = db.Sys_Admin.FirstOrDefault(a => a.adminName == shop.shopName);
+            string password = shop.password;
             BindHelper.EntityGetFromControls(shop, Page.Controls);
             shop.isDelete = Convert.ToInt32(IsDelete.N);
-            shop.password = EncryPassword.Encrypt(txtPassword.Text.Trim());//密码加密
+            //密码加密；编辑时密码框留空则保留原密码
+            shop.password = (editId != 0 && txtPassword.Text.Trim() == "") ? password : EncryPassword.Encrypt(txtPassword.Text.Trim());
             shop.longitude = txtLnglat.Text.Split(',')[0];
             shop.latitude = txtLnglat.Text.Split(',')[1];
             if (admin == null)

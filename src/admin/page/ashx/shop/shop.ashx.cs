@@ -159,6 +159,10 @@ namespace quaveria.admin.page.ashx.shop
 
                                 var sql = "update Sys_Shop set isDelete = 1 where id in (" + ids + ")";
                                 var t = db.Database.ExecuteSqlCommand(sql);
+                                foreach (var s in shop)
+                                {
+                                    unitDao.Delete(db.Sys_Admin.FirstOrDefault(a => a.adminName == s.shopName));
+                                }
                                 base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.DeleteRange, null, null, shop);
                             }
                         }
