@@ -154,6 +154,15 @@ namespace quaveria.Tests
             Assert.Equal("13800000012", (string)row["phone"]);
             var staff = site.Api("Index/GetInvestmentAndShop", new { prov = "浙江省", city = "杭州市", area = "" })["body"]["investmentList"];
             Assert.Contains(staff, s => (string)s["name"] == name);
+
+            // a user whose role may only list the staff cannot add one
+            int roleId = Site.Insert("Sys_Role", new { roleName = Site.Unique("角色") });
+            Site.Insert("Sys_Permission", new { roleId, menuSn = "e557440f-00a9-53f1-b488-8b8c406b2e72", menuUrl = "/admin/page/investment/investment_list.aspx", menuName = "招商人员", sort = 3, buttonIds = "10" });
+            string viewer = Site.Unique("查看"), refused = Site.Unique("招商");
+            Site.Insert("Sys_Admin", new { adminName = viewer, password = Common.Define.EncryPassword.Encrypt("p"), roleId });
+            Site.Browser("/admin/page/investment/investment_list.aspx", viewer, "p").PostBack("/admin/page/investment/investment_edit.aspx", "hfdProv", "浙江省",
+                "hfdCity", "杭州市", "txtName", refused, "txtPhone", "13800000013", "btnSubmit", "保存");
+            Assert.Equal(0, (int)List(site, "/admin/page/ashx/investment/investment.ashx", "name", refused)["total"]);
         }
 
         [Fact]

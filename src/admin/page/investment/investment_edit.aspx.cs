@@ -16,7 +16,7 @@ namespace quaveria.admin.page.investment
     {
         BaseDao<Sys_Investment> baseDao = new BaseDao<Sys_Investment>();
         private int editId = 0;
-        private bool isCheck = false;
+        private bool isCheck = true;
         protected void Page_Load(object sender, EventArgs e)
         {
             CheckRole(HttpContext.Current.Request.FilePath, isCheck);
