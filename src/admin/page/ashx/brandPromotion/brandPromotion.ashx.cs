@@ -28,7 +28,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                 {
                     int pageNumber = Convert.ToInt32(context.Request.Params["pageNumber"]);
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                    string title = context.Request.Params["title"].Trim();
+                    string title = (context.Request.Params["title"] ?? "").Trim();
                     string sortName = context.Request.Params["sortName"];
                     string sortOrder = context.Request.Params["sortOrder"];
 
@@ -59,11 +59,12 @@ namespace quaveria.admin.page.ashx.brandPromotion
                     int count = db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@title", "%" + title + "%")).FirstOrDefault();
                     string jsonStr = JsonConvert.SerializeObject(ls);
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + jsonStr + "}");
-                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 10);
+                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 10);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(GetType(), ex);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -79,7 +80,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         var tmp = baseDao.GetById(id);
                         baseDao.Delete(tmp);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 30, tmp);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 30, tmp);
                     }
                     else
                     {
@@ -118,7 +119,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                             string sql = "select * from Sys_BrandPromotion where id in (" + id + ")";
                             var tmps = db.Database.SqlQuery<Sys_BrandPromotion>(sql).ToList();
                             bool result = baseDao.DeleteRange(id);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 50, null, null, tmps);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 50, null, null, tmps);
                         }
 
                     }
@@ -180,7 +181,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                                 }
                             }
                             baseDao.Update(tmp);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 40, tmp, old);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 40, tmp, old);
                         }
                         else
                         {

@@ -36,9 +36,8 @@ namespace quaveria.admin.page.ashx.goods
                     // that filter is not applied.
                     int typeId = string.IsNullOrEmpty(context.Request.Params["typeId"]) ? 0 : Convert.ToInt32(context.Request.Params["typeId"]);
                     int subTypeId = string.IsNullOrEmpty(context.Request.Params["subTypeId"]) ? 0 : Convert.ToInt32(context.Request.Params["subTypeId"]);
-                    // goodsName is required, because a missing parameter makes Trim throw. That
-                    // exception is only logged, and nothing is returned.
-                    string goodsName = context.Request.Params["goodsName"].Trim();
+                    // A missing goodsName counts as empty, so no name filter is applied.
+                    string goodsName = (context.Request.Params["goodsName"] ?? "").Trim();
                     int isShelves = string.IsNullOrEmpty(context.Request.Params["isShelves"]) ? 0 : Convert.ToInt32(context.Request.Params["isShelves"]);
                     string sortName = context.Request.Params["sortName"];
                     string sortOrder = context.Request.Params["sortOrder"];
@@ -93,11 +92,12 @@ namespace quaveria.admin.page.ashx.goods
                     int totalCount = db.Database.SqlQuery<int>(sqlCount, args.ToArray()).FirstOrDefault();
                     string jsonStr = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + totalCount + ",\"rows\":" + jsonStr + "}");
-                    SetLog.SetOperLog<Goods_Goods>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品列表", 10);
+                    SetLog.SetOperLog<Goods_Goods>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 10);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);                  
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -123,7 +123,7 @@ namespace quaveria.admin.page.ashx.goods
                         var model = dao.GetById(id);
                         model.isDelete = 1;
                         dao.Update(model);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品列表", 30, model);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 30, model);
                     }
                 }
                 catch (Exception ex)
@@ -169,7 +169,7 @@ namespace quaveria.admin.page.ashx.goods
                             var list = db.Database.SqlQuery<Goods_Goods>("select * from Goods_Goods where id in (" + idArray + ")").ToList();
                             string sql = "update Goods_Goods set isDelete = 1 where id in (" + idArray + ")";
                             int i = db.Database.ExecuteSqlCommand(sql);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品列表", 50, null, null, list);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 50, null, null, list);
                         }
                     }
                 }
@@ -241,7 +241,7 @@ namespace quaveria.admin.page.ashx.goods
 
                             }
                             dao.Update(model);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品列表", 40, model, oldModel);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 40, model, oldModel);
                         }
                         else
                         {

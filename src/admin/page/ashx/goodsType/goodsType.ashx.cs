@@ -34,11 +34,12 @@ namespace quaveria.admin.page.ashx.goodsType
                     var list = db.Database.SqlQuery<Sys_GoodsType>(sql).ToList();
                     string jsonStr = JsonConvert.SerializeObject(list);
                     context.Response.Write(jsonStr);
-                    SetLog.SetOperLog<Sys_GoodsType>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 10);
+                    SetLog.SetOperLog<Sys_GoodsType>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 10);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);                  
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -76,7 +77,7 @@ namespace quaveria.admin.page.ashx.goodsType
                                 var model = dao.GetById(p.id);
                                 model.isDelete = 1;
                                 dao.Update(model);
-                                SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 30, model);
+                                SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 30, model);
                             }
                             else
                             {
@@ -207,7 +208,7 @@ namespace quaveria.admin.page.ashx.goodsType
                             }
                             dao.Update(model);
                             
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 40, model, oldModel);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 40, model, oldModel);
                         }
                         else
                         {

@@ -36,7 +36,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                     //接收查询条件
                     int pageNumber = Convert.ToInt32(context.Request.Params["pageNumber"]);//当前页数
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);//每页条数
-                    string name = context.Request.Params["name"].Trim();
+                    string name = (context.Request.Params["name"] ?? "").Trim();
                     string orderByColumn = context.Request.Params["sortName"];//排序字段
                     string orderDir = context.Request.Params["sortOrder"];//升降序
                     if (!string.IsNullOrEmpty(orderByColumn) && !Regex.IsMatch(orderByColumn, @"^[\w.]+$")) orderByColumn = null;
@@ -70,12 +70,13 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                     string s = JsonConvert.SerializeObject(query);
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + s + "}");
 
-                    SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Visit, null, null, null);
+                    SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Visit, null, null, null);
 
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
             #endregion
@@ -100,7 +101,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                         serviceClassModel.isDelete = 1;
                         baseDao.Update(serviceClassModel);
 
-                        SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Delete, serviceClassModel, null, null);//添加操作日志
+                        SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Delete, serviceClassModel, null, null);//添加操作日志
                     }
                     else
                     {
@@ -150,7 +151,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                             string sql = "update Sys_HFServiceItem set isDelete = 1 where id in (" + ids + ")";
                             int n = db.Database.ExecuteSqlCommand(sql);
 
-                            SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.DeleteRange, null, null, list);
+                            SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.DeleteRange, null, null, list);
                         }
 
                     }
@@ -231,7 +232,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
 
                             baseDao.Update(oldModel);
 
-                            SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Edit, oldModel, oldModel_old, null);
+                            SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Edit, oldModel, oldModel_old, null);
                         }
                         else
                         {

@@ -45,7 +45,7 @@ namespace quaveria.admin.page.ashx.investment
                     //获取查询参数
                     int pageIndex = Convert.ToInt32(context.Request.Params["pageNumber"]);
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                    string name = context.Request.Params["name"].Trim();
+                    string name = (context.Request.Params["name"] ?? "").Trim();
                     // A missing region filter becomes "0", which means no filter on that field.
                     string prov = string.IsNullOrEmpty(context.Request.Params["prov"]) ? "0" : context.Request.Params["prov"];
                     string city = string.IsNullOrEmpty(context.Request.Params["city"]) ? "0" : context.Request.Params["city"];
@@ -113,15 +113,16 @@ namespace quaveria.admin.page.ashx.investment
 
                     string obj = JsonConvert.SerializeObject(rows);
                     // This is the { total, rows } shape the list grid reads. On an exception
-                    // nothing is written, and the client gets an empty response.
+                    // the client gets code 500 instead.
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + obj + "}");
 
                     //保存操作日志
-                    SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.列表);
+                    SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.列表);
                 }
                 catch (Exception e)
                 {
                     LogHelper.ErrorLog(GetType(), e);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -143,7 +144,7 @@ namespace quaveria.admin.page.ashx.investment
                         var oldModel = bll.GetById(id);
                         bll.Delete(oldModel);
                         //保存操作日志
-                        SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.删除, oldModel);
+                        SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.删除, oldModel);
                     }
                     else
                     {
@@ -189,7 +190,7 @@ namespace quaveria.admin.page.ashx.investment
                             var oldList = db.Database.SqlQuery<Sys_Investment>(findSql).ToList();
                             var b = bll.DeleteRange(ids);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.批量删除, null, null, oldList);
+                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.批量删除, null, null, oldList);
                         }
                     }
                     else
@@ -261,7 +262,7 @@ namespace quaveria.admin.page.ashx.investment
                             }
                             bll.Update(oldModel);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.编辑, oldModel, oldModelClone);
+                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.编辑, oldModel, oldModelClone);
                         }
                         else
                         {

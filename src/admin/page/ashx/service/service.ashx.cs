@@ -52,9 +52,8 @@ namespace quaveria.admin.page.ashx.service
                         // Zero or a missing value means no category filter; the value is an int,
                         // so it is safe to join into the clause as text.
                         int serviceTypeIdP = string.IsNullOrEmpty(context.Request.Params["serviceTypeIdP"]) ?0: Convert.ToInt32(context.Request.Params["serviceTypeIdP"]);
-                        // Trim throws when serviceName is absent, and the catch only logs it, so
-                        // the list response is empty.
-                        string serviceName = context.Request.Params["serviceName"].Trim();
+                        // A missing serviceName counts as empty, so no name filter is applied.
+                        string serviceName = (context.Request.Params["serviceName"] ?? "").Trim();
                         // Zero or missing means no filter on isShelves, so a stored 0 cannot be
                         // picked out on its own.
                         int isShelves= string.IsNullOrEmpty(context.Request.Params["isShelves"])?0:Convert.ToInt32(context.Request.Params["isShelves"]);
@@ -107,13 +106,14 @@ namespace quaveria.admin.page.ashx.service
                         string authors = JsonConvert.SerializeObject(authorList);
                         context.Response.Write("{\"total\":" + Pagenamount + ",\"rows\":" + authors + "}");
 
-                        // The log key comes from the Referer path; without that header this throws
-                        // after the rows were already written.
-                        this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Query, null, null, null);
+                        // The log key comes from the Referer path; without that header the log
+                        // gets no page.
+                        this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Query, null, null, null);
                     }
                     catch (Exception ex)
                     {                      
                         LogHelper.ErrorLog(GetType(), ex);
+                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                     }                  
                     break;
                 }
@@ -142,7 +142,7 @@ namespace quaveria.admin.page.ashx.service
                                 Sys_Service service = baseDao.GetById(id);
                                 service.isDelete = 1;
                                 baseDao.Update(service);
-                                this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Delete, service, null, null);
+                                this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Delete, service, null, null);
                             }
                         }
                         catch (Exception ex)
@@ -192,7 +192,7 @@ namespace quaveria.admin.page.ashx.service
                                     string sql = "update Sys_Service set isDelete = 1 where id in (" + safeIds + ")";
                                     int delnamount = this.db.Database.ExecuteSqlCommand(sql);
 
-                                    this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.BatchDelete, null, null, queryList);
+                                    this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.BatchDelete, null, null, queryList);
                                 }                               
                             }
                         }
@@ -276,7 +276,7 @@ namespace quaveria.admin.page.ashx.service
                                     }
 
                                     baseDao.Update(production);
-                                    this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Update, production, newProduction, null);
+                                    this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Update, production, newProduction, null);
                                 }
                                 else {
                                     // Code 1001 means another live service already has this name.

@@ -52,9 +52,9 @@ namespace quaveria.admin.page.ashx.serviceType
                             // is still counted.
                             int pageNumber = Convert.ToInt32(context.Request.Params["pageNumber"]);
                             int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                            // Trim throws if serviceTypeName is absent from the request, which the
-                            // catch below only logs, leaving the response empty.
-                            string ServiceTypeName = context.Request.Params["serviceTypeName"].Trim();
+                            // A missing serviceTypeName counts as empty, so no name filter is
+                            // applied.
+                            string ServiceTypeName = (context.Request.Params["serviceTypeName"] ?? "").Trim();
                             int isView = string.IsNullOrEmpty(context.Request.Params["isView"])?0:Convert.ToInt32(context.Request.Params["isView"]);          
                             string sortName = context.Request.Params["sortName"];
                             string sortOrder = context.Request.Params["sortOrder"];
@@ -113,14 +113,14 @@ namespace quaveria.admin.page.ashx.serviceType
 
                             // The operation log key is the last path segment of the referring page
                             // with its query string removed; a request with no Referer header
-                            // throws here after the list has already been written.
-                            this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Query, null, null, null);
+                            // logs no page.
+                            this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Query, null, null, null);
                         }
                         catch (Exception ex)
                         {
-                            // Errors in the list are only logged; the client gets whatever was
-                            // written before the failure, possibly nothing.
+                            // Errors in the list are logged and answered with code 500.
                             LogHelper.ErrorLog(GetType(), ex);
+                            context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                         }
                         break;
                     }
@@ -155,7 +155,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                     Sys_ServiceType serviceType = baseDao.GetById(id);
                                     serviceType.isDelete = 1;
                                     baseDao.Update(serviceType);
-                                    this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Delete, serviceType, null, null);
+                                    this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Delete, serviceType, null, null);
                                 }
                                 else
                                 {
@@ -227,7 +227,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                         string sql = "update Sys_ServiceType set isDelete = 1 where id in (" + safeIds + ")";
                                         int delnamount = this.db.Database.ExecuteSqlCommand(sql);
 
-                                        this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.BatchDelete, null, null, queryList);
+                                        this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.BatchDelete, null, null, queryList);
                                     }
                                     else {
                                         statusCode = 3005;
@@ -321,7 +321,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                         }
 
                                         baseDao.Update(serviceType);
-                                        this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Update, serviceType, newServiceType, null);
+                                        this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Update, serviceType, newServiceType, null);
                                     }
                                     else
                                     {

@@ -38,7 +38,7 @@ namespace quaveria.admin.page.ashx.shop
                     {
                         var pageNumber = Convert.ToInt32(context.Request.Params["pageNumber"]);
                         var pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                        var shopName = context.Request.Params["shopName"].Trim();
+                        var shopName = (context.Request.Params["shopName"] ?? "").Trim();
                         var isView = string.IsNullOrEmpty(context.Request.Params["isView"])?0:Convert.ToInt32(context.Request.Params["isView"]);
                         var prov = string.IsNullOrEmpty(context.Request.Params["prov"]) ? "0" : context.Request.Params["prov"];
                         var city = string.IsNullOrEmpty(context.Request.Params["city"]) ? "0" : context.Request.Params["city"];
@@ -94,11 +94,12 @@ namespace quaveria.admin.page.ashx.shop
 
                         var strJson = JsonConvert.SerializeObject(shopList);
                         context.Response.Write("{\"total\":" + total + ",\"rows\":" + strJson + "}");
-                        base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.GetList, null);
+                        base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.GetList, null);
                     }
                     catch (Exception e)
                     {
                         LogHelper.ErrorLog(this.GetType(), e);
+                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                     }
                 }
                 if (act == "del")
@@ -118,7 +119,7 @@ namespace quaveria.admin.page.ashx.shop
 
                             var admin = db.Sys_Admin.FirstOrDefault(a => a.adminName == shop.shopName);
                             unitDao.Delete(admin);
-                            base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Delete, shop);
+                            base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Delete, shop);
                         }
                         else
                         {
@@ -163,7 +164,7 @@ namespace quaveria.admin.page.ashx.shop
                                 {
                                     unitDao.Delete(db.Sys_Admin.FirstOrDefault(a => a.adminName == s.shopName));
                                 }
-                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.DeleteRange, null, null, shop);
+                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.DeleteRange, null, null, shop);
                             }
                         }
                         else
@@ -249,7 +250,7 @@ namespace quaveria.admin.page.ashx.shop
                                 }
 
                                 shopDao.Update(shop1);
-                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Update, shop1, shopOld);
+                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Update, shop1, shopOld);
 
                             }
                             else
