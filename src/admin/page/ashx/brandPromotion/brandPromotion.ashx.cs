@@ -163,7 +163,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                             foreach (var pi in propertys)
                             {
                                 string name = pi.Name;
-                                var obj = context.Request.Form[name];
+                                var obj = name == "title" ? title : context.Request.Form[name];
                                 if (obj != null && obj.ToString() != "")
                                 {
                                     if (pi.PropertyType == typeof(int) || pi.PropertyType == typeof(int?))

@@ -217,12 +217,12 @@ namespace quaveria.admin.page.ashx.goods
                             Type myInfo = typeof(Goods_Goods);
                             var goodsTypeProperties = myInfo.GetProperties();
                             // Form fields are bound onto the entity by property name. Non-empty
-                            // int and decimal values are converted, and every other property is
-                            // given the raw string.
+                            // int and decimal values are converted, goodsName gets the trimmed name
+                            // that was checked, and every other property is given the raw string.
                             foreach (var goodsTypeProperty in goodsTypeProperties)
                             {
                                 string propName = goodsTypeProperty.Name;
-                                var value = context.Request.Form[propName];
+                                var value = propName == "goodsName" ? p.goodsName : context.Request.Form[propName];
                                 if (value!=null && value.ToString() != "")
                                 {
                                     if (goodsTypeProperty.PropertyType == typeof(Int32) || goodsTypeProperty.PropertyType == typeof(Int32?))

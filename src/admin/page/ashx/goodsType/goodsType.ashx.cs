@@ -186,7 +186,7 @@ namespace quaveria.admin.page.ashx.goodsType
                             foreach (var goodsTypeProperty in goodsTypeProperties)
                             {
                                 string propName = goodsTypeProperty.Name;
-                                var value = context.Request.Form[propName];
+                                var value = propName == "goodsTypeName" ? p.goodsTypeName : context.Request.Form[propName];
                                 if (value != null && value.ToString() != "")
                                 {
                                     if (goodsTypeProperty.PropertyType == typeof(Int32) || goodsTypeProperty.PropertyType == typeof(Int32?))

@@ -206,7 +206,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                                 var name2 = pi.Name;
                                 // Any form field whose key matches a property name overwrites that
                                 // property. This is not limited to name.
-                                var value = context.Request.Form[name2];
+                                var value = name2 == "name" ? name : context.Request.Form[name2];
                                 // Missing or empty fields keep the stored value, so a field cannot
                                 // be cleared through this action.
                                 if (value != null && value.ToString() != "")

@@ -243,7 +243,7 @@ namespace quaveria.admin.page.ashx.investment
                             foreach (var item in properties)
                             {
                                 var name2 = item.Name;
-                                var value = context.Request.Form[name2];
+                                var value = name2 == "name" ? name : context.Request.Form[name2];
                                 if (value != null && value.ToString() != "")
                                 {
                                     if (item.PropertyType == typeof(int) || item.PropertyType == typeof(int?))

@@ -250,15 +250,16 @@ namespace quaveria.admin.page.ashx.service
                                         {
                                             continue;
                                         }
-                                        object propValue = context.Request.Form[propName];
+                                        object propValue = propName == "serviceName" ? serviceName : context.Request.Form[propName];
                                         // Empty or missing form fields leave the stored value as
                                         // is.
                                         if (propValue != null && propValue.ToString() != "")
                                         {
                                             {
                                                 // Text from the form is converted for int and
-                                                // decimal fields; other types receive the raw
-                                                // string, which fails for any other non-string type.
+                                                // decimal fields; the name is the trimmed one that
+                                                // was checked; other types receive the raw string,
+                                                // which fails for any other non-string type.
                                                 if (p.PropertyType == typeof(int) || p.PropertyType == typeof(Nullable<int>))
                                                 {
                                                     p.SetValue(production, Convert.ToInt32(propValue));

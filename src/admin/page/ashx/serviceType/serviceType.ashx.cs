@@ -267,8 +267,9 @@ namespace quaveria.admin.page.ashx.serviceType
                             }
                             else
                             {
-                                    // The name is trimmed before the duplicate check, so names
-                                    // differing only by surrounding spaces count as the same.
+                                    // The name is trimmed before the duplicate check and stored
+                                    // trimmed, so names differing only by surrounding spaces count
+                                    // as the same.
                                     int id = Convert.ToInt32(context.Request.Form["id"]);
                                     string ServiceTypeName = context.Request.Form["serviceTypeName"].Trim();
                                     var serviceType = baseDao.GetById(id);//正确的话，这里将对象返回，
@@ -294,7 +295,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                             {
                                                 continue;
                                             }
-                                            object propValue = context.Request.Form[propName];
+                                            object propValue = propName == "serviceTypeName" ? ServiceTypeName : context.Request.Form[propName];
                                             // Fields missing or empty in the form keep their
                                             // stored values, so an edit cannot clear a field to
                                             // empty.

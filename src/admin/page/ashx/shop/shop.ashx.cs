@@ -211,7 +211,7 @@ namespace quaveria.admin.page.ashx.shop
                                 foreach (var p in ps)
                                 {
                                     var key = p.Name;
-                                    var value = context.Request.Form[key];
+                                    var value = key == "shopName" ? shopName : context.Request.Form[key];
                                     if (value != null && value.ToString() != "")
                                     {
 
