@@ -154,6 +154,9 @@ namespace quaveria.Tests
             Func<int, string, int> order = (s, no) => Site.Insert("Sys_ServiceOrder", new { orderNO = no, userId = 1, shopId = s, orderState = waiting,
                 totalPrice = 30m, name = customer, phone = "13800000004", insDateTime = Now });
             int o1 = order(shop, orderNO), o2 = order(shop, orderNO + "b"), o3 = order(otherShop, orderNO + "c");
+            Site.Insert("Sys_ServiceOrder", new { orderNO = orderNO + "d", userId = 1, shopId = otherShop, totalPrice = 30m, name = customer, insDateTime = Now });
+            string noShop = Site.Unique("店长");
+            Site.Insert("Sys_Admin", new { adminName = noShop, password = Common.Define.EncryPassword.Encrypt("shop123"), roleId = 2 });
             string service = Site.Unique("洗护");
             int serviceId = Site.Insert("Sys_Service", new { serviceName = service, servicePrice = 30m, isShelves = 1, isDelete = 2, insDateTime = Now });
             Site.Insert("Sys_ServiceOrderItem", new { serviceOrderId = o1, userId = 1, shopId = shop, serviceId, num = 1, servicePrice = 30m });
@@ -161,9 +164,15 @@ namespace quaveria.Tests
             string[] byCustomer = { "OrderNO", "", "name", customer, "shopId", "0", "orderState", "0", "start", Today, "end", Today };
 
             var admin = Site.Browser(page);
-            Assert.Equal(3, (int)List(admin, handler, byCustomer)["total"]);
+            Assert.Equal(4, (int)List(admin, handler, byCustomer)["total"]);
             var manager = Site.Browser(page, shopName, "shop123");
             Assert.Equal(new[] { o2, o1 }, List(manager, handler, byCustomer)["rows"].Select(r => (int)r["id"]).ToArray());
+            var managerWithoutShop = Site.Browser(page, noShop, "shop123");
+            Assert.Equal(0, (int)List(managerWithoutShop, handler, byCustomer)["total"]);
+            Assert.DoesNotContain(orderNO, Export(managerWithoutShop, page, "txtOrderNO", orderNO, "txtName", "", "ddlShopId", "0", "ddlOrderState", "0", "start", "", "end", ""));
+            Assert.Contains("\"statusCode\":1003", manager.Post(handler, "act", "daodian", "id", o3.ToString()));
+            Assert.Contains("\"statusCode\":1003", managerWithoutShop.Post(handler, "act", "cancel", "id", o3.ToString()));
+            Assert.Equal(waiting, Site.Sql("select orderState from Sys_ServiceOrder where id=@id", "@id", o3));
 
             manager.Post(handler, "act", "daodian", "id", o1.ToString());
             Assert.Equal((int)Common.Define.Configure.OrderState.Already_Reached, Site.Sql("select orderState from Sys_ServiceOrder where id=@id", "@id", o1));
@@ -178,6 +187,7 @@ namespace quaveria.Tests
             admin.Http.DefaultRequestHeaders.Referrer = new Uri(Site.Url + page);
             string sheet = Export(admin, page, "txtOrderNO", orderNO, "txtName", "", "ddlShopId", "0", "ddlOrderState", "0", "start", "", "end", "");
             Assert.Contains(orderNO + "c", sheet);
+            Assert.Contains(orderNO + "d", sheet);
             Assert.Contains(shopName, sheet);
         }
     }

@@ -63,13 +63,17 @@ namespace quaveria.admin.page.serviceOrder
                 string parms = " 1=1 ";
                 List<SqlParameter> sqlParams = new List<SqlParameter>();
                 // For role 2, the shop whose name equals the signed-in admin name always replaces
-                // the dropdown choice; if none matches, no shop filter is added at all.
+                // the dropdown choice; if none matches, no order is exported.
                 if (sessionModel.roleId == 2)
                 {
                     var shop = db.Sys_Shop.FirstOrDefault(s => s.shopName == sessionModel.adminName);
                     if (shop != null)
                     {
                         parms += " and o.shopId = " + shop.id;
+                    }
+                    else
+                    {
+                        parms += " and 1=0";
                     }
                 }
                 else
@@ -168,9 +172,9 @@ namespace quaveria.admin.page.serviceOrder
                 get
                 {
                     string result = string.Empty;
-                    // Enum.GetName returns null for a null or undefined state, giving an empty
+                    // A null or undefined state gives null (Enum.GetName throws on null), so an empty
                     // cell.
-                    result = Enum.GetName(typeof(Configure.OrderState), this.orderState);
+                    result = this.orderState == null ? null : Enum.GetName(typeof(Configure.OrderState), this.orderState);
                     return result;
                 }
                 // The empty setter lets the row mapping and table conversion treat this as a

@@ -48,6 +48,8 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         {
                             where += " and o.shopId = " + shop.id;
                         }
+                        else
+                            where += " and 1=0";//无对应门店：不显示任何订单
                     }
                     else if (shopId != 0)
                         where += " and o.shopId = '" + shopId + "'";
@@ -103,7 +105,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains("230"))
+                    if ((!isCheck || permission.buttonIds.Contains("230")) && IsShopOrder(context))
                     {
                         var jieshu = new { id = Convert.ToInt32(context.Request.Form["id"]) };
                         var servOrder = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == jieshu.id);
@@ -142,7 +144,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains("140"))
+                    if ((!isCheck || permission.buttonIds.Contains("140")) && IsShopOrder(context))
                     {
                         var cancel = new
                         {
@@ -189,7 +191,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains("240"))
+                    if ((!isCheck || permission.buttonIds.Contains("240")) && IsShopOrder(context))
                     {
                         var jieshu = new { id = Convert.ToInt32(context.Request.Form["id"]) };
                         var servOrder = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == jieshu.id);
@@ -233,6 +235,18 @@ namespace quaveria.admin.page.ashx.serviceOrder
 
         private bool isCheck = true;
 
+        /// <summary>
+        /// 店长（角色2）只能处理本门店（门店名与管理员名相同）的订单
+        /// </summary>
+        private bool IsShopOrder(System.Web.HttpContext context)
+        {
+            if (sessionModel.roleId != 2)
+                return true;
+            int id = Convert.ToInt32(context.Request.Form["id"]);
+            var shop = db.Sys_Shop.FirstOrDefault(s => s.shopName == sessionModel.adminName);
+            return shop != null && db.Sys_ServiceOrder.Any(o => o.id == id && o.shopId == shop.id);
+        }
+
         #region 定义类和服务方法
         /// <summary>
         /// 服务订单列表结果集
@@ -250,7 +264,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 get
                 {
                     string orderStateName = string.Empty;
-                    orderStateName = Enum.GetName(typeof(Common.Define.Configure.OrderState), this.orderState);
+                    orderStateName = this.orderState == null ? null : Enum.GetName(typeof(Common.Define.Configure.OrderState), this.orderState);
                     return orderStateName;
                 }
                 set { }
