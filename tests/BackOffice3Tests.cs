@@ -133,6 +133,7 @@ namespace quaveria.Tests
             const string handler = "/admin/page/ashx/joinApply/joinApply.ashx";
 
             Assert.Equal(4, (int)List(site, handler, "name", name, "prov", "江苏省", "city", "南通市", "area", "", "start", Today, "end", Today)["total"]);
+            Assert.Equal(4, (int)List(site, handler, "name", name, "start", Today)["total"]);
             Assert.Contains(name + "b", Export(site, "/admin/page/joinApply/joinApply_list.aspx", "txtName", name, "start", Today, "end", Today));
 
             site.Post(handler, "act", "edit", "id", kept.ToString(), "name", name, "phone", "13900000000");

@@ -31,7 +31,7 @@ namespace quaveria.admin.page.ashx.feedBack
                 {
                     int currentPage = Convert.ToInt32(context.Request.Params["pageNumber"]);
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                    string nickName = context.Request.Params["name"].Trim();
+                    string nickName = (context.Request.Params["name"] ?? "").Trim();
                     string searchTimeStart = context.Request.Params["start"];
                     string searchTimeEnd = context.Request.Params["end"];
                     string sortName = context.Request.Params["sortName"];
@@ -58,14 +58,13 @@ namespace quaveria.admin.page.ashx.feedBack
                         search += " and name like {" + args.Count + "}";
                         args.Add("%" + nickName + "%");
                     }
-                    // A missing "start" parameter is null, which is not equal to "", so the
-                    // condition is still added with a null argument.
-                    if (searchTimeStart != "")
+                    // A missing or empty "start" or "end" parameter adds no date condition.
+                    if (!string.IsNullOrEmpty(searchTimeStart))
                     {
                         search += " and f.insDateTime >= {" + args.Count + "}";
                         args.Add(searchTimeStart);
                     }
-                    if (searchTimeEnd != "")
+                    if (!string.IsNullOrEmpty(searchTimeEnd))
                     {
                         search += " and f.insDateTime <= {" + args.Count + "}";
                         // The end date is stretched to the last second of that day, so records

@@ -36,7 +36,7 @@ namespace quaveria.admin.page.ashx.hFApply
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);//每页条数
 
 
-                    string pName = context.Request.Params["name"].Trim();//名称
+                    string pName = (context.Request.Params["name"] ?? "").Trim();//名称
                     // A missing or empty region value becomes "0", which the filters below treat
                     // as "no filter on this level".
                     string provStr = string.IsNullOrEmpty(context.Request.Params["prov"]) == true ? "0" : context.Request.Params["prov"];
@@ -86,7 +86,7 @@ namespace quaveria.admin.page.ashx.hFApply
                         whereSql = whereSql + " and insDateTime >= @start";
                         paras.Add(new SqlParameter("@start", startDateTime ?? ""));
                     }
-                    if (endDateTime != "")
+                    if (!string.IsNullOrEmpty(endDateTime))
                     {
                         whereSql = whereSql + " and insDateTime <= @end";
                         // The end date is taken as a whole day. For example, "2020-05-01" becomes

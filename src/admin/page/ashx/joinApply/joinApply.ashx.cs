@@ -43,7 +43,7 @@ namespace quaveria.admin.page.ashx.joinApply
                     //获取查询参数
                     int pageIndex = Convert.ToInt32(context.Request.Params["pageNumber"]);
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                    string name = context.Request.Params["name"].Trim();
+                    string name = (context.Request.Params["name"] ?? "").Trim();
                     string prov = string.IsNullOrEmpty(context.Request.Params["prov"]) ? "0" : context.Request.Params["prov"];
                     string city = string.IsNullOrEmpty(context.Request.Params["city"]) ? "0" : context.Request.Params["city"];
                     string area = string.IsNullOrEmpty(context.Request.Params["area"]) ? "0" : context.Request.Params["area"];
@@ -90,7 +90,7 @@ namespace quaveria.admin.page.ashx.joinApply
                         whereString += " and insDateTime >= @start";
                         sqlParams["@start"] = start ?? "";
                     }
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         whereString += " and insDateTime <= @end";
                         // The end date is inclusive through the whole day. For example,

@@ -71,7 +71,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         where += " and o.insDateTime >= @start";
                         parms.Add(new SqlParameter("@start", start ?? ""));
                     }
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         where += " and o.insDateTime <= @end";
                         parms.Add(new SqlParameter("@end", end + " 23:59:59"));
