@@ -75,9 +75,8 @@ namespace quaveria.admin.page.hFApply
             [DescriptionAttribute("婚房服务")]
             public String hfsiName { 
                 get {
-                    // This getter opens a new context and runs one query for each row it is read
-                    // on, so a large export runs as many extra queries as it has rows.
-                    quaveriaEntities db = new quaveriaEntities();
+                    // This getter opens (and disposes) a new context and runs one query for each row
+                    // it is read on, so a large export runs as many extra queries as it has rows.
                     // Only entries that parse as integers are kept, so the id list spliced into
                     // the SQL holds digits and commas alone; it is not quoted, so do not relax
                     // this filter.
@@ -86,7 +85,9 @@ namespace quaveria.admin.page.hFApply
                     // wedding-room service items (Sys_HFServiceItem), as stored by the API and listed by hFApply.ashx.
                     if (ids == "") return string.Empty;
                     string sql = "select * from Sys_HFServiceItem where id in (" + ids + ")";
-                    List<Sys_HFServiceItem> logs = db.Database.SqlQuery<Sys_HFServiceItem>(sql).ToList();
+                    List<Sys_HFServiceItem> logs;
+                    using (quaveriaEntities db = new quaveriaEntities())
+                        logs = db.Database.SqlQuery<Sys_HFServiceItem>(sql).ToList();
                     string retStr = string.Empty;
                     foreach (var item in logs)
                     {

@@ -82,7 +82,7 @@ namespace quaveria.admin.page.ashx.feedBack
                     sql += " where " + search;
                     // Rows are skipped by page. For example, pageSize 10 and pageNumber 3 keep
                     // rownumber above 20, and TOP 10 then returns rows 21 to 30.
-                    sql += ")A where rownumber > " + pageSize * (currentPage - 1);
+                    sql += ")A where rownumber > " + pageSize * (currentPage - 1) + " order by rownumber";
                     var list = db.Database.SqlQuery<FeedBackResult>(sql, args.ToArray()).ToList();
 
 

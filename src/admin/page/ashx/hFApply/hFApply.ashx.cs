@@ -104,7 +104,7 @@ namespace quaveria.admin.page.ashx.hFApply
                     sql += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(orderByColumn) == true ? "Id" : orderByColumn) + " " + (string.IsNullOrEmpty(orderByColumn) == true ? "desc" : orderDir) + " ) AS rownumber,* ";//( 排序字段+排序方式 ) AS 行数（rownumber）
                     sql += " FROM Sys_HFApply ";
                     sql += " where " + whereSql;
-                    sql += ")A where rownumber > " + pageSize * (pageNumber - 1);//大于【每页条数*(当前页数-1)的记录】
+                    sql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";//大于【每页条数*(当前页数-1)的记录】
                     var query = db.Database.SqlQuery<HFApplyResult>(sql, paras.Select(p => new SqlParameter(p.ParameterName, p.Value)).ToArray()).ToList();
 
                     //查询总条数
@@ -136,13 +136,12 @@ namespace quaveria.admin.page.ashx.hFApply
         {
             /// <summary>
             /// Worked out per row while serializing, from the comma-separated ids in hfsiIds. Each
-            /// row opens its own context and runs one extra query.
+            /// row with ids opens (and disposes) its own context and runs one extra query.
             /// </summary>
             public string serviceNames
             {
                 get
                 {
-                    var db = new quaveriaEntities();
                     string s = string.Empty;
                     // Only tokens made of digits are kept, so the ids can be placed straight into
                     // the IN list. For example, " 3, x,5," gives "3,5". A null or all-invalid list
@@ -153,7 +152,9 @@ namespace quaveria.admin.page.ashx.hFApply
                         return s;
                     }
                     string sql = "select * from Sys_HFServiceItem where id in (" + ids + ")";
-                    var list = db.Database.SqlQuery<Sys_HFServiceItem>(sql).ToList();
+                    List<Sys_HFServiceItem> list;
+                    using (var db = new quaveriaEntities())
+                        list = db.Database.SqlQuery<Sys_HFServiceItem>(sql).ToList();
                     foreach (var item in list)
                     {
                         // Names are joined with a trailing space after each, for example "Flowers

@@ -107,7 +107,7 @@ namespace quaveria.admin.page.ashx.joinApply
                     pageString += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(sortName) ? "Id" : sortName) + " " + (string.IsNullOrEmpty(sortName) ? "desc" : sortOrder) + " ) AS rownumber,* ";
                     pageString += " FROM Sys_JoinApply ";
                     pageString += " where " + whereString;
-                    pageString += ")A where rownumber > " + pageSize * (pageIndex - 1) + "";
+                    pageString += ")A where rownumber > " + pageSize * (pageIndex - 1) + " order by rownumber";
 
                     // A separate parameter array is built for each query, because SqlParameter
                     // objects cannot be shared between commands.

@@ -39,7 +39,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     strSql += " FROM Sys_ServiceOrderItem o";
                     strSql += " inner join Sys_Service s on s.id = o.serviceId ";
                     strSql += " where serviceOrderId = " + orderId;
-                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                     var list = db.Database.SqlQuery<OrderItemResult>(strSql).ToList();
                     string countStr = @"SELECT COUNT(*) FROM  Sys_ServiceOrderItem o inner join Sys_Service s on s.id = o.serviceId where serviceOrderId= " + orderId;

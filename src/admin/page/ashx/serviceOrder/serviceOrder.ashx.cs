@@ -81,7 +81,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     strSql = "SELECT TOP " + pageSize + " * FROM ";
                     strSql += "(SELECT ROW_NUMBER() OVER ( ORDER BY o.Id desc ) AS rownumber,o.*,s.shopName FROM Sys_ServiceOrder o";
                     strSql += " inner join Sys_Shop s on s.id=o.shopId " + where;
-                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
                     var list = db.Database.SqlQuery<OrderResult>(strSql, parms.ToArray()).ToList();
                     string countStr = @"SELECT COUNT(*) FROM  Sys_ServiceOrder o inner join Sys_Shop s on s.id=o.shopId " + where;
                     var count = db.Database.SqlQuery<int>(countStr, parms.Select(p => ((ICloneable)p).Clone()).ToArray()).FirstOrDefault();
