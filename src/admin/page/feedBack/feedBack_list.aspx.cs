@@ -141,7 +141,7 @@ namespace quaveria.admin.page.feedBack
                 MelsaVex.Util.ExcelHelper.ExcelDownload(dt, ec);
                 // The log records only the referring page's file name. For example,
                 // ".../feedBack/feedBack_list.aspx?a=1" gives "feedBack_list.aspx".
-                SetLog.SetOperLog<Model.Sys_FeedBack>(operLog, Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "客户反馈列表", (int)OperLogEnum.流水导出);
+                SetLog.SetOperLog<Model.Sys_FeedBack>(operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户反馈列表", (int)OperLogEnum.流水导出);
             }
             catch (Exception ex)
             {

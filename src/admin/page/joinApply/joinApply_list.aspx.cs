@@ -146,7 +146,7 @@ namespace quaveria.admin.page.joinApply
 
 
 
-                        operLog.SetOperLog<Sys_JoinApply>(Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperatorType.导出);//导出记录
+                        operLog.SetOperLog<Sys_JoinApply>(Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperatorType.导出);//导出记录
 
 
 

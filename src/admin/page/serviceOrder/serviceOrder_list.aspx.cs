@@ -146,8 +146,8 @@ namespace quaveria.admin.page.serviceOrder
                 excelconfig.ColumnEntity = columns;
                 ExcelHelper.ExcelDownload(dttt, excelconfig);
                 // The export is logged after the file is written, using the referring page name; a
-                // missing referrer throws here and shows the failure alert.
-                SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 190, null);
+                // missing referrer logs no page name.
+                SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 190, null);
             }
             catch (Exception exp)
             {

@@ -93,15 +93,14 @@ namespace quaveria.admin.page.ashx.feedBack
                     string jsonStr = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + totalCount + ",\"rows\":" + jsonStr + "}");
                     // The log page name is the last URL segment of the referrer with its query
-                    // string removed; a request without a referrer throws here after the response
-                    // is already written.
-                    SetLog.SetOperLog<Sys_FeedBack>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "客户反馈列表", 10);
+                    // string removed; a request without a referrer logs no page name.
+                    SetLog.SetOperLog<Sys_FeedBack>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户反馈列表", 10);
                 }
                 catch (Exception ex)
                 {
-                    // On failure the error is only logged and nothing is written, so the client
-                    // gets an empty body.
+                    // On failure the error is logged and the client gets a server-error status.
                     LogHelper.ErrorLog(this.GetType(), ex);                  
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
         }

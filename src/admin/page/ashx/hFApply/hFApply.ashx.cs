@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using Model;
 using Common;
+using Common.API;
 using Common.Define;
 using System.Linq;
 using System.Collections.Generic;
@@ -119,12 +120,13 @@ namespace quaveria.admin.page.ashx.hFApply
 
                     // The log records the referring page's file name: the last path segment of the
                     // referrer with its query string removed.
-                    SetLog.SetOperLog<Sys_HFApply>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "婚房定制申请列表", (int)Enums.OperType.Visit, null, null, null);
+                    SetLog.SetOperLog<Sys_HFApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房定制申请列表", (int)Enums.OperType.Visit, null, null, null);
 
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
             #endregion

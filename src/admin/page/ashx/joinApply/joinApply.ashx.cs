@@ -119,11 +119,12 @@ namespace quaveria.admin.page.ashx.joinApply
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + obj + "}");
 
                     //保存操作日志
-                    SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.列表);
+                    SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.列表);
                 }
                 catch (Exception e)
                 {
                     LogHelper.ErrorLog(GetType(), e);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.error, info = StatusCodeEnum.error.GetEnumText() }));
                 }
             }
 
@@ -142,7 +143,7 @@ namespace quaveria.admin.page.ashx.joinApply
                         var oldModel = bll.GetById(id);
                         bll.Delete(oldModel);
                         //保存操作日志
-                        SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.删除, oldModel);
+                        SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.删除, oldModel);
                     }
                     else
                     {
@@ -184,7 +185,7 @@ namespace quaveria.admin.page.ashx.joinApply
                             var oldList = db.Database.SqlQuery<Sys_JoinApply>(findSql).ToList();
                             var b = bll.DeleteRange(ids);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.批量删除, null, null, oldList);
+                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.批量删除, null, null, oldList);
                         }
                     }
                     else
@@ -252,7 +253,7 @@ namespace quaveria.admin.page.ashx.joinApply
                             }
                             bll.Update(oldModel);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.编辑, oldModel, oldModelClone);
+                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.编辑, oldModel, oldModelClone);
                         }
                         else
                         {

@@ -48,13 +48,13 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     var resutl = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + resutl + "}");
                     //记录操作日志
-                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "订单项列表", 10, null, null, null);
+                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", 10, null, null, null);
 
                 }
                 catch (Exception e)
                 {
                     LogHelper.ErrorLog(this.GetType(), e);
-
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.Error_Server, info = StatusCodeEnum.Error_Server.GetEnumText() }));
                 }
 
 
@@ -95,7 +95,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                                 }
                             }
                             if (flag) //记录操作日志
-                                SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "订单项列表", 30, entity, null, null);
+                                SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", 30, entity, null, null);
                         }
                         else
                         {
@@ -186,7 +186,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
 
                                     }
                                     if (flag)//记录操作日志
-                                        SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "订单详情列表页面", 40, entity, oldOrderItem, null);
+                                        SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单详情列表页面", 40, entity, oldOrderItem, null);
 
                                 }
                             }

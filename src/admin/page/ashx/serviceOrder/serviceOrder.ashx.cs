@@ -88,13 +88,13 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     var resutl = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + resutl + "}");
                     #region 记录操作日志
-                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 10, null, null, null);
+                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 10, null, null, null);
                     #endregion
                 }
                 catch (Exception e)
                 {
                     LogHelper.ErrorLog(this.GetType(), e);
-
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.Error_Server, info = StatusCodeEnum.Error_Server.GetEnumText() }));
                 }
             }
             #endregion
@@ -113,7 +113,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         servOrder.shopDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         serviceOrderDao.Update(servOrder);
                         #region 记录操作日志
-                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 230, null, null, null);
+                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 230, null, null, null);
                         #endregion
                     }
                     else
@@ -158,7 +158,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                             servOrder.cancelDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                             serviceOrderDao.Update(servOrder);
                             #region 记录操作日志
-                            SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 140, null, null, null);
+                            SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 140, null, null, null);
                             #endregion
                         }
 
@@ -199,7 +199,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         servOrder.jieshuDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         serviceOrderDao.Update(servOrder);
                         #region 记录操作日志
-                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 240, null, null, null);
+                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 240, null, null, null);
                         #endregion
                     }
                     else
