@@ -41,9 +41,10 @@ namespace quaveria.Tests
             var site = new Site();
             Assert.Contains("用户名或密码错误", Html(site.Login("admin", "wrong")));
             Assert.EndsWith("/admin/page/index.aspx", Location(site.Login(rememberMe: true)));
+            Assert.DoesNotContain("password", site.Cookies.GetCookies(new Uri(Site.Url))["userInfo"].Value);
             string form = site.Get("/admin/page/login.aspx");
             Assert.Matches("id=\"txtName\"[^>]*value=\"admin\"|value=\"admin\"[^>]*id=\"txtName\"", form);
-            Assert.Contains("admin123", form);
+            Assert.DoesNotContain("admin123", form);   // remember-me fills the name only, never the password
 
             Assert.Equal("success", site.Post("/admin/page/ashx/admin/admin.ashx", "act", "loginOut"));
             Assert.EndsWith("/admin/page/login.aspx", Redirect(site, "/admin/page/index.aspx"));
@@ -103,8 +104,12 @@ namespace quaveria.Tests
             Assert.EndsWith("admin_list.aspx", Location(site.PostBack("/admin/page/admin/admin_edit.aspx", add)));
             Assert.Contains("名称已存在", Html(site.PostBack("/admin/page/admin/admin_edit.aspx", add)));
             int id = (int)Site.Sql("SELECT id FROM Sys_Admin WHERE adminName = @n AND password = @p", "@n", name, "@p", EncryPassword.Encrypt("p1"));
+            string edit = "/admin/page/admin/admin_edit.aspx?editId=" + id;
+            Assert.DoesNotContain("=\"p1\"", site.Get(edit));   // the stored password is not written into the page
 
-            site.PostBack("/admin/page/admin/admin_edit.aspx?editId=" + id, "txtAdminName", name, "ddlRoleId", roleId.ToString(), "txtPassword", "p2", "btnSubmit", "保存");
+            site.PostBack(edit, "txtAdminName", name, "ddlRoleId", roleId.ToString(), "txtPassword", "p2", "btnSubmit", "保存");
+            site.PostBack(edit, "txtAdminName", name, "ddlRoleId", roleId.ToString(), "txtPassword", "", "btnSubmit", "保存");   // an empty box keeps it
+            Assert.Equal(id, (int)Site.Sql("SELECT id FROM Sys_Admin WHERE adminName = @n AND password = @p", "@n", name, "@p", EncryPassword.Encrypt("p2")));
             var rows = site.List(handler, "adminName", name, "roleId", roleId.ToString(), "sortName", "a.id", "sortOrder", "desc");
             Assert.Equal(1, (int)rows["total"]);
             Assert.Equal(role2, (string)rows["rows"][0]["roleName"]);

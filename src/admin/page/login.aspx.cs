@@ -33,7 +33,6 @@ namespace quaveria.admin.page
                 if (myHttpCookie != null && myHttpCookie.HasKeys)
                 {
                     txtName.Text = HttpUtility.UrlDecode(myHttpCookie["adminName"], Encoding.GetEncoding("UTF-8"));
-                    txtPassword.Attributes.Add("Value", EncryPassword.Decrypt(myHttpCookie["password"]));
                     chkRememberMe.Checked = true;
                     rememberMe.Value = "1";
                 }
@@ -71,7 +70,6 @@ namespace quaveria.admin.page
                         HttpCookie myHttpCookie = new HttpCookie("userInfo");
                         myHttpCookie["id"] = admin.id.ToString();
                         myHttpCookie["adminName"] = HttpUtility.UrlEncode(admin.adminName, Encoding.GetEncoding("UTF-8"));
-                        myHttpCookie["password"] = EncryPassword.Encrypt(txtPassword.Text.Trim());
 
                         //设置过期时间
                         myHttpCookie.Expires = DateTime.MaxValue;

@@ -16,7 +16,8 @@
     <script>
         function check() {
             var v = function (id) { return document.getElementById(id).value.trim(); };
-            if (!v('txtAdminName') || !v('txtPassword')) { alert('请填写名称和密码'); return false; }
+            var adding = (new URLSearchParams(location.search).get('editId') || '0') == '0';   // editing keeps the password when the box is left empty
+            if (!v('txtAdminName') || (adding && !v('txtPassword'))) { alert('请填写名称和密码'); return false; }
             if (v('ddlRoleId') == '0') { alert('请选择角色'); return false; }
             return true;
         }

@@ -44,7 +44,6 @@ namespace quaveria.admin.page.admin
                 {
                     Sys_Admin admin = baseDao.GetById(editId);
                     BindHelper.EntityBindingToControls(admin, this.Page.Controls);
-                    txtPassword.Attributes.Add("Value", EncryPassword.Decrypt(admin.password));
                 }
             }
             catch (Exception ex)
@@ -136,8 +135,10 @@ namespace quaveria.admin.page.admin
 
         private void SetValue(Sys_Admin admin)
         {
+            string password = admin.password;
             BindHelper.EntityGetFromControls(admin, this.Page.Controls);
-            admin.password = EncryPassword.Encrypt(txtPassword.Text.Trim());
+            //修改时密码框留空则保留原密码
+            admin.password = editId != 0 && txtPassword.Text.Trim() == "" ? password : EncryPassword.Encrypt(txtPassword.Text.Trim());
         }
 
     }
