@@ -165,7 +165,9 @@ namespace quaveria.Tests
             NewAdmin(adminName, "p", roleId);
             var site = Site.Browser("/admin/page/admin/admin_list.aspx", adminName, "p");
 
-            Assert.Contains("location.href='../login.aspx'", site.Get("/admin/page/role/role_list.aspx"));
+            string refused = site.Get("/admin/page/role/role_list.aspx");
+            Assert.Contains("location.href='../login.aspx'", refused);
+            Assert.DoesNotContain("role.ashx", refused);   // nothing of the page follows the refusal
             Assert.DoesNotContain("location.href='../login.aspx'", site.Get("/admin/page/admin/admin_list.aspx"));
             var result = JObject.Parse(site.Post("/admin/page/ashx/admin/admin.ashx", "act", "del", "id", victim.ToString()));
             Assert.Equal((int)StatusCodeEnum.Auth, (int)result["statusCode"]);

@@ -102,20 +102,23 @@ namespace quaveria.admin
                     {
                         if (!(permission.buttonIds.Contains(Configure.OperatorType.添加.GetHashCode().ToString()) || permission.buttonIds.Contains(Configure.OperatorType.修改.GetHashCode().ToString())))
                         {
-                            PageHelper.StartScript("location.href='../login.aspx';");
+                            Response.Write("<script>location.href='../login.aspx';</script>");
+                            Response.End();
                         }
                     }
                     if (currUrl == "list.aspx")
                     {
                         if (!permission.buttonIds.Contains(Configure.OperatorType.列表.GetHashCode().ToString()))
                         {
-                            PageHelper.StartScript("location.href='../login.aspx';");
+                            Response.Write("<script>location.href='../login.aspx';</script>");
+                            Response.End();
                         }
                     }
                 }
                 else
                 {
-                    PageHelper.StartScript("location.href='../login.aspx';");
+                    Response.Write("<script>location.href='../login.aspx';</script>");
+                    Response.End();
                 }
             }
             else
