@@ -73,6 +73,10 @@ namespace quaveria.admin
                 sql += " where a.id = " + adminId;
 
                 sessionModel = db.Database.SqlQuery<SessionModel>(sql).FirstOrDefault();
+                if (sessionModel == null)
+                {
+                    Response.Redirect("/admin/page/login.aspx");
+                }
             }
             operLog = new Sys_OperLog();
             operLog.operatorId = sessionModel.id;
