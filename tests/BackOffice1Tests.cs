@@ -216,6 +216,11 @@ namespace quaveria.Tests
             Assert.Equal((string)row["menuSn"], (string)edited["menuSn"]);   // permissions and children keep pointing at it
             site.Post("/admin/page/ashx/menu/menu.ashx", "act", "del", "id", (string)row["id"]);
             Assert.Empty(site.List("/admin/page/ashx/menu/menu.ashx", "menuName", name));
+
+            // a menu whose buttonIds is "" lists with no button names; a page holds pageSize rows
+            Site.Insert("Sys_Menu", new { menuSn = Guid.NewGuid().ToString(), menuName = name, parentSn = SystemMenu, sort = 9, buttonIds = "", isShow = 1 });
+            Assert.Equal("", (string)site.List("/admin/page/ashx/menu/menu.ashx", "menuName", name).Single()["buttonNames"]);
+            Assert.Single(JArray.Parse(site.Get("/admin/page/ashx/menu/menu.ashx?act=getList&pageNumber=1&pageSize=1&menuName=")));
         }
 
         [Fact]

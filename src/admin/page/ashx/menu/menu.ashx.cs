@@ -49,7 +49,7 @@ namespace quaveria.admin.page.ashx.menu
                     string direction = "desc".Equals(sortOrder, StringComparison.OrdinalIgnoreCase) ? "desc" : "asc";
                     //SQL语句
                     string strSql = "";
-                    strSql += "SELECT * FROM  ";
+                    strSql += "SELECT TOP " + pageSize + " * FROM  ";
                     // ROW_NUMBER numbers the filtered rows in the chosen order so the outer query
                     // can skip earlier pages by row number.
                     strSql += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (validSort ? sortName : "s.sort") + " " + (validSort ? direction : "asc") + " ) AS rownumber,s.*";
@@ -63,9 +63,9 @@ namespace quaveria.admin.page.ashx.menu
                         // parameter.
                         parameters.Add(new SqlParameter("@menuName", "%" + menuName + "%"));
                     }
-                    // Rows before the page are skipped, but no TOP limits the count, so every row
-                    // after the offset is returned. Example: pageSize 10, pageNumber 3 skips rows
-                    // 1 to 20. A pageNumber of 0 gives a negative offset and returns every row.
+                    // Rows before the page are skipped and TOP takes one page. Example: pageSize 10,
+                    // pageNumber 3 returns rows 21 to 30. A pageNumber of 0 gives a negative offset
+                    // and returns the first page.
                     strSql += ")A where rownumber > " + pageSize * (pageNumber - 1);
                     List<MenuResult> data = db.Database.SqlQuery<MenuResult>(strSql, parameters.ToArray()).ToList();//执行SQL
                     string dataString = JsonConvert.SerializeObject(data);//序列化返回结果
@@ -242,11 +242,11 @@ namespace quaveria.admin.page.ashx.menu
                 get
                 {
                     string buttonNames = "";
-                    if (this.buttonIds != null)
+                    if (!string.IsNullOrEmpty(this.buttonIds))
                     {
                         // buttonIds is a comma-separated list of operator codes; each must parse
                         // as an int or Convert.ToInt32 throws. Example: "1,3" gives the two enum
-                        // names, each followed by a space.
+                        // names, each followed by a space; null or "" gives no names.
                         string[] array = this.buttonIds.Split(',');
                         if (array.Length == 0)
                         {
