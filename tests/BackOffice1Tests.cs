@@ -195,6 +195,16 @@ namespace quaveria.Tests
             var menus = JObject.Parse(site.Get("/admin/page/ashx/dept/dept.ashx?act=getPermission&deptId=" + (int)sub["id"] + "&pId=" + id))["body"]["menuPList"];
             Assert.Equal("checked", (string)menus.Single()["menuList"].Single()["checkFlag"]);
             Assert.Equal(adminRights, (int)Site.Sql(AdminRights));
+
+            // a granted 140 does not tick the 40 of the same menu
+            string menuSn = Guid.NewGuid().ToString();
+            Site.Insert("Sys_Menu", new { menuSn, menuName = Site.Unique("菜单"), menuUrl = "/admin/page/x/x_list.aspx", parentSn = SystemMenu, sort = 9, buttonIds = "10,40,140", isShow = 1 });
+            int other = Site.Insert("Sys_Dept", new { deptName = Site.Unique("部门"), sort = 1 });
+            Site.Insert("Sys_Permission", new { roleId = other, menuSn = SystemMenu, menuName = "系统管理", sort = 1 });
+            Site.Insert("Sys_Permission", new { roleId = other, menuSn, menuName = "x", sort = 9, parentSn = SystemMenu, buttonIds = "10,140" });
+            var buttons = JObject.Parse(site.Get("/admin/page/ashx/dept/dept.ashx?act=getPermission&deptId=" + other + "&pId=0"))["body"]["menuPList"]
+                .SelectMany(p => p["menuList"]).Single(m => (string)m["menuSn"] == menuSn)["menuButtonList"];
+            Assert.Equal(new[] { "10", "140" }, buttons.Where(b => (string)b["checkFlag"] == "checked").Select(b => (string)b["buttonId"]));
         }
 
         [Fact]

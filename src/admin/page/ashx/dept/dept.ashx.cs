@@ -277,7 +277,7 @@ namespace quaveria.admin.page.ashx.dept
                                 menuButtonResult.buttonName = Enum.GetName(typeof(OperatorType), menuSonButton);
                                 menuButtonResult.menuSn = menu.menuSn;
 
-                                if (permissionMenuSon != null && permissionMenuSon.buttonIds.Contains(menuSonButton.ToString()))
+                                if (permissionMenuSon != null && permissionMenuSon.buttonIds.Split(',').Contains(menuSonButton.ToString()))
                                 {
                                     menuButtonResult.checkFlag = "checked";
                                 }

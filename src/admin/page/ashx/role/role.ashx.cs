@@ -375,10 +375,10 @@ namespace quaveria.admin.page.ashx.role
                                     // Ids with no matching OperatorType member get a null name.
                                     menuButtonResult.buttonName = Enum.GetName(typeof(OperatorType), buttonId);
                                     menuButtonResult.menuSn = menu.menuSn;
-                                    // Contains here is a substring match on the stored id string,
-                                    // so an id whose digits appear inside a longer id also counts
-                                    // as checked.
-                                    if (permission != null && permission.buttonIds.Contains(buttonId.ToString()))
+                                    // The stored id string is split on commas, so only an id listed
+                                    // in it counts as checked, not one whose digits appear inside a
+                                    // longer id.
+                                    if (permission != null && permission.buttonIds.Split(',').Contains(buttonId.ToString()))
                                     {
                                         menuButtonResult.checkFlag = "checked";
                                     }
