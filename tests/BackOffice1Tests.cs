@@ -246,6 +246,7 @@ namespace quaveria.Tests
             var log = site.List("/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1", "start", "", "end", "")["rows"][0];
             Assert.Equal("admin_list.aspx", (string)log["page"]);
             Assert.Equal("Sys_Admin", (string)log["tableName"]);
+            Assert.Equal((int)log["id"], (int)site.List("/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1")["rows"][0]["id"]);   // no date parameters
 
             Assert.DoesNotContain("login.aspx", site.Get("/admin/page/operLog/operLogDtl_list.aspx?operLogId=" + log["id"]));
             var detail = site.List("/admin/page/ashx/operLog/operLogDtl.ashx", "operLogId", (string)log["id"])["rows"].Single();

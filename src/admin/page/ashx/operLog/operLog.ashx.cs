@@ -53,7 +53,7 @@ namespace quaveria.admin.page.ashx.operLog
                         strWhere += " and s.operatorId not like '1' ";
                     }
                     //查询条件
-                    if (pageName != "")
+                    if (!string.IsNullOrEmpty(pageName))
                     {
                         strWhere += " and s.pageName like @pageName";
                     }
@@ -61,13 +61,12 @@ namespace quaveria.admin.page.ashx.operLog
                     {
                         strWhere += " and s.type ='" + type + "'";
                     }
-                    // A missing start or end is not "", so its filter is added too, with "" or "
-                    // 23:59:59" as the value.
-                    if (start != "")
+                    // A missing or empty start or end adds no filter.
+                    if (!string.IsNullOrEmpty(start))
                     {
                         strWhere += " and s.operatorDateTime >= @start";
                     }
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         strWhere += " and s.operatorDateTime <= @end";
                     }
