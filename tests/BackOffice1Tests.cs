@@ -78,6 +78,7 @@ namespace quaveria.Tests
             Assert.Equal(12.5m, (decimal)d["allshouruStr"]);
             Assert.Equal(3m, (decimal)d["allxiaoliangStr"]);
             Assert.Equal(new[] { 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, JArray.Parse((string)d["dingdanStr"]).Select(v => (int)v));
+            Assert.Equal(500, (int)JObject.Parse(site.Get("/admin/page/ashx/welcome/welcome.ashx?act=getList&year=" + year + "&month=13"))["statusCode"]);
         }
 
         [Fact]

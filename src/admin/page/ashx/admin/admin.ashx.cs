@@ -71,11 +71,12 @@ namespace quaveria.admin.page.ashx.admin
                     int count = db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@adminName", "%" + adminName + "%")).FirstOrDefault();
 
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + jsonStr + "}");
-                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "客户列表页面", 10);
+                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户列表页面", 10);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(GetType(), ex);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.ServerError, info = StatusCodeEnum.ServerError.GetEnumText() }));
                 }
             }
 

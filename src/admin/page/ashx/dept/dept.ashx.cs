@@ -34,11 +34,12 @@ namespace quaveria.admin.page.ashx.dept
                     var s = JsonConvert.SerializeObject(deptList);
                     context.Response.Write(s);
                 
-                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.查看, null, null, null);
+                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.查看, null, null, null);
                 }
                 catch (Exception e)
                 {
                     LogHelper.ErrorLog(GetType(), e);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.ERROR, info = StatusCodeEnum.ERROR.GetEnumText() }));
                 }
             }
             //3.根据id删除指定记录
@@ -54,7 +55,7 @@ namespace quaveria.admin.page.ashx.dept
                         var _id = Convert.ToInt32(context.Request.Form["id"]);
                         var oldEntity = dao.GetById(_id);
                         dao.Delete(oldEntity);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.删除, oldEntity, null, null);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.删除, oldEntity, null, null);
                     }
                     else
                     {
@@ -95,7 +96,7 @@ namespace quaveria.admin.page.ashx.dept
                             var oldlist = db.Database.SqlQuery<Sys_Dept>(sql).ToList();
                             var flag = dao.DeleteRange(ids);
 
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.批量删除, null, null, oldlist);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.批量删除, null, null, oldlist);
                         }
                     }
                     else
@@ -159,7 +160,7 @@ namespace quaveria.admin.page.ashx.dept
                                 }
                             }
                             dao.Update(oldEntity);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.编辑, oldEntity, oldEntity1, null);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.编辑, oldEntity, oldEntity1, null);
                         }
                         else
                         {

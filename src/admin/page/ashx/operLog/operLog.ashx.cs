@@ -1,4 +1,5 @@
 using Common;
+using Common.API;
 using Common.Define;
 using Model;
 using Newtonsoft.Json;
@@ -92,12 +93,13 @@ namespace quaveria.admin.page.ashx.operLog
                     // The reply has a total and a rows array, the shape the paged table on the
                     // page reads.
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + dataString + "}");//json串传回页面
-                    string pname = context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First();
+                    string pname = context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First();
                     Common.Define.SetLog.SetOperLog<Sys_OperLog>(operLog, pname, "操作日志列表页面", (int)OperatorType.Query);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);//异常信息写到指定的文本文件txt
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
         }
@@ -201,12 +203,13 @@ namespace quaveria.admin.page.ashx.operLog
 
                     string dataString = JsonConvert.SerializeObject(data);//序列化返回结果
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + dataString + "}");//json串传回页面
-                    string pname = context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First();
+                    string pname = context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First();
                     Common.Define.SetLog.SetOperLog<Sys_OperLogDtl>(operLog, pname, "操作日志详情页面", (int)OperatorType.GetList);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);//异常信息写到指定的文本文件txt
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
         }

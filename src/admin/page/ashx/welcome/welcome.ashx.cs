@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using Common.API;
 using Common.Define;
 using Common.Security;
 using Newtonsoft.Json;
@@ -126,6 +127,7 @@ namespace quaveria.admin.page.ashx.welcome
                     catch (Exception e)
                     {
                         LogHelper.ErrorLog(this.GetType(), e);
+                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                     }
                 }
                 
