@@ -143,9 +143,13 @@ namespace quaveria.admin.page.role
                             PageHelper.Alert("提示！", StatusCodeEnum.非法权限.GetEnumText());
                         }
                     }//修改   
-                    // Complete is reached even when a branch only showed an alert, so whatever was
-                    // written before a failure is still committed.
-                    ts.Complete();
+                    // Complete is reached only when every write succeeded; after a failure the scope
+                    // is left uncompleted and rolls back what enlisted in it (under Mono the
+                    // connections don't enlist, see the README).
+                    if (result)
+                    {
+                        ts.Complete();
+                    }
                 }
                 // Redirects back to the list only on success, keeping the query string so the list
                 // opens with the same parameters; a failure stays on the page with its alert.
