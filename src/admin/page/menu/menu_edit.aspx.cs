@@ -70,7 +70,7 @@ namespace quaveria.admin.page.menu
                         {
                             operLog.SetOperLog(Request.Url.ToString().Split('/').Last().Split('?').First(), "菜单编辑页面", (int)OperatorType.添加, model, null);
                             string querystring = HttpContext.Current.Request.Url.Query;
-                            Response.Redirect("menu_list.aspx" + querystring);
+                            Response.Redirect("menu_list.aspx" + querystring, false);
                         }
                         else
                         {
@@ -96,7 +96,7 @@ namespace quaveria.admin.page.menu
                             {
                                 operLog.SetOperLog(Request.Url.ToString().Split('/').Last().Split('?').First(), "菜单编辑页面", (int)OperatorType.编辑, model, oldMenu);
                                 string querystring = HttpContext.Current.Request.Url.Query;
-                                Response.Redirect("menu_list.aspx" + querystring);
+                                Response.Redirect("menu_list.aspx" + querystring, false);
                             }
                             else
                             {

@@ -156,7 +156,7 @@ namespace quaveria.admin.page.role
                 if (result)
                 {
                     var parms = HttpContext.Current.Request.Url.Query;
-                    Response.Redirect("role_list.aspx" + parms);
+                    Response.Redirect("role_list.aspx" + parms, false);
                 }
             }
             catch (Exception exp)
