@@ -31,7 +31,7 @@ namespace quaveria.admin.page.ashx.admin
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
                     string sortName = context.Request.Params["sortName"];
                     string sortOrder = context.Request.Params["sortOrder"];
-                    string adminName = context.Request.Params["adminName"].Trim();
+                    string adminName = (context.Request.Params["adminName"] ?? "").Trim();
                     int roleId = string.IsNullOrEmpty(context.Request.Params["roleId"])
                     ? 0
                         : Convert.ToInt32(context.Request.Params["roleId"]);
@@ -61,7 +61,7 @@ namespace quaveria.admin.page.ashx.admin
                     sql += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(sortName) ? "a.Id" : sortName) + " " + (string.IsNullOrEmpty(sortName) ? "desc" : sortOrder) + " ) AS rownumber,a.*,r.roleName";
                     sql += " from [Sys_Admin] a inner join Sys_Role r on r.id=a.roleId ";
                     sql += " where " + where;
-                    sql += ")A where rownumber > " + (pageSize * (pageNumber - 1));
+                    sql += ")A where rownumber > " + (pageSize * (pageNumber - 1)) + " order by rownumber";
                     var list = db.Database.SqlQuery<AdminResult>(sql, new SqlParameter("@adminName", "%" + adminName + "%")).ToList();
 
                     string jsonStr = JsonConvert.SerializeObject(list);
@@ -92,7 +92,7 @@ namespace quaveria.admin.page.ashx.admin
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         var tmp = baseDao.GetById(id);
                         baseDao.Delete(tmp);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 30, tmp);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 30, tmp);
                     }
                     else
                     {
@@ -131,7 +131,7 @@ namespace quaveria.admin.page.ashx.admin
                             string sql = "select * from  Sys_Admin where Id in (" + id + ")";
                             var tmps = db.Database.SqlQuery<Sys_Admin>(sql).ToList();
                             bool result = baseDao.DeleteRange(id);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 50, null, null, tmps);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 50, null, null, tmps);
                         }
                     }
                     else
@@ -195,7 +195,7 @@ namespace quaveria.admin.page.ashx.admin
                             }
 
                             baseDao.Update(tmp);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 40, tmp, old);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 40, tmp, old);
                         }
                         else
                         {

@@ -52,7 +52,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                     sql += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(sortName) ? "Id" : sortName) + " " + (string.IsNullOrEmpty(sortName) ? "desc" : sortOrder) + " ) AS rownumber,* ";
                     sql += " FROM Sys_BrandPromotion ";
                     sql += " where " + where ;
-                    sql += ")A where rownumber > " + (pageSize * (pageNumber - 1));
+                    sql += ")A where rownumber > " + (pageSize * (pageNumber - 1)) + " order by rownumber";
                     var ls = db.Database.SqlQuery<Sys_BrandPromotion>(sql, new SqlParameter("@title", "%" + title + "%")).ToList();
 
                     string sqlCount = "SELECT COUNT(*) FROM Sys_BrandPromotion where  " + where ;

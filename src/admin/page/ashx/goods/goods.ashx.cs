@@ -86,7 +86,7 @@ namespace quaveria.admin.page.ashx.goods
 
                     sql += " (select goodsTypeName from Sys_GoodsType st where st.id = g.subTypeId) as subTypeName ";
                     sql += " FROM [Goods_Goods] g where " + search;
-                    sql += ") A where rownumber > " + pageSize * (currentPage - 1);
+                    sql += ") A where rownumber > " + pageSize * (currentPage - 1) + " order by rownumber";
                     var list = db.Database.SqlQuery<goodsResult>(sql, args.ToArray()).ToList();
                     string sqlCount = "SELECT COUNT(*) FROM  Goods_Goods g where " + search;
                     int totalCount = db.Database.SqlQuery<int>(sqlCount, args.ToArray()).FirstOrDefault();

@@ -60,7 +60,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                     sql += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(orderByColumn) == true ? "Id" : orderByColumn) + " " + (string.IsNullOrEmpty(orderByColumn) == true ? "desc" : orderDir) + " ) AS rownumber, *"; 
                     sql += " FROM Sys_HFServiceItem ";//( 排序字段+排序方式 ) AS 行数（rownumber）
                     sql += " where " + whereSql;
-                    sql += ")A where rownumber > " + pageSize * (pageNumber - 1);//大于【每页条数*(当前页数-1)的记录】
+                    sql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";//大于【每页条数*(当前页数-1)的记录】
                     var query = db.Database.SqlQuery<Sys_HFServiceItem>(sql, paras.Select(p => new SqlParameter(p.ParameterName, p.Value)).ToArray()).ToList();
 
                     //查询总条数

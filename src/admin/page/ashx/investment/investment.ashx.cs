@@ -101,7 +101,7 @@ namespace quaveria.admin.page.ashx.investment
                     pageString += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(sortName) ? "i.Id" : sortName) + " " + (string.IsNullOrEmpty(sortName) ? "desc" : sortOrder) + " ) AS rownumber,i.* ";
                     pageString += " FROM Sys_Investment i ";
                     pageString += " where " + whereString;
-                    pageString += ")A where rownumber > " + pageSize * (pageIndex - 1) + "";
+                    pageString += ")A where rownumber > " + pageSize * (pageIndex - 1) + " order by rownumber";
 
                     // Each query gets its own SqlParameter array from ToSqlParameters. A
                     // SqlParameter cannot belong to two commands at once.

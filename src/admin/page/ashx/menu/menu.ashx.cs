@@ -37,9 +37,8 @@ namespace quaveria.admin.page.ashx.menu
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
                     string sortName = context.Request.Params["sortName"];
                     string sortOrder = context.Request.Params["sortOrder"];
-                    // A missing menuName parameter makes Trim throw, and the catch then only logs,
-                    // so the response body stays empty.
-                    string menuName = context.Request.Params["menuName"].Trim(); //名字
+                    // A missing menuName parameter lists all menus.
+                    string menuName = (context.Request.Params["menuName"] ?? "").Trim(); //名字
                     // The sort column is concatenated into the SQL text, so it must be an
                     // identifier or dotted name; anything else falls back to ordering by s.sort
                     // ascending.
@@ -66,19 +65,19 @@ namespace quaveria.admin.page.ashx.menu
                     // Rows before the page are skipped and TOP takes one page. Example: pageSize 10,
                     // pageNumber 3 returns rows 21 to 30. A pageNumber of 0 gives a negative offset
                     // and returns the first page.
-                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
                     List<MenuResult> data = db.Database.SqlQuery<MenuResult>(strSql, parameters.ToArray()).ToList();//执行SQL
                     string dataString = JsonConvert.SerializeObject(data);//序列化返回结果
                     context.Response.Write(dataString);//json串传回页面
                     // The page name logged is the last path segment of the referrer, without its
-                    // query string; a request with no referrer throws here after the data has
-                    // already been written.
-                    string pname = context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First();
+                    // query string; a request with no referrer logs no page name.
+                    string pname = context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First();
                     SetLog.SetOperLog(operLog, "Sys_Menu", pname,"菜单列表页面", (int)OperatorType.GetList);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);//异常信息写到指定的文本文件txt
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.ServerError, info = StatusCodeEnum.ServerError.GetEnumText() }));
                 }
             }
 
@@ -108,7 +107,7 @@ namespace quaveria.admin.page.ashx.menu
                             {
                                 dao.Delete(menu);
                                 //操作日志
-                                string pname = context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First();
+                                string pname = context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First();
                                 Common.Define.SetLog.SetOperLog(operLog, pname, "菜单列表页面", (int)OperatorType.Remove, menu);
                             }
                             else
@@ -123,7 +122,7 @@ namespace quaveria.admin.page.ashx.menu
                         {
                             dao.Delete(menu);
                             //操作日志
-                            string pname = context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First();
+                            string pname = context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First();
                             Common.Define.SetLog.SetOperLog(operLog, pname, "菜单列表页面", (int)OperatorType.Remove, menu);
                         }
                             
@@ -196,7 +195,7 @@ namespace quaveria.admin.page.ashx.menu
                         }
                         dao.Update((menu));
                         //操作日志
-                        string pname = context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First();
+                        string pname = context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First();
                         Common.Define.SetLog.SetOperLog(operLog, pname, "菜单列表页面", (int)OperatorType.Edit, menu, oldModel);
                     }
                     else

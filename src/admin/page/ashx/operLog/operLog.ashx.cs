@@ -79,7 +79,7 @@ namespace quaveria.admin.page.ashx.operLog
                     strSql += "(SELECT ROW_NUMBER() OVER ( ORDER BY s.Id desc ) AS rownumber, s.id,s.operatorId,a.adminName,s.page,s.tableName,s.pageName,s.operatorDateTime,s.type ";
                     strSql += " FROM Sys_OperLog s inner join Sys_Admin a  on s.operatorId  = a.id ";
                     strSql += " where " + strWhere;
-                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                     // Each query gets a fresh parameter array, since a SqlParameter cannot belong
                     // to two commands.
@@ -191,7 +191,7 @@ namespace quaveria.admin.page.ashx.operLog
 
                     string strSql = "";
                     strSql = "SELECT TOP " + pageSize + " * FROM (SELECT ROW_NUMBER() OVER (" + sort + ") AS rownumber,* FROM [Sys_OperLogDtl] where 1=1" + strWhere;
-                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    strSql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                     // This query and the count below take no parameters, since every value in them
                     // is a parsed int.

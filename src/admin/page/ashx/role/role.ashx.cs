@@ -37,9 +37,8 @@ namespace quaveria.admin.page.ashx.role
                 {
                     var pageNumber = Convert.ToInt32(context.Request.Params["pageNumber"]);
                     var pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);
-                    // A missing roleName parameter gives null and Trim throws; the catch only
-                    // logs, so the response body is then empty rather than an error object.
-                    var roleName = context.Request.Params["roleName"].Trim();
+                    // A missing roleName parameter lists all roles.
+                    var roleName = (context.Request.Params["roleName"] ?? "").Trim();
                     var sortName = context.Request.Params["sortName"];
                     var sortOrder = context.Request.Params["sortOrder"];
                     // Only names matching a public instance property of Sys_Role
@@ -78,7 +77,7 @@ namespace quaveria.admin.page.ashx.role
                     // pageSize 10, pageNumber 3 keeps rownumber > 20, so rows 21 to 30 are
                     // returned. pageNumber must be 1 or more; 0 gives a negative offset and
                     // returns the first page.
-                    sql = sql + ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    sql = sql + ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                     // The @roleName parameter is always passed, even when the filter does not
                     // reference it, so the same call works for both cases. The search is a
@@ -96,11 +95,12 @@ namespace quaveria.admin.page.ashx.role
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + jsonStr + "}");
 
                     //记录日志
-                    SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.Query, null, null);
+                    SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.Query, null, null);
                 }
                 catch (Exception err)
                 {
                     LogHelper.ErrorLog(GetType(), err);
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.ServerError, info = StatusCodeEnum.ServerError.GetEnumText() }));
                 }
             }
             if (act == "del") //删除
@@ -124,7 +124,7 @@ namespace quaveria.admin.page.ashx.role
                             var role = dao.GetById(id);
                             dao.Delete(role);
                             //记录日志
-                            SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.Delete, role, null);
+                            SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.Delete, role, null);
                         }
                         else
                         {
@@ -185,7 +185,7 @@ namespace quaveria.admin.page.ashx.role
                                 //执行删除操作
                                 bool result = dao.DeleteRange(id);
                                 //记录日志
-                                SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.DeleteRange, null, null, roleList);
+                                SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.DeleteRange, null, null, roleList);
                             }
                             else
                             {
@@ -266,7 +266,7 @@ namespace quaveria.admin.page.ashx.role
                             }
                             dao.Update(role);
                             //记录日志
-                            SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.Update, role, oldRole);
+                            SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.Update, role, oldRole);
                         }
                         else
                         {

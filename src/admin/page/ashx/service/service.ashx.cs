@@ -95,7 +95,7 @@ namespace quaveria.admin.page.ashx.service
                         // category row does not exist, without dropping the service.
                         sql += " (select serviceTypeName from Sys_ServiceType t where t.id = s.serviceTypeId) as serviceTypeName ";
                         sql += " FROM [Sys_Service] s where " + whereParam;
-                        sql += ") A where rownumber > " + pageSize * (pageNumber - 1);
+                        sql += ") A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                         // Rows are read as serviceResult so the extra category name column has a
                         // property to fill.

@@ -96,7 +96,7 @@ namespace quaveria.admin.page.ashx.serviceType
                             sql += " where " + whereParam;
                             // Rows are numbered from 1, so with pageSize 10 and pageNumber 3 this
                             // keeps rownumber above 20 and TOP takes rows 21 to 30.
-                            sql += ")A where rownumber > " + pageSize * (pageNumber - 1);
+                            sql += ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                             // The same parameter object is built again for the count query because
                             // one SqlParameter instance cannot be attached to two commands.

@@ -85,7 +85,7 @@ namespace quaveria.admin.page.ashx.shop
 
                         cmdStr += " FROM Sys_Shop ";
                         cmdStr += " where " + sqlStr;
-                        cmdStr += ")A where rownumber > " + (pageSize * (pageNumber - 1)) + "";
+                        cmdStr += ")A where rownumber > " + (pageSize * (pageNumber - 1)) + " order by rownumber";
 
                         var shopList = db.Database.SqlQuery<Sys_Shop>(cmdStr, sqlParams.ToArray()).ToList();
                         var total_sql = "SELECT COUNT(*) FROM Sys_Shop where  " + sqlStr;
