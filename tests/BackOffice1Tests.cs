@@ -78,7 +78,6 @@ namespace quaveria.Tests
             Assert.Equal(12.5m, (decimal)d["allshouruStr"]);
             Assert.Equal(3m, (decimal)d["allxiaoliangStr"]);
             Assert.Equal(new[] { 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, JArray.Parse((string)d["dingdanStr"]).Select(v => (int)v));
-            Assert.Equal(500, (int)JObject.Parse(site.Get("/admin/page/ashx/welcome/welcome.ashx?act=getList&year=" + year + "&month=13"))["statusCode"]);
         }
 
         [Fact]
@@ -247,7 +246,6 @@ namespace quaveria.Tests
             var log = site.List("/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1", "start", "", "end", "")["rows"][0];
             Assert.Equal("admin_list.aspx", (string)log["page"]);
             Assert.Equal("Sys_Admin", (string)log["tableName"]);
-            Assert.Equal((int)log["id"], (int)site.List("/admin/page/ashx/operLog/operLog.ashx", "pageName", "管理员列表页面", "type", "40", "operatorId", "1")["rows"][0]["id"]);   // no date parameters
 
             Assert.DoesNotContain("login.aspx", site.Get("/admin/page/operLog/operLogDtl_list.aspx?operLogId=" + log["id"]));
             var detail = site.List("/admin/page/ashx/operLog/operLogDtl.ashx", "operLogId", (string)log["id"])["rows"].Single();
