@@ -104,8 +104,7 @@ namespace quaveria.Tests
             {
                 for (int i = 0; i < nameValues.Length; i += 2) command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
                 connection.Open();
-                object result = command.ExecuteScalar();
-                return result;
+                return command.ExecuteScalar();
             }
         }
 

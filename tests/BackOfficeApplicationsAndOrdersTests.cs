@@ -9,7 +9,7 @@ using Xunit;
 namespace quaveria.Tests
 {
     /// <summary>Back office: feedback, wedding-room and join applications, service orders, and their Excel exports.</summary>
-    public class BackOffice3Tests
+    public class BackOfficeApplicationsAndOrdersTests
     {
         static readonly string Today = DateTime.Now.ToString("yyyy-MM-dd");
         static readonly string Now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");

@@ -10,7 +10,7 @@ namespace quaveria.Tests
 {
     /// <summary>Back office: catalogue and content pages (goods, categories, services, shops, investment staff, brand
     /// promotion, wedding-room service items, single-record settings) and the upload handler.</summary>
-    public class BackOffice2Tests
+    public class BackOfficeCatalogueTests
     {
         const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
 

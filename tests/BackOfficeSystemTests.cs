@@ -10,7 +10,7 @@ using Xunit;
 namespace quaveria.Tests
 {
     /// <summary>Back office: sign in/out, main frame, dashboard, password, administrators, roles, departments, menus, operation log.</summary>
-    public class BackOffice1Tests
+    public class BackOfficeSystemTests
     {
         const string SystemMenu = "6a7ead44-921d-5031-9fc9-5c7edf7d4b55", AdminMenu = "d5d9e76e-43e6-52cc-950b-ee10dc3795a9";
 
@@ -96,8 +96,8 @@ namespace quaveria.Tests
         [Fact]
         public void AdministratorsAreAddedEditedListedAndDeleted()
         {
-            string name = Site.Unique("adm"), role2 = Site.Unique("角色");
-            int roleId = Site.Insert("Sys_Role", new { roleName = role2 });
+            string name = Site.Unique("adm"), roleName = Site.Unique("角色");
+            int roleId = Site.Insert("Sys_Role", new { roleName });
             var site = Site.Browser("/admin/page/admin/admin_list.aspx");
             const string handler = "/admin/page/ashx/admin/admin.ashx";
             var add = new[] { "txtAdminName", name, "ddlRoleId", "1", "txtPassword", "p1", "btnSubmit", "保存" };
@@ -112,7 +112,7 @@ namespace quaveria.Tests
             Assert.Equal(id, (int)Site.Sql("SELECT id FROM Sys_Admin WHERE adminName = @n AND password = @p", "@n", name, "@p", EncryPassword.Encrypt("p2")));
             var rows = site.List(handler, "adminName", name, "roleId", roleId.ToString(), "sortName", "a.id", "sortOrder", "desc");
             Assert.Equal(1, (int)rows["total"]);
-            Assert.Equal(role2, (string)rows["rows"][0]["roleName"]);
+            Assert.Equal(roleName, (string)rows["rows"][0]["roleName"]);
             Assert.Equal(0, (int)site.List(handler, "adminName", name, "roleId", "1")["total"]);
 
             int other1 = NewAdmin(Site.Unique("adm"), "x", 1), other2 = NewAdmin(Site.Unique("adm"), "x", 1);
