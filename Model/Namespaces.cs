@@ -2,14 +2,14 @@
 // a namespace exists in an assembly only through a type, hence one empty type each.
 namespace Model.API
 {
-    internal static class NamespaceAnchor
+    internal static class NamespaceMarker
     {
     }
 }
 
 namespace Model.Common
 {
-    internal static class NamespaceAnchor
+    internal static class NamespaceMarker
     {
     }
 }

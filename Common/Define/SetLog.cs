@@ -16,8 +16,6 @@ namespace Common.Define
     /// </summary>
     public static class SetLog
     {
-        private const int DeleteCode = 30, DeleteRangeCode = 50;
-
         public static void SetOperLog<T>(this Sys_OperLog operLog, string page, string pageName, int type, T newModel = null, T oldModel = null, List<T> list = null) where T : class
         {
             Write(operLog, typeof(T).Name, page, pageName, type, newModel, oldModel, list);
@@ -56,7 +54,7 @@ namespace Common.Define
                         string oldValue = Value(p, oldModel), newValue = Value(p, newModel);
                         if (oldValue != newValue) details.Add(new Sys_OperLogDtl { fieldName = p.Name, oldValue = oldValue, newValue = newValue });
                     }
-                else if (newModel != null && type != DeleteCode && type != DeleteRangeCode)
+                else if (newModel != null && type != OperTypeEnum.删除 && type != OperTypeEnum.批量删除)
                     foreach (var p in Columns(newModel.GetType()))
                     {
                         var newValue = Value(p, newModel);
