@@ -104,11 +104,9 @@ namespace quaveria.Controllers
                 }
 
                 //获取第一个子类商品
-                string giftSql = "";
-
                 string sql = "";
                 string where = " where isDelete=2 and isShelves=1 and subTypeId=" + subTypeId;
-                sql += giftSql + " SELECT top " + entity.pageSize + " * FROM ";
+                sql += " SELECT top " + entity.pageSize + " * FROM ";
                 sql += @" (SELECT ROW_NUMBER() OVER ( ORDER BY sort desc ) AS rownumber,*  from Goods_Goods " + where;
                 sql += " ) A where rownumber >" + (entity.pageSize * (entity.pageIndex - 1));
                 //商品列表
@@ -172,11 +170,9 @@ namespace quaveria.Controllers
                 GoodsResult goodsResult = new GoodsResult();
 
                 //获取子类商品
-                string giftSql = "";
-
                 string sql = "";
                 string where = " where isDelete=2 and isShelves=1 and subTypeId=" + entity.subTypeId;
-                sql += giftSql + " SELECT top " + entity.pageSize + " * FROM ";
+                sql += " SELECT top " + entity.pageSize + " * FROM ";
                 sql += @" (SELECT ROW_NUMBER() OVER ( ORDER BY sort desc ) AS rownumber,*  from Goods_Goods " + where;
                 sql += " ) A where rownumber >" + (entity.pageSize * (entity.pageIndex - 1));
                 //商品列表

@@ -47,7 +47,7 @@ namespace quaveria.Controllers
         {
             ResultObj<ShopResult> result = new ResultObj<ShopResult>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 ShopResult model = new ShopResult();
@@ -79,7 +79,7 @@ namespace quaveria.Controllers
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -99,7 +99,7 @@ namespace quaveria.Controllers
         {
             ResultObj<XhShop> result = new ResultObj<XhShop>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -121,13 +121,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -149,7 +149,7 @@ namespace quaveria.Controllers
         {
             ResultList<Sys_Service> result = new ResultList<Sys_Service>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -161,13 +161,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -189,7 +189,7 @@ namespace quaveria.Controllers
         {
             ResultList<ShoppingCartResult> result = new ResultList<ShoppingCartResult>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -202,13 +202,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -228,7 +228,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -270,13 +270,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -296,7 +296,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -335,13 +335,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);//记录日志
             }
             finally
@@ -361,7 +361,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -373,13 +373,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);//记录日志
             }
             finally
@@ -401,7 +401,7 @@ namespace quaveria.Controllers
         {
             ResultObj<SettlementRangeResult> result = new ResultObj<SettlementRangeResult>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -428,13 +428,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -454,7 +454,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -514,12 +514,12 @@ namespace quaveria.Controllers
                                                   + model.id + "\", \"data\":{\"first\":{\"value\":\"您的洗护订单下单成功\",\"color\":\"#173177\"},\"keyword1\":{\"value\":\"" + model.orderNO
                                                   + "\",\"color\":\"#173177\"},\"keyword2\":{\"value\":\"" + model.totalPrice
                                                   + "\",\"color\":\"#173177\"},\"remark\":{\"value\":\"请查看!\",\"color\":\"#173177\"}} }";
-                                string result2 = GetWx.RequestPost(post_datas, url_tpl);  //发送请求将消息模版
+                                GetWx.RequestPost(post_datas, url_tpl);  //发送请求将消息模版
                             }
                             else
                             {
                                 statusCode = (int)StatusCodeEnum.订单创建失败;
-                                info = ((StatusCodeEnum)StatusCodeEnum.订单创建失败).GetEnumText();
+                                info = StatusCodeEnum.订单创建失败.GetEnumText();
                             }
                         }
                     }
@@ -527,13 +527,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -556,7 +556,7 @@ namespace quaveria.Controllers
             //获取筛选条件订单
             ResultObj<OrderListResult> result = new ResultObj<OrderListResult>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -600,13 +600,13 @@ namespace quaveria.Controllers
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -627,7 +627,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);//当前用户
@@ -643,25 +643,25 @@ namespace quaveria.Controllers
                         if (!flag)
                         {
                             statusCode = (int)StatusCodeEnum.订单更新失败;
-                            info = ((StatusCodeEnum)StatusCodeEnum.订单更新失败).GetEnumText();
+                            info = StatusCodeEnum.订单更新失败.GetEnumText();
                         }
                     }
                     else
                     {
                         statusCode = (int)StatusCodeEnum.订单更新失败;
-                        info = ((StatusCodeEnum)StatusCodeEnum.订单更新失败).GetEnumText();
+                        info = StatusCodeEnum.订单更新失败.GetEnumText();
                     }
                 }
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -681,7 +681,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);//当前用户
@@ -697,25 +697,25 @@ namespace quaveria.Controllers
                         if (!flag)
                         {
                             statusCode = (int)StatusCodeEnum.订单更新失败;
-                            info = ((StatusCodeEnum)StatusCodeEnum.订单更新失败).GetEnumText();
+                            info = StatusCodeEnum.订单更新失败.GetEnumText();
                         }
                     }
                     else
                     {
                         statusCode = (int)StatusCodeEnum.订单不存在;
-                        info = ((StatusCodeEnum)StatusCodeEnum.订单不存在).GetEnumText();
+                        info = StatusCodeEnum.订单不存在.GetEnumText();
                     }
                 }
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -735,7 +735,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);//当前用户
@@ -754,19 +754,19 @@ namespace quaveria.Controllers
                     else
                     {
                         statusCode = (int)StatusCodeEnum.订单不可取货;
-                        info = ((StatusCodeEnum)StatusCodeEnum.订单不可取货).GetEnumText();
+                        info = StatusCodeEnum.订单不可取货.GetEnumText();
                     }
                 }
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -786,7 +786,7 @@ namespace quaveria.Controllers
         {
             ResultData result = new ResultData();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);//当前用户
@@ -805,19 +805,19 @@ namespace quaveria.Controllers
                     else
                     {
                         statusCode = (int)StatusCodeEnum.订单不可评价;
-                        info = ((StatusCodeEnum)StatusCodeEnum.订单不可评价).GetEnumText();
+                        info = StatusCodeEnum.订单不可评价.GetEnumText();
                     }
                 }
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
@@ -838,7 +838,7 @@ namespace quaveria.Controllers
             //获取某条订单详情
             ResultObj<OrderDetailResult> result = new ResultObj<OrderDetailResult>();
             int statusCode = (int)StatusCodeEnum.请求成功;
-            string info = ((StatusCodeEnum)StatusCodeEnum.请求成功).GetEnumText();
+            string info = StatusCodeEnum.请求成功.GetEnumText();
             try
             {
                 User_Users userInfo = db.User_Users.FirstOrDefault(u => u.id == entity.userId);  //当前用户
@@ -863,19 +863,19 @@ namespace quaveria.Controllers
                     else
                     {
                         statusCode = (int)StatusCodeEnum.订单不存在;
-                        info = ((StatusCodeEnum)StatusCodeEnum.订单不存在).GetEnumText();
+                        info = StatusCodeEnum.订单不存在.GetEnumText();
                     }
                 }
                 else
                 {
                     statusCode = (int)StatusCodeEnum.账户信息异常;
-                    info = ((StatusCodeEnum)StatusCodeEnum.账户信息异常).GetEnumText();
+                    info = StatusCodeEnum.账户信息异常.GetEnumText();
                 }
             }
             catch (Exception ex)
             {
                 statusCode = (int)StatusCodeEnum.服务器错误;
-                info = ((StatusCodeEnum)StatusCodeEnum.服务器错误).GetEnumText();
+                info = StatusCodeEnum.服务器错误.GetEnumText();
                 LogHelper.ErrorLog(this.GetType(), ex);
             }
             finally
