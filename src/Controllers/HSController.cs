@@ -37,7 +37,7 @@ namespace quaveria.Controllers
         {
             ResultObj<Sys_HSCulture> result = new ResultObj<Sys_HSCulture>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -50,7 +50,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -72,13 +72,13 @@ namespace quaveria.Controllers
         public ResultList<Sys_HFServiceItem> GetHSServiceItem()
         {
             ResultList<Sys_HFServiceItem> result = new ResultList<Sys_HFServiceItem>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             List<Sys_HFServiceItem> itemList = null;
             try
             {
                 //服务项目列表
-                itemList = db.Sys_HFServiceItem.Where(s => s.isDelete == 2 && s.isView == 1).OrderByDescending(s => s.sort).ToList();
+                itemList = db.Sys_HFServiceItem.Where(s => s.isDelete == (int)NormalStatus.使用 && s.isView == (int)IsOrNotType.是).OrderByDescending(s => s.sort).ToList();
 
                 result.body = itemList;
 
@@ -86,7 +86,7 @@ namespace quaveria.Controllers
             catch (Exception e)
             {
 
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -109,7 +109,7 @@ namespace quaveria.Controllers
         public ResultData HFApply(HFApplyQuery entity)
         {
             ResultData result = new ResultData();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -144,7 +144,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }

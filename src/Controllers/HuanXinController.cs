@@ -39,7 +39,7 @@ namespace quaveria.Controllers
         {
             ResultObj<Sys_BrandPromotion> result = new ResultObj<Sys_BrandPromotion>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -52,7 +52,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -74,7 +74,7 @@ namespace quaveria.Controllers
         public ResultObj<HuanXinResult> GetGoods(PagesQuery entity)
         {
             ResultObj<HuanXinResult> result = new ResultObj<HuanXinResult>();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -139,7 +139,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -163,7 +163,7 @@ namespace quaveria.Controllers
         {
             ResultObj<GoodsResult> result = new ResultObj<GoodsResult>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -201,7 +201,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -225,7 +225,7 @@ namespace quaveria.Controllers
         {
             ResultObj<Goods_Goods> result = new ResultObj<Goods_Goods>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -238,7 +238,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }

@@ -42,7 +42,7 @@ namespace quaveria.Controllers
         {
             ResultObj<IndexResult> result = new ResultObj<IndexResult>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -73,7 +73,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -98,7 +98,7 @@ namespace quaveria.Controllers
         {
             ResultObj<IndexSearchResult> result = new ResultObj<IndexSearchResult>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -124,7 +124,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -147,7 +147,7 @@ namespace quaveria.Controllers
         public ResultData JoinApply(JoinApplyQuery entity)
         {
             ResultData result = new ResultData();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -181,7 +181,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -205,7 +205,7 @@ namespace quaveria.Controllers
         {
             ResultObj<Sys_Shop> result = new ResultObj<Sys_Shop>();
 
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -218,7 +218,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
@@ -242,7 +242,7 @@ namespace quaveria.Controllers
         public ResultData AddFeedBack(FeedBackQuery entity)
         {
             ResultData result = new ResultData();
-            int statusCode = 200;
+            int statusCode = (int)StatusCodeEnum.Success200;
             string info = StatusCodeEnum.Success200.GetEnumText();
             try
             {
@@ -273,7 +273,7 @@ namespace quaveria.Controllers
             }
             catch (Exception e)
             {
-                statusCode = 500;
+                statusCode = (int)StatusCodeEnum.ServiceError500;
                 info = StatusCodeEnum.ServiceError500.GetEnumText();
                 LogHelper.ErrorLog(GetType(), e);
             }
