@@ -113,8 +113,8 @@ namespace quaveria.Controllers
                 List<Goods_Goods> goodsList = db.Database.SqlQuery<Goods_Goods>(sql).ToList();
 
                 //当前总条数
-                string conuntSql = "SELECT COUNT(*) FROM [Goods_Goods] " + where;
-                int total = db.Database.SqlQuery<int>(conuntSql).FirstOrDefault();
+                string countSql = "SELECT COUNT(*) FROM [Goods_Goods] " + where;
+                int total = db.Database.SqlQuery<int>(countSql).FirstOrDefault();
 
                 //额外提供3张图
                 Sys_BaseSet baseSet = db.Sys_BaseSet.FirstOrDefault();
@@ -179,8 +179,8 @@ namespace quaveria.Controllers
                 List<Goods_Goods> goodsList = db.Database.SqlQuery<Goods_Goods>(sql).ToList();
 
                 //当前总条数
-                string conuntSql = "SELECT COUNT(*) FROM [Goods_Goods] " + where;
-                int total = db.Database.SqlQuery<int>(conuntSql).FirstOrDefault();
+                string countSql = "SELECT COUNT(*) FROM [Goods_Goods] " + where;
+                int total = db.Database.SqlQuery<int>(countSql).FirstOrDefault();
 
                 //额外提供3张图
                 Sys_BaseSet baseSet = db.Sys_BaseSet.FirstOrDefault();

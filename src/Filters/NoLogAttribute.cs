@@ -67,12 +67,12 @@ namespace quaveria.Filters
                     //获取当前动作所属的的控制器
                     var aName = actionExecutedContext.ActionContext.ActionDescriptor.ActionName;
                     var cName = actionExecutedContext.ActionContext.ActionDescriptor.ControllerDescriptor.ControllerName;
-                    var timping = $"controller：【{cName}】 - action：【{aName}】 take: {stopWatch.Elapsed.TotalMilliseconds} ms";
+                    var timing = $"controller：【{cName}】 - action：【{aName}】 take: {stopWatch.Elapsed.TotalMilliseconds} ms";
 
                     // 记录日志
-                    Debug.Print(timping);
+                    Debug.Print(timing);
 
-                    LogHelper.LogTiming(GetType(), timping);
+                    LogHelper.LogTiming(GetType(), timing);
                 }
             }
             return base.OnActionExecutedAsync(actionExecutedContext, cancellationToken);
