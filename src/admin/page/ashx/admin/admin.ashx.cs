@@ -71,7 +71,7 @@ namespace quaveria.admin.page.ashx.admin
                     int count = db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@adminName", "%" + adminName + "%")).FirstOrDefault();
 
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + jsonStr + "}");
-                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户列表页面", 10);
+                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户列表页面", OperTypeEnum.列表);
                 }
                 catch (Exception ex)
                 {
@@ -87,12 +87,12 @@ namespace quaveria.admin.page.ashx.admin
                 string info = StatusCodeEnum.ActionSuccess.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains(30.ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         var tmp = baseDao.GetById(id);
                         baseDao.Delete(tmp);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 30, tmp);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", OperTypeEnum.删除, tmp);
                     }
                     else
                     {
@@ -122,7 +122,7 @@ namespace quaveria.admin.page.ashx.admin
                 string info = StatusCodeEnum.ActionSuccess.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains(50.ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.批量删除.ToString()))
                     {
                         var id = context.Request.Form["data"];
                         if (id != "")
@@ -131,7 +131,7 @@ namespace quaveria.admin.page.ashx.admin
                             string sql = "select * from  Sys_Admin where Id in (" + id + ")";
                             var tmps = db.Database.SqlQuery<Sys_Admin>(sql).ToList();
                             bool result = baseDao.DeleteRange(id);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 50, null, null, tmps);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", OperTypeEnum.批量删除, null, null, tmps);
                         }
                     }
                     else
@@ -160,7 +160,7 @@ namespace quaveria.admin.page.ashx.admin
                 string info = StatusCodeEnum.ActionSuccess.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains(40.ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.编辑.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"].Trim());
                         string adminName = context.Request.Form["adminName"].Trim();
@@ -195,7 +195,7 @@ namespace quaveria.admin.page.ashx.admin
                             }
 
                             baseDao.Update(tmp);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", 40, tmp, old);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", OperTypeEnum.编辑, tmp, old);
                         }
                         else
                         {

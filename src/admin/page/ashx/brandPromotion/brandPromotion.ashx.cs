@@ -59,12 +59,12 @@ namespace quaveria.admin.page.ashx.brandPromotion
                     int count = db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@title", "%" + title + "%")).FirstOrDefault();
                     string jsonStr = JsonConvert.SerializeObject(ls);
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + jsonStr + "}");
-                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 10);
+                    SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", OperTypeEnum.列表);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(GetType(), ex);
-                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -75,12 +75,12 @@ namespace quaveria.admin.page.ashx.brandPromotion
                 string info = StatusCodeEnum.ActionSuccess.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains(30.ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         var tmp = baseDao.GetById(id);
                         baseDao.Delete(tmp);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 30, tmp);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", OperTypeEnum.删除, tmp);
                     }
                     else
                     {
@@ -110,7 +110,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                 string info = StatusCodeEnum.ActionSuccess.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains(30.ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         var id = context.Request.Form["data"];
                         if (id != "")
@@ -119,7 +119,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                             string sql = "select * from Sys_BrandPromotion where id in (" + id + ")";
                             var tmps = db.Database.SqlQuery<Sys_BrandPromotion>(sql).ToList();
                             bool result = baseDao.DeleteRange(id);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 50, null, null, tmps);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", OperTypeEnum.批量删除, null, null, tmps);
                         }
 
                     }
@@ -149,7 +149,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                 string info = StatusCodeEnum.ActionSuccess.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains(40.ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.编辑.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         string title = context.Request.Form["title"].Trim();
@@ -181,7 +181,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                                 }
                             }
                             baseDao.Update(tmp);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", 40, tmp, old);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", OperTypeEnum.编辑, tmp, old);
                         }
                         else
                         {

@@ -46,7 +46,7 @@ namespace quaveria.admin.page.ashx.dept
             if (act == "del")
             {
                 ResultData result = new ResultData();
-                int code = 200;
+                int code = (int)StatusCodeEnum.SUCCESS;
                 string msg = StatusCodeEnum.SUCCESS.GetEnumText();
                 try
                 {
@@ -81,7 +81,7 @@ namespace quaveria.admin.page.ashx.dept
             if (act == "delRange")
             {
                 ResultData result = new ResultData();
-                int code = 200;
+                int code = (int)StatusCodeEnum.SUCCESS;
                 string msg = StatusCodeEnum.SUCCESS.GetEnumText();
                 try
                 {
@@ -123,7 +123,7 @@ namespace quaveria.admin.page.ashx.dept
             if (act == "edit")
             {
                 ResultData result = new ResultData();
-                int code = 200;
+                int code = (int)StatusCodeEnum.SUCCESS;
                 string msg = StatusCodeEnum.SUCCESS.GetEnumText();
                 try
                 {
@@ -192,7 +192,7 @@ namespace quaveria.admin.page.ashx.dept
             if (act == "getPermission")
             {
                 ResultObj<ResultObj> result = new ResultObj<ResultObj>();
-                int code = 200;
+                int code = (int)StatusCodeEnum.SUCCESS;
                 string msg = StatusCodeEnum.SUCCESS.GetEnumText();
                 try
                 {

@@ -94,7 +94,7 @@ namespace quaveria.admin.page.ashx.feedBack
                     context.Response.Write("{\"total\":" + totalCount + ",\"rows\":" + jsonStr + "}");
                     // The log page name is the last URL segment of the referrer with its query
                     // string removed; a request without a referrer logs no page name.
-                    SetLog.SetOperLog<Sys_FeedBack>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户反馈列表", 10);
+                    SetLog.SetOperLog<Sys_FeedBack>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "客户反馈列表", OperTypeEnum.列表);
                 }
                 catch (Exception ex)
                 {

@@ -92,12 +92,12 @@ namespace quaveria.admin.page.ashx.goods
                     int totalCount = db.Database.SqlQuery<int>(sqlCount, args.ToArray()).FirstOrDefault();
                     string jsonStr = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + totalCount + ",\"rows\":" + jsonStr + "}");
-                    SetLog.SetOperLog<Goods_Goods>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 10);
+                    SetLog.SetOperLog<Goods_Goods>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", OperTypeEnum.列表);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);                  
-                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -121,9 +121,9 @@ namespace quaveria.admin.page.ashx.goods
                         // Soft delete of a single item; it does not check whether the row is
                         // already deleted.
                         var model = dao.GetById(id);
-                        model.isDelete = 1;
+                        model.isDelete = (int)IsDelete.Y;
                         dao.Update(model);
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 30, model);
+                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", OperTypeEnum.删除, model);
                     }
                 }
                 catch (Exception ex)
@@ -169,7 +169,7 @@ namespace quaveria.admin.page.ashx.goods
                             var list = db.Database.SqlQuery<Goods_Goods>("select * from Goods_Goods where id in (" + idArray + ")").ToList();
                             string sql = "update Goods_Goods set isDelete = 1 where id in (" + idArray + ")";
                             int i = db.Database.ExecuteSqlCommand(sql);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 50, null, null, list);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", OperTypeEnum.批量删除, null, null, list);
                         }
                     }
                 }
@@ -210,7 +210,7 @@ namespace quaveria.admin.page.ashx.goods
                         var oldModel = Common.Define.BindHelper.CloneV2<Goods_Goods, Goods_Goods>.Trans(model);
                         // Goods names must be unique among live goods, but the item may keep its
                         // current name.
-                        var updateModel = db.Goods_Goods.FirstOrDefault(g => g.goodsName == p.goodsName && g.isDelete == 2);
+                        var updateModel = db.Goods_Goods.FirstOrDefault(g => g.goodsName == p.goodsName && g.isDelete == (int)IsDelete.N);
                         if (updateModel == null || model.goodsName == p.goodsName)
                         {
                             
@@ -241,7 +241,7 @@ namespace quaveria.admin.page.ashx.goods
 
                             }
                             dao.Update(model);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", 40, model, oldModel);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", OperTypeEnum.编辑, model, oldModel);
                         }
                         else
                         {

@@ -34,12 +34,12 @@ namespace quaveria.admin.page.ashx.goodsType
                     var list = db.Database.SqlQuery<Sys_GoodsType>(sql).ToList();
                     string jsonStr = JsonConvert.SerializeObject(list);
                     context.Response.Write(jsonStr);
-                    SetLog.SetOperLog<Sys_GoodsType>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 10);
+                    SetLog.SetOperLog<Sys_GoodsType>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", OperTypeEnum.列表);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);                  
-                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 
@@ -64,20 +64,20 @@ namespace quaveria.admin.page.ashx.goodsType
                         };
                         // A category cannot be deleted while it still has a live child category,
                         // that is, a row whose pId points to it.
-                        var onTypeInfo = db.Sys_GoodsType.FirstOrDefault(g => g.pId == p.id && g.isDelete == 2);
+                        var onTypeInfo = db.Sys_GoodsType.FirstOrDefault(g => g.pId == p.id && g.isDelete == (int)IsDelete.N);
                         if (onTypeInfo == null)
                         {
                             // A category cannot be deleted while any live goods item uses it as
                             // its main type or its sub type.
-                            var goodsInfo = db.Goods_Goods.FirstOrDefault(g => (g.typeId == p.id || g.subTypeId == p.id) && g.isDelete == 2);
+                            var goodsInfo = db.Goods_Goods.FirstOrDefault(g => (g.typeId == p.id || g.subTypeId == p.id) && g.isDelete == (int)IsDelete.N);
                             if (goodsInfo==null)
                             {
                                 // This is a soft delete, so the row stays and only isDelete is set
                                 // to 1.
                                 var model = dao.GetById(p.id);
-                                model.isDelete = 1;
+                                model.isDelete = (int)IsDelete.Y;
                                 dao.Update(model);
-                                SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 30, model);
+                                SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", OperTypeEnum.删除, model);
                             }
                             else
                             {
@@ -174,7 +174,7 @@ namespace quaveria.admin.page.ashx.goodsType
                         // The new name must be unique among live categories. Keeping the
                         // category's own current name is allowed, even though that name then
                         // matches this same row.
-                        var updateModel = db.Sys_GoodsType.FirstOrDefault(b => b.goodsTypeName == p.goodsTypeName && b.isDelete == 2);
+                        var updateModel = db.Sys_GoodsType.FirstOrDefault(b => b.goodsTypeName == p.goodsTypeName && b.isDelete == (int)IsDelete.N);
                         if (updateModel == null || model.goodsTypeName == p.goodsTypeName)
                         {
                             
@@ -208,7 +208,7 @@ namespace quaveria.admin.page.ashx.goodsType
                             }
                             dao.Update(model);
                             
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", 40, model, oldModel);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品分类列表", OperTypeEnum.编辑, model, oldModel);
                         }
                         else
                         {

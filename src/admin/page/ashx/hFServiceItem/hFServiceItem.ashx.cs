@@ -76,7 +76,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog(this.GetType(), ex);
-                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
             #endregion
@@ -87,7 +87,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
             if (act == "del")//删除记录
             {
                 ResultData resultData = new ResultData();
-                int code = 200; string msg = StatusCodeEnum.OK.GetEnumText();
+                int code = (int)StatusCodeEnum.OK; string msg = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
                     // Permission passes if checking is turned off, or if the user's button ids
@@ -98,7 +98,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                         Sys_HFServiceItem serviceClassModel = baseDao.GetById(Id);
                         // This is a soft delete: the row stays and only its flag changes, so it
                         // drops out of lists that filter on isDelete = 2.
-                        serviceClassModel.isDelete = 1;
+                        serviceClassModel.isDelete = (int)IsDelete.Y;
                         baseDao.Update(serviceClassModel);
 
                         SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Delete, serviceClassModel, null, null);//添加操作日志
@@ -128,7 +128,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
             if (act == "delRange")//批量删除
             {
                 ResultData resultData = new ResultData();
-                int code = 200; string msg = StatusCodeEnum.OK.GetEnumText();
+                int code = (int)StatusCodeEnum.OK; string msg = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
                     if (isCheck == false || permission.buttonIds.Contains(((int)Enums.OperType.Delete).ToString()) == true)//有权限
@@ -178,7 +178,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
             if (act == "edit")
             {
                 ResultData resultData = new ResultData();
-                int code = 200; string msg = StatusCodeEnum.OK.GetEnumText();
+                int code = (int)StatusCodeEnum.OK; string msg = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
                     if (isCheck == false || permission.buttonIds.Contains(((int)Enums.OperType.Edit).ToString()) == true)//有权限
@@ -193,7 +193,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
 
                         // Names must be unique among live items only. Keeping the item's own
                         // current name is allowed, since that match is the item itself.
-                        var olderEntity = db.Sys_HFServiceItem.FirstOrDefault(b => b.name == name && b.isDelete == 2);
+                        var olderEntity = db.Sys_HFServiceItem.FirstOrDefault(b => b.name == name && b.isDelete == (int)IsDelete.N);
                         if (olderEntity == null || oldModel.name == name)
                         {
                             #region 得到属性信息 公共部分
