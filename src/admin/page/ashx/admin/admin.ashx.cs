@@ -130,7 +130,7 @@ namespace quaveria.admin.page.ashx.admin
                             id = string.Join(",", id.Split(',').Select(s => Convert.ToInt32(s.Trim())));
                             string sql = "select * from  Sys_Admin where Id in (" + id + ")";
                             var tmps = db.Database.SqlQuery<Sys_Admin>(sql).ToList();
-                            bool result = baseDao.DeleteRange(id);
+                            baseDao.DeleteRange(id);
                             SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "管理员列表页面", OperTypeEnum.批量删除, null, null, tmps);
                         }
                     }

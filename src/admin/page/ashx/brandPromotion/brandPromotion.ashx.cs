@@ -118,7 +118,7 @@ namespace quaveria.admin.page.ashx.brandPromotion
                             id = string.Join(",", id.Split(',').Select(s => Convert.ToInt32(s.Trim())));
                             string sql = "select * from Sys_BrandPromotion where id in (" + id + ")";
                             var tmps = db.Database.SqlQuery<Sys_BrandPromotion>(sql).ToList();
-                            bool result = baseDao.DeleteRange(id);
+                            baseDao.DeleteRange(id);
                             SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "品牌推广列表", OperTypeEnum.批量删除, null, null, tmps);
                         }
 

@@ -28,8 +28,7 @@ namespace quaveria.admin.page.ashx.dept
             {
                 try
                 {
-                    var sql = "";
-                    sql = @"select * from Sys_Dept";
+                    var sql = @"select * from Sys_Dept";
                     var deptList = db.Database.SqlQuery<deptResult>(sql).ToList();
                     var s = JsonConvert.SerializeObject(deptList);
                     context.Response.Write(s);
@@ -94,7 +93,7 @@ namespace quaveria.admin.page.ashx.dept
                             var sql = "select * from Sys_Dept where id in (" + ids + ")";
 
                             var oldlist = db.Database.SqlQuery<Sys_Dept>(sql).ToList();
-                            var flag = dao.DeleteRange(ids);
+                            dao.DeleteRange(ids);
 
                             SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.批量删除, null, null, oldlist);
                         }
@@ -248,16 +247,14 @@ namespace quaveria.admin.page.ashx.dept
                         int permissionPSonCount = 0;
                         foreach (var permissionPSon in permissionPSonList)
                         {
-                            var _permissionP = permissionPSon;
-                            permissionPSonCount += string.IsNullOrEmpty(_permissionP.buttonIds) ? 0 : _permissionP.buttonIds.Split(',').Count();
+                            permissionPSonCount += string.IsNullOrEmpty(permissionPSon.buttonIds) ? 0 : permissionPSon.buttonIds.Split(',').Count();
                         }
 
                         var menuSonSqlList = allMenuList.Where(m => m.parentSn == menuP.menuSn).OrderBy(m => m.sort).ToList();
                         var menuSonList = new List<MenuResult>();
                         int menuPSonCount = 0;
-                        foreach (var m in menuSonSqlList)
+                        foreach (var menu in menuSonSqlList)
                         {
-                            var menu = m;
                             if (string.IsNullOrEmpty(menu.buttonIds))
                             {
                                 continue;

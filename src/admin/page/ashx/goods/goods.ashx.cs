@@ -110,7 +110,7 @@ namespace quaveria.admin.page.ashx.goods
                 {
                     // Unlike the category handler, a null permission is treated as having no
                     // rights instead of throwing.
-                    if (isCheck && (permission==null || !permission.buttonIds.Contains(((int)ButtonEnum.删除).ToString())))
+                    if (isCheck && (permission==null || !permission.buttonIds.Contains(ButtonEnum.删除.ToString())))
                     {
                         statusCode = (int)StatusCodeEnum.NoAuthority;
                         info = StatusCodeEnum.NoAuthority.GetEnumText();
@@ -147,7 +147,7 @@ namespace quaveria.admin.page.ashx.goods
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (isCheck && (permission == null || !permission.buttonIds.Contains(((int)ButtonEnum.删除).ToString())))
+                    if (isCheck && (permission == null || !permission.buttonIds.Contains(ButtonEnum.删除.ToString())))
                     {
 
                         statusCode = (int)StatusCodeEnum.NoAuthority;
@@ -168,7 +168,7 @@ namespace quaveria.admin.page.ashx.goods
                             // state from before the delete.
                             var list = db.Database.SqlQuery<Goods_Goods>("select * from Goods_Goods where id in (" + idArray + ")").ToList();
                             string sql = "update Goods_Goods set isDelete = 1 where id in (" + idArray + ")";
-                            int i = db.Database.ExecuteSqlCommand(sql);
+                            db.Database.ExecuteSqlCommand(sql);
                             SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "商品列表", OperTypeEnum.批量删除, null, null, list);
                         }
                     }
@@ -193,7 +193,7 @@ namespace quaveria.admin.page.ashx.goods
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (isCheck && (permission==null || !permission.buttonIds.Contains(((int)ButtonEnum.修改).ToString())))
+                    if (isCheck && (permission==null || !permission.buttonIds.Contains(ButtonEnum.修改.ToString())))
                     {
                         statusCode = (int)StatusCodeEnum.NoAuthority;
                         info = StatusCodeEnum.NoAuthority.GetEnumText();

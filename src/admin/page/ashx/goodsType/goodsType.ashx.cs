@@ -51,7 +51,7 @@ namespace quaveria.admin.page.ashx.goodsType
                 try
                 {
                     // Delete needs the delete button id in the caller's permission list.
-                    if (isCheck && !permission.buttonIds.Contains(((int)ButtonEnum.删除).ToString()))
+                    if (isCheck && !permission.buttonIds.Contains(ButtonEnum.删除.ToString()))
                     {
                         statusCode = (int)StatusCodeEnum.NoAuthority;
                         info = StatusCodeEnum.NoAuthority.GetEnumText();
@@ -117,7 +117,7 @@ namespace quaveria.admin.page.ashx.goodsType
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (isCheck && !permission.buttonIds.Contains(((int)ButtonEnum.删除).ToString()))
+                    if (isCheck && !permission.buttonIds.Contains(ButtonEnum.删除.ToString()))
                     {
 
                         statusCode = (int)StatusCodeEnum.NoAuthority;
@@ -153,7 +153,7 @@ namespace quaveria.admin.page.ashx.goodsType
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (isCheck && !permission.buttonIds.Contains(((int)ButtonEnum.修改).ToString()))
+                    if (isCheck && !permission.buttonIds.Contains(ButtonEnum.修改.ToString()))
                     {
                         statusCode = (int)StatusCodeEnum.NoAuthority;
                         info = StatusCodeEnum.NoAuthority.GetEnumText();

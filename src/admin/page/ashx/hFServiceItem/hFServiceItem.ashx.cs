@@ -149,7 +149,7 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                             // from before deletion.
                             var list = db.Database.SqlQuery<Sys_HFServiceItem>(sql0).ToList();
                             string sql = "update Sys_HFServiceItem set isDelete = 1 where id in (" + ids + ")";
-                            int n = db.Database.ExecuteSqlCommand(sql);
+                            db.Database.ExecuteSqlCommand(sql);
 
                             SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.DeleteRange, null, null, list);
                         }
