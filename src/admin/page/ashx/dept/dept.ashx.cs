@@ -130,11 +130,11 @@ namespace quaveria.admin.page.ashx.dept
                     {
                         var _id = Convert.ToInt32(context.Request.Form["id"]);
                         var _deptName = context.Request.Form["deptName"].Trim();
-                        var oldEntity = dao.GetById(_id);
-                        var oldEntity1 = BindHelper.CloneV2<Sys_Dept, Sys_Dept>.Trans(oldEntity);
+                        var entity = dao.GetById(_id);
+                        var oldEntity = BindHelper.CloneV2<Sys_Dept, Sys_Dept>.Trans(entity);
 
                         var _has = db.Sys_Dept.FirstOrDefault(b => b.deptName == _deptName);
-                        if (_has == null || oldEntity.deptName == _deptName)
+                        if (_has == null || entity.deptName == _deptName)
                         {
                             Type type = typeof(Sys_Dept);//对应到具体的类
                             PropertyInfo[] propertyInfo = type.GetProperties();
@@ -146,20 +146,20 @@ namespace quaveria.admin.page.ashx.dept
                                 {
                                     if (info.PropertyType == typeof(int) || info.PropertyType == typeof(int?))
                                     {
-                                        info.SetValue(oldEntity, Convert.ToInt32(value));
+                                        info.SetValue(entity, Convert.ToInt32(value));
                                     }
                                     else if (info.PropertyType == typeof(decimal) || info.PropertyType == typeof(decimal?))//修改double为decimal类型值保存到数据库引起的错误
                                     {
-                                        info.SetValue(oldEntity, Convert.ToDecimal(value));
+                                        info.SetValue(entity, Convert.ToDecimal(value));
                                     }
                                     else
                                     {
-                                        info.SetValue(oldEntity, value);
+                                        info.SetValue(entity, value);
                                     }
                                 }
                             }
-                            dao.Update(oldEntity);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.编辑, oldEntity, oldEntity1, null);
+                            dao.Update(entity);
+                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "部门列表页面", (int)OperatorType.编辑, entity, oldEntity, null);
                         }
                         else
                         {
@@ -259,8 +259,8 @@ namespace quaveria.admin.page.ashx.dept
                             {
                                 continue;
                             }
-                            var menuSonButtonCount = menu.buttonIds.Split(',').Select(int.Parse).ToArray();
-                            menuPSonCount += menuSonButtonCount.Count();
+                            var menuSonButtonIds = menu.buttonIds.Split(',').Select(int.Parse).ToArray();
+                            menuPSonCount += menuSonButtonIds.Count();
                             var menuResult = new MenuResult();
                             menuResult.menuSn = menu.menuSn;
                             menuResult.menuName = menu.menuName;
@@ -268,7 +268,7 @@ namespace quaveria.admin.page.ashx.dept
                             menuResult.sort = menu.sort;
                             var menuSonButtonList = new List<MenuButtonResult>();
                             var permissionMenuSon = permissionPSonList.FirstOrDefault(s => s.menuSn == menu.menuSn);
-                            foreach (var menuSonButton in menuSonButtonCount)
+                            foreach (var menuSonButton in menuSonButtonIds)
                             {
                                 var menuButtonResult = new MenuButtonResult();
                                 menuButtonResult.buttonId = menuSonButton;
@@ -291,7 +291,7 @@ namespace quaveria.admin.page.ashx.dept
                             var permissionCheckedcount = permissionMenuSon == null || string.IsNullOrEmpty(permissionMenuSon.buttonIds) ? 0 : permissionMenuSon.buttonIds.Split(',').Count();
                             if (permissionMenuSon != null)
                             {
-                                if (permissionCheckedcount == menuSonButtonCount.Count())
+                                if (permissionCheckedcount == menuSonButtonIds.Count())
                                 {
                                     menuResult.checkFlag = "checked";
                                 }

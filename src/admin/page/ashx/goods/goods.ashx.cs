@@ -210,32 +210,32 @@ namespace quaveria.admin.page.ashx.goods
                         var oldModel = Common.Define.BindHelper.CloneV2<Goods_Goods, Goods_Goods>.Trans(model);
                         // Goods names must be unique among live goods, but the item may keep its
                         // current name.
-                        var updateModel = db.Goods_Goods.FirstOrDefault(g => g.goodsName == p.goodsName && g.isDelete == (int)IsDelete.N);
-                        if (updateModel == null || model.goodsName == p.goodsName)
+                        var exist = db.Goods_Goods.FirstOrDefault(g => g.goodsName == p.goodsName && g.isDelete == (int)IsDelete.N);
+                        if (exist == null || model.goodsName == p.goodsName)
                         {
                             
                             Type myInfo = typeof(Goods_Goods);
-                            var goodsTypeProperties = myInfo.GetProperties();
+                            var goodsProperties = myInfo.GetProperties();
                             // Form fields are bound onto the entity by property name. Non-empty
                             // int and decimal values are converted, goodsName gets the trimmed name
                             // that was checked, and every other property is given the raw string.
-                            foreach (var goodsTypeProperty in goodsTypeProperties)
+                            foreach (var goodsProperty in goodsProperties)
                             {
-                                string propName = goodsTypeProperty.Name;
+                                string propName = goodsProperty.Name;
                                 var value = propName == "goodsName" ? p.goodsName : context.Request.Form[propName];
                                 if (value!=null && value.ToString() != "")
                                 {
-                                    if (goodsTypeProperty.PropertyType == typeof(Int32) || goodsTypeProperty.PropertyType == typeof(Int32?))
+                                    if (goodsProperty.PropertyType == typeof(Int32) || goodsProperty.PropertyType == typeof(Int32?))
                                     {
-                                        goodsTypeProperty.SetValue(model, Convert.ToInt32(value));
+                                        goodsProperty.SetValue(model, Convert.ToInt32(value));
                                     }
-                                    else if(goodsTypeProperty.PropertyType == typeof(decimal) || goodsTypeProperty.PropertyType == typeof(decimal?))
+                                    else if(goodsProperty.PropertyType == typeof(decimal) || goodsProperty.PropertyType == typeof(decimal?))
                                     {
-                                        goodsTypeProperty.SetValue(model, Convert.ToDecimal(value));
+                                        goodsProperty.SetValue(model, Convert.ToDecimal(value));
                                     }
                                     else
                                     {
-                                        goodsTypeProperty.SetValue(model, value);
+                                        goodsProperty.SetValue(model, value);
                                     }
                                 }
 

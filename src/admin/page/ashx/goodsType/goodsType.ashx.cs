@@ -174,8 +174,8 @@ namespace quaveria.admin.page.ashx.goodsType
                         // The new name must be unique among live categories. Keeping the
                         // category's own current name is allowed, even though that name then
                         // matches this same row.
-                        var updateModel = db.Sys_GoodsType.FirstOrDefault(b => b.goodsTypeName == p.goodsTypeName && b.isDelete == (int)IsDelete.N);
-                        if (updateModel == null || model.goodsTypeName == p.goodsTypeName)
+                        var exist = db.Sys_GoodsType.FirstOrDefault(b => b.goodsTypeName == p.goodsTypeName && b.isDelete == (int)IsDelete.N);
+                        if (exist == null || model.goodsTypeName == p.goodsTypeName)
                         {
                             
                             Type myInfo = typeof(Sys_GoodsType);

@@ -95,13 +95,13 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                     if (isCheck == false || permission.buttonIds.Contains(((int)Enums.OperType.Delete).ToString()) == true)//有权限
                     {
                         int Id = Convert.ToInt32(context.Request.Form["id"]);
-                        Sys_HFServiceItem serviceClassModel = baseDao.GetById(Id);
+                        Sys_HFServiceItem serviceItem = baseDao.GetById(Id);
                         // This is a soft delete: the row stays and only its flag changes, so it
                         // drops out of lists that filter on isDelete = 2.
-                        serviceClassModel.isDelete = (int)IsDelete.Y;
-                        baseDao.Update(serviceClassModel);
+                        serviceItem.isDelete = (int)IsDelete.Y;
+                        baseDao.Update(serviceItem);
 
-                        SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Delete, serviceClassModel, null, null);//添加操作日志
+                        SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Delete, serviceItem, null, null);//添加操作日志
                     }
                     else
                     {
@@ -186,15 +186,15 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                         int Id = Convert.ToInt32(context.Request.Form["id"]);
                         var name = context.Request.Form["name"].Trim();
 
-                        Sys_HFServiceItem oldModel = baseDao.GetById(Id);
+                        Sys_HFServiceItem model = baseDao.GetById(Id);
                         // The copy is taken before the form values are applied, so the log gets
                         // both the old and the new state.
-                        Sys_HFServiceItem oldModel_old = BindHelper.CloneV2<Sys_HFServiceItem, Sys_HFServiceItem>.Trans(oldModel);
+                        Sys_HFServiceItem oldModel = BindHelper.CloneV2<Sys_HFServiceItem, Sys_HFServiceItem>.Trans(model);
 
                         // Names must be unique among live items only. Keeping the item's own
                         // current name is allowed, since that match is the item itself.
-                        var olderEntity = db.Sys_HFServiceItem.FirstOrDefault(b => b.name == name && b.isDelete == (int)IsDelete.N);
-                        if (olderEntity == null || oldModel.name == name)
+                        var exist = db.Sys_HFServiceItem.FirstOrDefault(b => b.name == name && b.isDelete == (int)IsDelete.N);
+                        if (exist == null || model.name == name)
                         {
                             #region 得到属性信息 公共部分
                             Type type = typeof(Sys_HFServiceItem);
@@ -203,10 +203,10 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                             foreach (PropertyInfo pi in properties)
                             {
                                 //得到属性的名称
-                                var name2 = pi.Name;
+                                var attributeName = pi.Name;
                                 // Any form field whose key matches a property name overwrites that
                                 // property. This is not limited to name.
-                                var value = name2 == "name" ? name : context.Request.Form[name2];
+                                var value = attributeName == "name" ? name : context.Request.Form[attributeName];
                                 // Missing or empty fields keep the stored value, so a field cannot
                                 // be cleared through this action.
                                 if (value != null && value.ToString() != "")
@@ -216,23 +216,23 @@ namespace quaveria.admin.page.ashx.hFServiceItem
                                     // response.
                                     if (pi.PropertyType == typeof(int) || pi.PropertyType == typeof(int?))
                                     {
-                                        pi.SetValue(oldModel, Convert.ToInt32(value));
+                                        pi.SetValue(model, Convert.ToInt32(value));
                                     }
                                     else if (pi.PropertyType == typeof(decimal) || pi.PropertyType == typeof(decimal?))
                                     {
-                                        pi.SetValue(oldModel, Convert.ToDecimal(value));
+                                        pi.SetValue(model, Convert.ToDecimal(value));
                                     }
                                     else
                                     {
-                                        pi.SetValue(oldModel, value);
+                                        pi.SetValue(model, value);
                                     }
                                 }
                             }
                             #endregion
 
-                            baseDao.Update(oldModel);
+                            baseDao.Update(model);
 
-                            SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Edit, oldModel, oldModel_old, null);
+                            SetLog.SetOperLog<Sys_HFServiceItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房服务项列表", (int)Enums.OperType.Edit, model, oldModel, null);
                         }
                         else
                         {
