@@ -122,7 +122,7 @@ namespace quaveria.admin.page.ashx.investment
                 catch (Exception e)
                 {
                     LogHelper.ErrorLog(GetType(), e);
-                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                    context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                 }
             }
 

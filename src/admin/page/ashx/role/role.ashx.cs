@@ -106,7 +106,7 @@ namespace quaveria.admin.page.ashx.role
             if (act == "del") //删除
             {
                 ResultData resultData = new ResultData();
-                int statusCode = 200;
+                int statusCode = (int)StatusCodeEnum.Success;
                 string info = StatusCodeEnum.Success.GetEnumText();
                 try
                 {
@@ -156,7 +156,7 @@ namespace quaveria.admin.page.ashx.role
             if (act == "delRange") //批量删除
             {
                 ResultData resultData = new ResultData();
-                int statusCode = 200;
+                int statusCode = (int)StatusCodeEnum.Success;
                 string info = StatusCodeEnum.Success.GetEnumText();
                 try
                 {
@@ -216,7 +216,7 @@ namespace quaveria.admin.page.ashx.role
             if (act == "edit")
             {
                 ResultData resultData = new ResultData();
-                int statusCode = 200;
+                int statusCode = (int)StatusCodeEnum.Success;
                 string info = StatusCodeEnum.Success.GetEnumText();
                 try
                 {
@@ -296,7 +296,7 @@ namespace quaveria.admin.page.ashx.role
             if (act == "getPermission")
             {
                 ResultObj<ResultObj> resultObj = new ResultObj<ResultObj>();
-                int statusCode = 200;
+                int statusCode = (int)StatusCodeEnum.Success;
                 string info = StatusCodeEnum.Success.GetEnumText();
                 try
                 {

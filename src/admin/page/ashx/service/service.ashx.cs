@@ -113,7 +113,7 @@ namespace quaveria.admin.page.ashx.service
                     catch (Exception ex)
                     {                      
                         LogHelper.ErrorLog(GetType(), ex);
-                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                     }                  
                     break;
                 }
@@ -123,7 +123,7 @@ namespace quaveria.admin.page.ashx.service
                 case "del":
                     {
                         ResultData resData = new ResultData();
-                        int statusCode = 200;
+                        int statusCode = (int)StatusCodeEnum.正确;
                         string info = Common.API.StatusCodeEnum.正确.GetEnumText();
                         try
                         {
@@ -131,7 +131,7 @@ namespace quaveria.admin.page.ashx.service
                             // here instead of throwing.
                             if (isCheck && ((permission == null) || !permission.buttonIds.Contains(((int)(Common.Define.Configure.Permission.Delete)).ToString()))) 
                             {
-                                statusCode = 1003;
+                                statusCode = (int)StatusCodeEnum.无权限;
                                 info = Common.API.StatusCodeEnum.无权限.GetEnumText();
                             }
                             else
@@ -140,14 +140,14 @@ namespace quaveria.admin.page.ashx.service
                                 // A service is marked removed without any check on other rows; an
                                 // unknown id fails on the null result and is reported as code 500.
                                 Sys_Service service = baseDao.GetById(id);
-                                service.isDelete = 1;
+                                service.isDelete = (int)IsDelete.Y;
                                 baseDao.Update(service);
                                 this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Delete, service, null, null);
                             }
                         }
                         catch (Exception ex)
                         {
-                            statusCode = 500;
+                            statusCode = (int)StatusCodeEnum.服务器错误;
                             info = Common.API.StatusCodeEnum.服务器错误.GetEnumText();                           
                             LogHelper.ErrorLog(GetType(), ex);
                         }
@@ -165,13 +165,13 @@ namespace quaveria.admin.page.ashx.service
                 case "delRange":
                     {
                         ResultData resData = new ResultData();
-                        int statusCode = 200;
+                        int statusCode = (int)StatusCodeEnum.正确;
                         string info = Common.API.StatusCodeEnum.正确.GetEnumText();
                         try
                         {
                             if (isCheck && ((permission == null) || !permission.buttonIds.Contains(((int)(Common.Define.Configure.Permission.Delete)).ToString())))
                             {
-                                statusCode = 1003;
+                                statusCode = (int)StatusCodeEnum.无权限;
                                 info = Common.API.StatusCodeEnum.无权限.GetEnumText();
                             }
                             else
@@ -198,7 +198,7 @@ namespace quaveria.admin.page.ashx.service
                         }
                         catch (Exception ex)
                         {
-                            statusCode = 500;
+                            statusCode = (int)StatusCodeEnum.服务器错误;
                             info = Common.API.StatusCodeEnum.服务器错误.GetEnumText();
                             LogHelper.ErrorLog(GetType(), ex);
                         }
@@ -216,13 +216,13 @@ namespace quaveria.admin.page.ashx.service
                 case "edit":
                     {
                         ResultData resData = new ResultData();
-                        int statusCode = 200;
+                        int statusCode = (int)StatusCodeEnum.正确;
                         string info = Common.API.StatusCodeEnum.正确.GetEnumText();
                         try
                         {
                             if (isCheck && ((permission == null) || !permission.buttonIds.Contains(((int)(Common.Define.Configure.Permission.Update)).ToString())))
                             {
-                                statusCode = 1003;
+                                statusCode = (int)StatusCodeEnum.无权限;
                                 info = Common.API.StatusCodeEnum.无权限.GetEnumText();
                             }
                             else
@@ -234,7 +234,7 @@ namespace quaveria.admin.page.ashx.service
                                 // record the state before and after.
                                 Sys_Service newProduction = Common.Define.BindHelper.CloneV2<Sys_Service, Sys_Service>.Trans(production);
 
-                                Sys_Service pro = this.db.Sys_Service.Where(g => g.serviceName == serviceName && g.isDelete == 2).FirstOrDefault();
+                                Sys_Service pro = this.db.Sys_Service.Where(g => g.serviceName == serviceName && g.isDelete == (int)IsDelete.N).FirstOrDefault();
                                 // The edit goes ahead when no live service has the trimmed name or
                                 // the name is unchanged; removed services do not count as taken.
                                 if (pro==null||production.serviceName==serviceName)
@@ -288,7 +288,7 @@ namespace quaveria.admin.page.ashx.service
                         }
                         catch (Exception ex)
                         {
-                            statusCode = 500;
+                            statusCode = (int)StatusCodeEnum.服务器错误;
                             info = Common.API.StatusCodeEnum.服务器错误.GetEnumText();
                             LogHelper.ErrorLog(GetType(), ex);
                         }

@@ -48,7 +48,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     var resutl = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + resutl + "}");
                     //记录操作日志
-                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", 10, null, null, null);
+                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", OperTypeEnum.列表, null, null, null);
 
                 }
                 catch (Exception e)
@@ -68,7 +68,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains("30"))
+                    if (!isCheck || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         var entity = orderItemDao.GetById(id);
@@ -95,7 +95,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                                 }
                             }
                             if (flag) //记录操作日志
-                                SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", 30, entity, null, null);
+                                SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", OperTypeEnum.删除, entity, null, null);
                         }
                         else
                         {
@@ -134,7 +134,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if (!isCheck || permission.buttonIds.Contains("40"))
+                    if (!isCheck || permission.buttonIds.Contains(ButtonPermission.btnEdit))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"].Trim());
                         var entity = orderItemDao.GetById(id);
@@ -186,7 +186,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
 
                                     }
                                     if (flag)//记录操作日志
-                                        SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单详情列表页面", 40, entity, oldOrderItem, null);
+                                        SetLog.SetOperLog<Model.Sys_ServiceOrderItem>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单详情列表页面", OperTypeEnum.编辑, entity, oldOrderItem, null);
 
                                 }
                             }

@@ -41,7 +41,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     string end = context.Request.Params["end"];
                     string where = " where 1=1 ";
                     List<SqlParameter> parms = new List<SqlParameter>();
-                    if (sessionModel.roleId == 2)//店长
+                    if (sessionModel.roleId == (int)RoleEnum.Type.门店)//店长
                     {
                         var shop = db.Sys_Shop.FirstOrDefault(s => s.shopName == sessionModel.adminName);
                         if (shop != null)
@@ -88,7 +88,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     var resutl = JsonConvert.SerializeObject(list);
                     context.Response.Write("{\"total\":" + count + ",\"rows\":" + resutl + "}");
                     #region 记录操作日志
-                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 10, null, null, null);
+                    SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", OperTypeEnum.列表, null, null, null);
                     #endregion
                 }
                 catch (Exception e)
@@ -105,7 +105,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if ((!isCheck || permission.buttonIds.Contains("230")) && IsShopOrder(context))
+                    if ((!isCheck || permission.buttonIds.Contains(((int)Common.Define.Configure.OperatorType.到店).ToString())) && IsShopOrder(context))
                     {
                         var jieshu = new { id = Convert.ToInt32(context.Request.Form["id"]) };
                         var servOrder = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == jieshu.id);
@@ -113,7 +113,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         servOrder.shopDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         serviceOrderDao.Update(servOrder);
                         #region 记录操作日志
-                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 230, null, null, null);
+                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", (int)Common.Define.Configure.OperatorType.到店, null, null, null);
                         #endregion
                     }
                     else
@@ -144,7 +144,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if ((!isCheck || permission.buttonIds.Contains("140")) && IsShopOrder(context))
+                    if ((!isCheck || permission.buttonIds.Contains(((int)Common.Define.Configure.OperatorType.取消).ToString())) && IsShopOrder(context))
                     {
                         var cancel = new
                         {
@@ -158,7 +158,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                             servOrder.cancelDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                             serviceOrderDao.Update(servOrder);
                             #region 记录操作日志
-                            SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 140, null, null, null);
+                            SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", (int)Common.Define.Configure.OperatorType.取消, null, null, null);
                             #endregion
                         }
 
@@ -191,7 +191,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 string info = StatusCodeEnum.OK.GetEnumText();
                 try
                 {
-                    if ((!isCheck || permission.buttonIds.Contains("240")) && IsShopOrder(context))
+                    if ((!isCheck || permission.buttonIds.Contains(((int)Common.Define.Configure.OperatorType.结束).ToString())) && IsShopOrder(context))
                     {
                         var jieshu = new { id = Convert.ToInt32(context.Request.Form["id"]) };
                         var servOrder = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == jieshu.id);
@@ -199,7 +199,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         servOrder.jieshuDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         serviceOrderDao.Update(servOrder);
                         #region 记录操作日志
-                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 240, null, null, null);
+                        SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", (int)Common.Define.Configure.OperatorType.结束, null, null, null);
                         #endregion
                     }
                     else
@@ -240,7 +240,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
         /// </summary>
         private bool IsShopOrder(System.Web.HttpContext context)
         {
-            if (sessionModel.roleId != 2)
+            if (sessionModel.roleId != (int)RoleEnum.Type.门店)
                 return true;
             int id = Convert.ToInt32(context.Request.Form["id"]);
             var shop = db.Sys_Shop.FirstOrDefault(s => s.shopName == sessionModel.adminName);

@@ -120,7 +120,7 @@ namespace quaveria.admin.page.ashx.serviceType
                         {
                             // Errors in the list are logged and answered with code 500.
                             LogHelper.ErrorLog(GetType(), ex);
-                            context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                            context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                         }
                         break;
                     }
@@ -130,7 +130,7 @@ namespace quaveria.admin.page.ashx.serviceType
                 case "del":
                     {
                         ResultData resData = new ResultData();
-                        int statusCode = 200;
+                        int statusCode = (int)StatusCodeEnum.正确;
                         string info = Common.API.StatusCodeEnum.正确.GetEnumText();
                         try
                         {
@@ -138,7 +138,7 @@ namespace quaveria.admin.page.ashx.serviceType
                             // check; the Delete right is stored as a number in text form.
                             if (isCheck && !permission.buttonIds.Contains(((int)(Common.Define.Configure.Permission.Delete)).ToString()))
                             {
-                                statusCode = 1003;
+                                statusCode = (int)StatusCodeEnum.无权限;
                                 info = Common.API.StatusCodeEnum.无权限.GetEnumText();
                             }
                             else
@@ -146,14 +146,14 @@ namespace quaveria.admin.page.ashx.serviceType
                                 int id = Convert.ToInt32(context.Request.Form["id"]);
                                 // A category can only be removed while no live service points at
                                 // it; services already marked removed do not block it.
-                                var serv = this.db.Sys_Service.Where(s => s.serviceTypeId == id && s.isDelete == 2).FirstOrDefault();
+                                var serv = this.db.Sys_Service.Where(s => s.serviceTypeId == id && s.isDelete == (int)IsDelete.N).FirstOrDefault();
                                 if (serv == null)
                                 {
                                     // The row is marked removed rather than deleted, so it
                                     // disappears from every isDelete = 2 query but stays in the
                                     // table.
                                     Sys_ServiceType serviceType = baseDao.GetById(id);
-                                    serviceType.isDelete = 1;
+                                    serviceType.isDelete = (int)IsDelete.Y;
                                     baseDao.Update(serviceType);
                                     this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Delete, serviceType, null, null);
                                 }
@@ -170,7 +170,7 @@ namespace quaveria.admin.page.ashx.serviceType
                         {
                             // Any failure, including an id that does not convert, is reported as a
                             // server error with code 500.
-                            statusCode = 500;
+                            statusCode = (int)StatusCodeEnum.服务器错误;
                             info = Common.API.StatusCodeEnum.服务器错误.GetEnumText();
                             LogHelper.ErrorLog(GetType(), ex);
                         }
@@ -190,13 +190,13 @@ namespace quaveria.admin.page.ashx.serviceType
                 case "delRange":
                     {
                         ResultData resData = new ResultData();
-                        int statusCode = 200;
+                        int statusCode = (int)StatusCodeEnum.正确;
                         string info = Common.API.StatusCodeEnum.正确.GetEnumText();
                         try
                         {
                             if (isCheck && !permission.buttonIds.Contains(((int)(Common.Define.Configure.Permission.Delete)).ToString()))
                             {
-                                statusCode = 1003;
+                                statusCode = (int)StatusCodeEnum.无权限;
                                 info = Common.API.StatusCodeEnum.无权限.GetEnumText();
                             }
                             else
@@ -210,7 +210,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                     // Ids are compared as text against the converted foreign key,
                                     // so " 5" with a space would not match 5 here even though
                                     // Convert.ToInt32 accepts it below.
-                                    var serv = this.db.Sys_Service.Where(b => ids.Contains(b.serviceTypeId.ToString()) && b.isDelete == 2).FirstOrDefault();
+                                    var serv = this.db.Sys_Service.Where(b => ids.Contains(b.serviceTypeId.ToString()) && b.isDelete == (int)IsDelete.N).FirstOrDefault();
                                     if (serv == null)
                                     {
                                         // Each id is converted to an int and joined again, so only
@@ -238,7 +238,7 @@ namespace quaveria.admin.page.ashx.serviceType
                         }
                         catch (Exception ex)
                         {
-                            statusCode = 500;
+                            statusCode = (int)StatusCodeEnum.服务器错误;
                             info = Common.API.StatusCodeEnum.服务器错误.GetEnumText();
                             LogHelper.ErrorLog(GetType(), ex);
                         }
@@ -256,13 +256,13 @@ namespace quaveria.admin.page.ashx.serviceType
                 case "edit":
                     {
                         ResultData resData = new ResultData();
-                        int statusCode = 200;
+                        int statusCode = (int)StatusCodeEnum.正确;
                         string info = Common.API.StatusCodeEnum.正确.GetEnumText();
                         try
                         {
                             if (isCheck && !permission.buttonIds.Contains(((int)(Common.Define.Configure.Permission.Update)).ToString()))
                             {
-                                statusCode = 1003;
+                                statusCode = (int)StatusCodeEnum.无权限;
                                 info = Common.API.StatusCodeEnum.无权限.GetEnumText();
                             }
                             else
@@ -277,7 +277,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                     // log gets both the old and the new state.
                                     Sys_ServiceType newServiceType = Common.Define.BindHelper.CloneV2<Sys_ServiceType, Sys_ServiceType>.Trans(serviceType);
 
-                                    Sys_ServiceType serv = this.db.Sys_ServiceType.Where(b => b.serviceTypeName == ServiceTypeName&&b.isDelete==2).FirstOrDefault();
+                                    Sys_ServiceType serv = this.db.Sys_ServiceType.Where(b => b.serviceTypeName == ServiceTypeName&&b.isDelete==(int)IsDelete.N).FirstOrDefault();
                                     // The edit is allowed when no live category has the name, or
                                     // when the name is unchanged; a removed category with the same
                                     // name does not block it.
@@ -335,7 +335,7 @@ namespace quaveria.admin.page.ashx.serviceType
                         }
                         catch (Exception ex)
                         {
-                            statusCode = 500;
+                            statusCode = (int)StatusCodeEnum.服务器错误;
                             info = Common.API.StatusCodeEnum.服务器错误.GetEnumText();
                             LogHelper.ErrorLog(GetType(), ex);
                         }

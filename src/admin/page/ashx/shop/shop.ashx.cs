@@ -99,13 +99,13 @@ namespace quaveria.admin.page.ashx.shop
                     catch (Exception e)
                     {
                         LogHelper.ErrorLog(this.GetType(), e);
-                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = 500, info = StatusCodeEnum.服务器错误.GetEnumText() }));
+                        context.Response.Write(JsonConvert.SerializeObject(new ResultData { statusCode = (int)StatusCodeEnum.服务器错误, info = StatusCodeEnum.服务器错误.GetEnumText() }));
                     }
                 }
                 if (act == "del")
                 {
                     var resultData = new ResultData();
-                    var status = 200;
+                    var status = (int)StatusCodeEnum.Success;
                     var info = StatusCodeEnum.Success.GetEnumText();
 
                     try
@@ -114,7 +114,7 @@ namespace quaveria.admin.page.ashx.shop
                         {
                             var id = Convert.ToInt32(context.Request.Form["id"]);
                             var shop = shopDao.GetById(id);
-                            shop.isDelete = 1;
+                            shop.isDelete = (int)IsDelete.Y;
                             shopDao.Update(shop);
 
                             var admin = db.Sys_Admin.FirstOrDefault(a => a.adminName == shop.shopName);
@@ -144,7 +144,7 @@ namespace quaveria.admin.page.ashx.shop
                 if (act == "delRange")
                 {
                     var resultData = new ResultData();
-                    var status = 200;
+                    var status = (int)StatusCodeEnum.Success;
                     var info = StatusCodeEnum.Success.GetEnumText();
 
                     try
@@ -189,7 +189,7 @@ namespace quaveria.admin.page.ashx.shop
                 if (act == "edit")
                 {
                     var resultData = new ResultData();
-                    var status = 200;
+                    var status = (int)StatusCodeEnum.Success;
                     var info = StatusCodeEnum.Success.GetEnumText();
 
                     try
@@ -200,7 +200,7 @@ namespace quaveria.admin.page.ashx.shop
                             var shopName = context.Request.Form["shopName"].Trim();  
                             Sys_Shop shop1 = shopDao.GetById(id);
                             var shopOld = BindHelper.CloneV2<Sys_Shop, Sys_Shop>.Trans(shop1);
-                            var isExists = db.Sys_Shop.FirstOrDefault(b => b.shopName == shopName && b.isDelete == 2);
+                            var isExists = db.Sys_Shop.FirstOrDefault(b => b.shopName == shopName && b.isDelete == (int)IsDelete.N);
                             if (isExists == null || shop1.shopName == shopName)
                             {
 
