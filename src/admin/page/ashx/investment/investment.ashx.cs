@@ -117,7 +117,7 @@ namespace quaveria.admin.page.ashx.investment
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + obj + "}");
 
                     //保存操作日志
-                    SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.列表);
+                    SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", OperTypeEnum.列表);
                 }
                 catch (Exception e)
                 {
@@ -136,7 +136,7 @@ namespace quaveria.admin.page.ashx.investment
                 {
                     // Delete needs the 删除 button id in the user's permissions, unless isCheck is
                     // turned off.
-                    if (isCheck == false || permission.buttonIds.Contains(((int)OperTypeEnum.删除).ToString()))
+                    if (isCheck == false || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         // The entity is loaded before it is deleted so the log below can record
@@ -144,7 +144,7 @@ namespace quaveria.admin.page.ashx.investment
                         var oldModel = bll.GetById(id);
                         bll.Delete(oldModel);
                         //保存操作日志
-                        SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.删除, oldModel);
+                        SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", OperTypeEnum.删除, oldModel);
                     }
                     else
                     {
@@ -172,7 +172,7 @@ namespace quaveria.admin.page.ashx.investment
                 resultData.info = StatusCodeEnum.ok.GetEnumText();
                 try
                 {
-                    if (isCheck == false || permission.buttonIds.Contains(((int)OperTypeEnum.删除).ToString()))
+                    if (isCheck == false || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         string data = context.Request.Form["data"];
                         // A null or empty data value deletes nothing, yet the response still
@@ -190,7 +190,7 @@ namespace quaveria.admin.page.ashx.investment
                             var oldList = db.Database.SqlQuery<Sys_Investment>(findSql).ToList();
                             var b = bll.DeleteRange(ids);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.批量删除, null, null, oldList);
+                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", OperTypeEnum.批量删除, null, null, oldList);
                         }
                     }
                     else
@@ -219,7 +219,7 @@ namespace quaveria.admin.page.ashx.investment
                 resultData.info = StatusCodeEnum.ok.GetEnumText();
                 try
                 {
-                    if (isCheck == false || permission.buttonIds.Contains(((int)OperTypeEnum.编辑).ToString()))
+                    if (isCheck == false || permission.buttonIds.Contains(OperTypeEnum.编辑.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         string name = context.Request.Form["name"].Trim();
@@ -262,7 +262,7 @@ namespace quaveria.admin.page.ashx.investment
                             }
                             bll.Update(oldModel);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", (int)OperTypeEnum.编辑, oldModel, oldModelClone);
+                            SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", OperTypeEnum.编辑, oldModel, oldModelClone);
                         }
                         else
                         {

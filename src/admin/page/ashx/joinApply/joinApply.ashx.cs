@@ -119,7 +119,7 @@ namespace quaveria.admin.page.ashx.joinApply
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + obj + "}");
 
                     //保存操作日志
-                    SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.列表);
+                    SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", OperTypeEnum.列表);
                 }
                 catch (Exception e)
                 {
@@ -136,14 +136,14 @@ namespace quaveria.admin.page.ashx.joinApply
                 resultData.info = StatusCodeEnum.ok.GetEnumText();
                 try
                 {
-                    if (isCheck == false || permission.buttonIds.Contains(((int)OperTypeEnum.删除).ToString()))
+                    if (isCheck == false || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         // The row is loaded first so the log can keep the deleted application.
                         var oldModel = bll.GetById(id);
                         bll.Delete(oldModel);
                         //保存操作日志
-                        SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.删除, oldModel);
+                        SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", OperTypeEnum.删除, oldModel);
                     }
                     else
                     {
@@ -171,7 +171,7 @@ namespace quaveria.admin.page.ashx.joinApply
                 resultData.info = StatusCodeEnum.ok.GetEnumText();
                 try
                 {
-                    if (isCheck == false || permission.buttonIds.Contains(((int)OperTypeEnum.删除).ToString()))
+                    if (isCheck == false || permission.buttonIds.Contains(OperTypeEnum.删除.ToString()))
                     {
                         string data = context.Request.Form["data"];
                         if (data != "")
@@ -185,7 +185,7 @@ namespace quaveria.admin.page.ashx.joinApply
                             var oldList = db.Database.SqlQuery<Sys_JoinApply>(findSql).ToList();
                             var b = bll.DeleteRange(ids);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.批量删除, null, null, oldList);
+                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", OperTypeEnum.批量删除, null, null, oldList);
                         }
                     }
                     else
@@ -214,7 +214,7 @@ namespace quaveria.admin.page.ashx.joinApply
                 resultData.info = StatusCodeEnum.ok.GetEnumText();
                 try
                 {
-                    if (isCheck == false || permission.buttonIds.Contains(((int)OperTypeEnum.编辑).ToString()))
+                    if (isCheck == false || permission.buttonIds.Contains(OperTypeEnum.编辑.ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         string name = context.Request.Form["name"].Trim();
@@ -253,7 +253,7 @@ namespace quaveria.admin.page.ashx.joinApply
                             }
                             bll.Update(oldModel);
                             //保存操作日志
-                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", (int)OperTypeEnum.编辑, oldModel, oldModelClone);
+                            SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", OperTypeEnum.编辑, oldModel, oldModelClone);
                         }
                         else
                         {

@@ -85,7 +85,7 @@ namespace quaveria.admin.page.ashx.menu
             {
                 ResultData result = new ResultData();
                 //获取页面参数
-                int status = (int)Common.API.StatusCodeEnum.正常; int statusCode = status;
+                int statusCode = (int)Common.API.StatusCodeEnum.正常;
                 string info = Common.API.StatusCodeEnum.正常.GetEnumText();
                 try
                 {
@@ -153,7 +153,7 @@ namespace quaveria.admin.page.ashx.menu
             {
                 ResultData result = new ResultData();
                 //获取页面参数
-                int status = (int)Common.API.StatusCodeEnum.正常; int statusCode = status;
+                int statusCode = (int)Common.API.StatusCodeEnum.正常;
                 string info = Common.API.StatusCodeEnum.正常.GetEnumText();
                 try
                 {

@@ -27,10 +27,9 @@ namespace quaveria.admin.page.ashx.role
             context.Response.ContentType = "text/plain";
             string act = context.Request.Params["act"];
             // permission check
-            bool isCheckRole = true;
             // Access to every action is checked against the role list page; the button-level
             // checks below then rely on permission.buttonIds loaded for that page.
-            CheckRole("/admin/page/role/role_list.aspx", isCheckRole);
+            CheckRole("/admin/page/role/role_list.aspx", isCheck);
             if (act == "getList")//列表
             {
                 try
@@ -113,7 +112,7 @@ namespace quaveria.admin.page.ashx.role
                     // Delete requires the Delete operator id in the caller's button ids. Contains
                     // is a substring test on the stored string, so this depends on how those ids
                     // are written.
-                    if (!isCheckRole || permission.buttonIds.Contains(((int)OperatorType.Delete).ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.Delete).ToString()))
                     {
                         var id = Convert.ToInt32(context.Request.Form["id"]);
                         // A role still assigned to any admin is not deleted; the caller gets a
@@ -160,7 +159,7 @@ namespace quaveria.admin.page.ashx.role
                 string info = StatusCodeEnum.Success.GetEnumText();
                 try
                 {
-                    if (!isCheckRole || permission.buttonIds.Contains(((int)OperatorType.Delete).ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.Delete).ToString()))
                     {
                         var id = context.Request.Params["data"];
                         // An empty data value leaves the status at success without deleting
@@ -220,7 +219,7 @@ namespace quaveria.admin.page.ashx.role
                 string info = StatusCodeEnum.Success.GetEnumText();
                 try
                 {
-                    if (!isCheckRole || permission.buttonIds.Contains(((int)OperatorType.Update).ToString()))
+                    if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.Update).ToString()))
                     {
                         var id = Convert.ToInt32(context.Request.Form["id"]);
                         var roleName = context.Request.Form["roleName"].Trim();

@@ -147,7 +147,7 @@ namespace quaveria.admin.page.ashx.serviceOrder
                         foreach (System.Reflection.PropertyInfo propertyInfo in propertyInfos)
                         {
                             string name = propertyInfo.Name;
-                            var value = (object)context.Request.Form[name];
+                            var value = context.Request.Form[name];
                             string[] propertys = { "num", "servicePrice" };
                             if (order.orderState == (int)Common.Define.Configure.OrderState.Stay_Appointment)//只有 待服务的单子才允许编辑订单项
                             {
