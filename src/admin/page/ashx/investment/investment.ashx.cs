@@ -242,8 +242,8 @@ namespace quaveria.admin.page.ashx.investment
                             // status.
                             foreach (var item in properties)
                             {
-                                var name2 = item.Name;
-                                var value = name2 == "name" ? name : context.Request.Form[name2];
+                                var attributeName = item.Name;
+                                var value = attributeName == "name" ? name : context.Request.Form[attributeName];
                                 if (value != null && value.ToString() != "")
                                 {
                                     if (item.PropertyType == typeof(int) || item.PropertyType == typeof(int?))

@@ -233,8 +233,8 @@ namespace quaveria.admin.page.ashx.joinApply
                             // decimal value throws and gives an error status.
                             foreach (var item in properties)
                             {
-                                var name2 = item.Name;
-                                var value = context.Request.Form[name2];
+                                var attributeName = item.Name;
+                                var value = context.Request.Form[attributeName];
                                 if (value != null && value.ToString() != "")
                                 {
                                     if (item.PropertyType == typeof(int) || item.PropertyType == typeof(int?))

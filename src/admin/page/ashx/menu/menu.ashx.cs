@@ -100,10 +100,10 @@ namespace quaveria.admin.page.ashx.menu
                         // a child menu is deleted directly.
                         if (string.IsNullOrEmpty(menu.parentSn))
                         {
-                            var Menu1 = db.Sys_Menu.FirstOrDefault(b => b.parentSn == menu.menuSn);
+                            var childMenu = db.Sys_Menu.FirstOrDefault(b => b.parentSn == menu.menuSn);
                             // A top-level menu is deleted only when no menu names its menuSn as
                             // parent, so no child is left pointing at a missing parent.
-                            if (Menu1 == null)
+                            if (childMenu == null)
                             {
                                 dao.Delete(menu);
                                 //操作日志

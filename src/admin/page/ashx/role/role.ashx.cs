@@ -161,28 +161,28 @@ namespace quaveria.admin.page.ashx.role
                 {
                     if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.Delete).ToString()))
                     {
-                        var id = context.Request.Params["data"];
+                        var ids = context.Request.Params["data"];
                         // An empty data value leaves the status at success without deleting
                         // anything. A missing value is null, passes this test and fails in Split,
                         // ending as Error.
-                        if (id != "")
+                        if (ids != "")
                         {
                             // Each id is parsed to int and rejoined, so only integers reach the IN
                             // lists below; a non-numeric item throws and is reported as Error.
                             // Example: " 3, 5" becomes "3,5".
-                            id = string.Join(",", id.Split(',').Select(x => Convert.ToInt32(x.Trim())));
-                            var contractSql = "select * from Sys_Admin where roleId in (" + id + ")";
-                            var list = db.Database.SqlQuery<Sys_Admin>(contractSql).ToList();
+                            ids = string.Join(",", ids.Split(',').Select(x => Convert.ToInt32(x.Trim())));
+                            var adminSql = "select * from Sys_Admin where roleId in (" + ids + ")";
+                            var list = db.Database.SqlQuery<Sys_Admin>(adminSql).ToList();
                             // If any listed role is held by any admin, none of them are deleted.
                             if (list.Count == 0)
                             {
                                 // Rows are read before DeleteRange so the log can record what was
                                 // removed.
-                                var selSql = "select * from Sys_Role where Id in (" + id + ")";
+                                var selSql = "select * from Sys_Role where Id in (" + ids + ")";
                                 //获取要删除的数据
                                 var roleList = db.Database.SqlQuery<Sys_Role>(selSql).ToList();
                                 //执行删除操作
-                                bool result = dao.DeleteRange(id);
+                                bool result = dao.DeleteRange(ids);
                                 //记录日志
                                 SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.DeleteRange, null, null, roleList);
                             }

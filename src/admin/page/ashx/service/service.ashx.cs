@@ -99,12 +99,12 @@ namespace quaveria.admin.page.ashx.service
 
                         // Rows are read as serviceResult so the extra category name column has a
                         // property to fill.
-                        List<serviceResult> authorList = this.db.Database.SqlQuery<serviceResult>(sql, new SqlParameter("@serviceName", "%" + serviceName + "%")).ToList();
+                        List<serviceResult> rows = this.db.Database.SqlQuery<serviceResult>(sql, new SqlParameter("@serviceName", "%" + serviceName + "%")).ToList();
 
                         string sqlCount = "SELECT COUNT(*) FROM  Sys_Service s where " + whereParam;
-                        int Pagenamount = this.db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@serviceName", "%" + serviceName + "%")).FirstOrDefault();
-                        string authors = JsonConvert.SerializeObject(authorList);
-                        context.Response.Write("{\"total\":" + Pagenamount + ",\"rows\":" + authors + "}");
+                        int total = this.db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@serviceName", "%" + serviceName + "%")).FirstOrDefault();
+                        string obj = JsonConvert.SerializeObject(rows);
+                        context.Response.Write("{\"total\":" + total + ",\"rows\":" + obj + "}");
 
                         // The log key comes from the Referer path; without that header the log
                         // gets no page.
@@ -232,7 +232,7 @@ namespace quaveria.admin.page.ashx.service
                                 var production = baseDao.GetById(id);//正确的话，这里将对象返回，
                                 // The copy is taken before form values are applied, so the log can
                                 // record the state before and after.
-                                Sys_Service newProduction = Common.Define.BindHelper.CloneV2<Sys_Service, Sys_Service>.Trans(production);
+                                Sys_Service oldService = Common.Define.BindHelper.CloneV2<Sys_Service, Sys_Service>.Trans(production);
 
                                 Sys_Service pro = this.db.Sys_Service.Where(g => g.serviceName == serviceName && g.isDelete == (int)IsDelete.N).FirstOrDefault();
                                 // The edit goes ahead when no live service has the trimmed name or
@@ -277,7 +277,7 @@ namespace quaveria.admin.page.ashx.service
                                     }
 
                                     baseDao.Update(production);
-                                    this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Update, production, newProduction, null);
+                                    this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.Update, production, oldService, null);
                                 }
                                 else {
                                     // Code 1001 means another live service already has this name.

@@ -45,8 +45,8 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     string countStr = @"SELECT COUNT(*) FROM  Sys_ServiceOrderItem o inner join Sys_Service s on s.id = o.serviceId where serviceOrderId= " + orderId;
 
                     var count = db.Database.SqlQuery<int>(countStr).FirstOrDefault();
-                    var resutl = JsonConvert.SerializeObject(list);
-                    context.Response.Write("{\"total\":" + count + ",\"rows\":" + resutl + "}");
+                    var result = JsonConvert.SerializeObject(list);
+                    context.Response.Write("{\"total\":" + count + ",\"rows\":" + result + "}");
                     //记录操作日志
                     SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "订单项列表", OperTypeEnum.列表, null, null, null);
 

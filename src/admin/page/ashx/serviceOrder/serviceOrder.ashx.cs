@@ -85,8 +85,8 @@ namespace quaveria.admin.page.ashx.serviceOrder
                     var list = db.Database.SqlQuery<OrderResult>(strSql, parms.ToArray()).ToList();
                     string countStr = @"SELECT COUNT(*) FROM  Sys_ServiceOrder o inner join Sys_Shop s on s.id=o.shopId " + where;
                     var count = db.Database.SqlQuery<int>(countStr, parms.Select(p => ((ICloneable)p).Clone()).ToArray()).FirstOrDefault();
-                    var resutl = JsonConvert.SerializeObject(list);
-                    context.Response.Write("{\"total\":" + count + ",\"rows\":" + resutl + "}");
+                    var result = JsonConvert.SerializeObject(list);
+                    context.Response.Write("{\"total\":" + count + ",\"rows\":" + result + "}");
                     #region 记录操作日志
                     SetLog.SetOperLog<Model.Sys_OperLog>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", OperTypeEnum.列表, null, null, null);
                     #endregion
@@ -107,8 +107,8 @@ namespace quaveria.admin.page.ashx.serviceOrder
                 {
                     if ((!isCheck || permission.buttonIds.Contains(((int)Common.Define.Configure.OperatorType.到店).ToString())) && IsShopOrder(context))
                     {
-                        var jieshu = new { id = Convert.ToInt32(context.Request.Form["id"]) };
-                        var servOrder = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == jieshu.id);
+                        var daodian = new { id = Convert.ToInt32(context.Request.Form["id"]) };
+                        var servOrder = db.Sys_ServiceOrder.FirstOrDefault(o => o.id == daodian.id);
                         servOrder.orderState = (int)Common.Define.Configure.OrderState.Already_Reached;
                         servOrder.shopDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         serviceOrderDao.Update(servOrder);

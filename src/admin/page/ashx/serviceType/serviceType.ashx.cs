@@ -100,16 +100,16 @@ namespace quaveria.admin.page.ashx.serviceType
 
                             // The same parameter object is built again for the count query because
                             // one SqlParameter instance cannot be attached to two commands.
-                            List<Sys_ServiceType> authorList = this.db.Database.SqlQuery<Sys_ServiceType>(sql, new SqlParameter("@serviceTypeName", "%" + ServiceTypeName + "%")).ToList();
+                            List<Sys_ServiceType> rows = this.db.Database.SqlQuery<Sys_ServiceType>(sql, new SqlParameter("@serviceTypeName", "%" + ServiceTypeName + "%")).ToList();
 
                             // The count uses the same where clause as the page query, so total
                             // matches the filtered set and not the whole table.
                             string sqlCount = "SELECT COUNT(*) FROM  Sys_ServiceType where  " + whereParam;
-                            int Pagenamount = this.db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@serviceTypeName", "%" + ServiceTypeName + "%")).FirstOrDefault();
-                            string authors = JsonConvert.SerializeObject(authorList);
+                            int total = this.db.Database.SqlQuery<int>(sqlCount, new SqlParameter("@serviceTypeName", "%" + ServiceTypeName + "%")).FirstOrDefault();
+                            string obj = JsonConvert.SerializeObject(rows);
                             // The response is the total plus the rows in one object, in the shape
                             // a paged table expects.
-                            context.Response.Write("{\"total\":" + Pagenamount + ",\"rows\":" + authors + "}");
+                            context.Response.Write("{\"total\":" + total + ",\"rows\":" + obj + "}");
 
                             // The operation log key is the last path segment of the referring page
                             // with its query string removed; a request with no Referer header
@@ -275,7 +275,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                     var serviceType = baseDao.GetById(id);//正确的话，这里将对象返回，
                                     // The copy is taken before any form values are applied, so the
                                     // log gets both the old and the new state.
-                                    Sys_ServiceType newServiceType = Common.Define.BindHelper.CloneV2<Sys_ServiceType, Sys_ServiceType>.Trans(serviceType);
+                                    Sys_ServiceType oldServiceType = Common.Define.BindHelper.CloneV2<Sys_ServiceType, Sys_ServiceType>.Trans(serviceType);
 
                                     Sys_ServiceType serv = this.db.Sys_ServiceType.Where(b => b.serviceTypeName == ServiceTypeName&&b.isDelete==(int)IsDelete.N).FirstOrDefault();
                                     // The edit is allowed when no live category has the name, or
@@ -322,7 +322,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                         }
 
                                         baseDao.Update(serviceType);
-                                        this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Update, serviceType, newServiceType, null);
+                                        this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.Update, serviceType, oldServiceType, null);
                                     }
                                     else
                                     {

@@ -27,7 +27,7 @@ namespace quaveria.admin.page.ashx.shop
             public  override void AjaxProcess(HttpContext context)
             {
                 var shopDao = new BaseDao<Model.Sys_Shop>();
-                var unitDao = new BaseDao<Model.Sys_Admin>();
+                var adminDao = new BaseDao<Model.Sys_Admin>();
                 context.Response.ContentType = "text/plain";
                 var act = context.Request.Params["act"];
                 this.CheckRole("/admin/page/shop/shop_list.aspx", this.isCheck);
@@ -118,7 +118,7 @@ namespace quaveria.admin.page.ashx.shop
                             shopDao.Update(shop);
 
                             var admin = db.Sys_Admin.FirstOrDefault(a => a.adminName == shop.shopName);
-                            unitDao.Delete(admin);
+                            adminDao.Delete(admin);
                             base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Delete, shop);
                         }
                         else
@@ -156,15 +156,15 @@ namespace quaveria.admin.page.ashx.shop
                             {
                                 ids = string.Join(",", ids.Split(',').Select(x => Convert.ToInt32(x.Trim())));
                                 var querySql = "select * from Sys_Shop where id in (" + ids + ")";
-                                var shop = db.Database.SqlQuery<Sys_Shop>(querySql).ToList();
+                                var shops = db.Database.SqlQuery<Sys_Shop>(querySql).ToList();
 
                                 var sql = "update Sys_Shop set isDelete = 1 where id in (" + ids + ")";
                                 var t = db.Database.ExecuteSqlCommand(sql);
-                                foreach (var s in shop)
+                                foreach (var s in shops)
                                 {
-                                    unitDao.Delete(db.Sys_Admin.FirstOrDefault(a => a.adminName == s.shopName));
+                                    adminDao.Delete(db.Sys_Admin.FirstOrDefault(a => a.adminName == s.shopName));
                                 }
-                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.DeleteRange, null, null, shop);
+                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.DeleteRange, null, null, shops);
                             }
                         }
                         else
@@ -198,10 +198,10 @@ namespace quaveria.admin.page.ashx.shop
                         {
                             var id = Convert.ToInt32(context.Request.Form["id"]);
                             var shopName = context.Request.Form["shopName"].Trim();  
-                            Sys_Shop shop1 = shopDao.GetById(id);
-                            var shopOld = BindHelper.CloneV2<Sys_Shop, Sys_Shop>.Trans(shop1);
+                            Sys_Shop shop = shopDao.GetById(id);
+                            var shopOld = BindHelper.CloneV2<Sys_Shop, Sys_Shop>.Trans(shop);
                             var isExists = db.Sys_Shop.FirstOrDefault(b => b.shopName == shopName && b.isDelete == (int)IsDelete.N);
-                            if (isExists == null || shop1.shopName == shopName)
+                            if (isExists == null || shop.shopName == shopName)
                             {
 
                                 Type modelType = typeof(Model.Sys_Shop);
@@ -217,15 +217,15 @@ namespace quaveria.admin.page.ashx.shop
 
                                         if (p.PropertyType == typeof(int) || p.PropertyType == typeof(int?))
                                         {
-                                            p.SetValue(shop1, Convert.ToInt32(value));
+                                            p.SetValue(shop, Convert.ToInt32(value));
                                         }
                                         else if (p.PropertyType == typeof(decimal) || p.PropertyType == typeof(decimal?))
                                         {
-                                            p.SetValue(shop1, Convert.ToDecimal(value));
+                                            p.SetValue(shop, Convert.ToDecimal(value));
                                         }
                                         else
                                         {
-                                            p.SetValue(shop1, value);
+                                            p.SetValue(shop, value);
                                         }
                                     }
                                     if (key == "shopName")
@@ -234,23 +234,23 @@ namespace quaveria.admin.page.ashx.shop
                                         if (admin == null)
                                         {
                                             admin = new Sys_Admin();
-                                            admin.adminName = shop1.shopName;
-                                            admin.password = shop1.password;
+                                            admin.adminName = shop.shopName;
+                                            admin.password = shop.password;
                                             admin.roleId = (int)RoleEnum.Type.门店;
-                                            unitDao.Insert(admin);
+                                            adminDao.Insert(admin);
                                         }
                                         else
                                         {
-                                            admin.adminName = shop1.shopName;
-                                            admin.password = shop1.password;
+                                            admin.adminName = shop.shopName;
+                                            admin.password = shop.password;
                                             admin.roleId = (int)RoleEnum.Type.门店;
-                                            unitDao.Update(admin);
+                                            adminDao.Update(admin);
                                         }
                                     }
                                 }
 
-                                shopDao.Update(shop1);
-                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Update, shop1, shopOld);
+                                shopDao.Update(shop);
+                                base.operLog.SetOperLog<Model.Sys_Shop>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "门店列表", (int)OperTypeEnum.Type.Update, shop, shopOld);
 
                             }
                             else

@@ -48,7 +48,7 @@ namespace quaveria.admin.page.ashx.welcome
                         var shouruShuju1 = "";
                         var xiaoliangShuju1 = "";
 
-                        var lalbe1 = "";
+                        var xIndex = "";
                         var monthList = new List<int>();
                         #region 
                         if (thisMonth == 0)
@@ -62,11 +62,11 @@ namespace quaveria.admin.page.ashx.welcome
 
                             for (int i = 1; i <=12; i++)
                             {
-                                var aaa = i.ToString().PadLeft(2, '0');
+                                var mon = i.ToString().PadLeft(2, '0');
 
-                                dingdandata1 += "select isnull(COUNT (id),0) col from Order_Order where insDateTime like '" + thisYear + "-" + aaa + "%' union ALL ";
-                                shouruShuju1 += "select isnull(sum (totalPrice),0) col from Order_Order where insDateTime like '" + thisYear + "-" + aaa + "%' union ALL ";
-                                xiaoliangShuju1 += "select isnull(sum (goodsNum),0) col from Order_Order o inner join Order_OrderItem i on o.id=i.orderId where insDateTime like '" + thisYear + "-" + aaa + "%' union ALL ";
+                                dingdandata1 += "select isnull(COUNT (id),0) col from Order_Order where insDateTime like '" + thisYear + "-" + mon + "%' union ALL ";
+                                shouruShuju1 += "select isnull(sum (totalPrice),0) col from Order_Order where insDateTime like '" + thisYear + "-" + mon + "%' union ALL ";
+                                xiaoliangShuju1 += "select isnull(sum (goodsNum),0) col from Order_Order o inner join Order_OrderItem i on o.id=i.orderId where insDateTime like '" + thisYear + "-" + mon + "%' union ALL ";
                   
                                 monthList.Add(i);
                                
@@ -84,11 +84,11 @@ namespace quaveria.admin.page.ashx.welcome
                             var daysofmonth = DateTime.DaysInMonth(thisYear, thisMonth);
                             for (int i = 1; i <= daysofmonth; i++)
                             {
-                                var aaa = i.ToString().PadLeft(2, '0');
-                                dingdandata1 += "select isnull(COUNT (id),0) col from Order_Order where insDateTime like '" + thisYear + "-" + monS + "-" + aaa + "%' union ALL ";
+                                var day = i.ToString().PadLeft(2, '0');
+                                dingdandata1 += "select isnull(COUNT (id),0) col from Order_Order where insDateTime like '" + thisYear + "-" + monS + "-" + day + "%' union ALL ";
                               
-                                shouruShuju1 += "select isnull(sum (totalPrice),0) col from Order_Order where insDateTime like '" + thisYear + "-" + monS + "-" + aaa + "%' union ALL ";
-                                xiaoliangShuju1 += "select isnull(sum (goodsNum),0) col from Order_Order o inner join Order_OrderItem i on o.id=i.orderId where insDateTime like '" + thisYear + "-" + monS + "-" + aaa + "%' union ALL ";
+                                shouruShuju1 += "select isnull(sum (totalPrice),0) col from Order_Order where insDateTime like '" + thisYear + "-" + monS + "-" + day + "%' union ALL ";
+                                xiaoliangShuju1 += "select isnull(sum (goodsNum),0) col from Order_Order o inner join Order_OrderItem i on o.id=i.orderId where insDateTime like '" + thisYear + "-" + monS + "-" + day + "%' union ALL ";
                                
                                 monthList.Add(i);
                             }
@@ -103,7 +103,7 @@ namespace quaveria.admin.page.ashx.welcome
                         var xiaoliangList = db.Database.SqlQuery<decimal>(xiaoliangShuju1).ToList();
 
 
-                        lalbe1 = JsonConvert.SerializeObject(monthList.ToList());
+                        xIndex = JsonConvert.SerializeObject(monthList.ToList());
                         var thisyeardingdan1 = JsonConvert.SerializeObject(thisyeardingdanList.ToList());
                         var allshouru1 = JsonConvert.SerializeObject(allshouruList1.ToList());
                         var xiaoliang = JsonConvert.SerializeObject(xiaoliangList.ToList());
@@ -116,7 +116,7 @@ namespace quaveria.admin.page.ashx.welcome
                         todayObj.allshouruStr = db.Database.SqlQuery<decimal>(shouruShuju).FirstOrDefault();
                         todayObj.allxiaoliangStr = db.Database.SqlQuery<decimal>(xiaoliangShuju).FirstOrDefault();
 
-                        todayObj.xIndexStr = lalbe1;
+                        todayObj.xIndexStr = xIndex;
                         todayObj.dingdanStr = thisyeardingdan1;
                         todayObj.shouruStr = allshouru1;
                         todayObj.xiaoliangStr = xiaoliang;
