@@ -11,7 +11,7 @@
         {
             int roleId = sessionModel.roleId;
             List<string> sns = db.Sys_Permission.Where(p => p.roleId == roleId).Select(p => p.menuSn).ToList();
-            menus = db.Sys_Menu.Where(m => sns.Contains(m.menuSn) && (m.isShow == null || m.isShow != 2)).OrderBy(m => m.sort).ToList();
+            menus = db.Sys_Menu.Where(m => sns.Contains(m.menuSn) && (m.isShow == null || m.isShow != (int)Common.Define.Configure.YesOrNo.否)).OrderBy(m => m.sort).ToList();
         }
         return menus.Where(m => m.parentSn == parentSn).ToList();
     }

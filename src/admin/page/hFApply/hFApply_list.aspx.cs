@@ -206,7 +206,7 @@ namespace quaveria.admin.page.hFApply
                 ExcelHelper.ExcelDownload(dt, config);
 
                 //操作日志记录
-                SetLog.SetOperLog<Sys_HFApply>(this.operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房定制列表", 190, null, null, null);
+                SetLog.SetOperLog<Sys_HFApply>(this.operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "婚房定制列表", (int)OperLogEnum.流水导出, null, null, null);
             }
             catch (Exception ex)
             {

@@ -68,7 +68,7 @@ namespace quaveria.admin.page.hFServiceItem
                 condition.name = txtName.Text.Trim().ToString();
                 // The duplicate lookup matches on the trimmed name and isDelete = 2, the same flag
                 // SetValue gives every saved item, so only live items count as duplicates.
-                condition.isDelete = 2;
+                condition.isDelete = (int)IsDelete.N;
                 var param = baseDao.GetEntityByQuery(condition);
                 Sys_HFServiceItem hFServiceItem = null;
 
@@ -78,7 +78,7 @@ namespace quaveria.admin.page.hFServiceItem
                 {
                     // With isCheck on, button id "20" is needed to add and "40" to edit; the same
                     // codes are passed to the operation log.
-                    if (!isCheck || permission.buttonIds.Contains("20"))
+                    if (!isCheck || permission.buttonIds.Contains(ButtonPermission.btnAdd))
                     {
                         if (param == null)
                         {
@@ -88,7 +88,7 @@ namespace quaveria.admin.page.hFServiceItem
                             if (b)
                             {
                                 //操作日志记录
-                                SetLog.SetOperLog<Sys_HFServiceItem>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "婚房服务项编辑", 20, hFServiceItem,null, null);
+                                SetLog.SetOperLog<Sys_HFServiceItem>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "婚房服务项编辑", EnumButton.新增, hFServiceItem,null, null);
                                 string urlStr = System.Web.HttpContext.Current.Request.Url.Query;
                                 // false lets the request end normally instead of throwing
                                 // ThreadAbortException, which the catch below would log as a
@@ -118,7 +118,7 @@ namespace quaveria.admin.page.hFServiceItem
                 else
                 {
 
-                    if (!isCheck || permission.buttonIds.Contains("40"))
+                    if (!isCheck || permission.buttonIds.Contains(ButtonPermission.btnEdit))
                     {
                         hFServiceItem = baseDao.GetById(editId);
                         // Saving is allowed when no other item has the name, or when the name is
@@ -134,7 +134,7 @@ namespace quaveria.admin.page.hFServiceItem
                             if (b)
                             {
                                 //操作日志记录
-                                SetLog.SetOperLog<Sys_HFServiceItem>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "婚房服务项编辑", 40, hFServiceItem, hFServiceItem2, null);
+                                SetLog.SetOperLog<Sys_HFServiceItem>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "婚房服务项编辑", EnumButton.修改, hFServiceItem, hFServiceItem2, null);
                                 string urlStr = System.Web.HttpContext.Current.Request.Url.Query;
                                 Response.Redirect("hFServiceItem_list.aspx" + urlStr, false);
                             }
@@ -172,7 +172,7 @@ namespace quaveria.admin.page.hFServiceItem
             BindHelper.EntityGetFromControls(hFServiceItem, this.Page.Controls);
             // Every saved item is forced to isDelete = 2, the value the duplicate check searches
             // for.
-            hFServiceItem.isDelete = 2;
+            hFServiceItem.isDelete = (int)IsDelete.N;
         }
         #endregion
     }

@@ -44,7 +44,7 @@ namespace quaveria.admin.page.hSCulture
 
                 // Editing needs button id "40" when role checking is on; this page has no add
                 // path.
-                if (!isCheck || permission.buttonIds.Contains("40"))
+                if (!isCheck || permission.buttonIds.Contains(ButtonPermission.btnEdit))
                 {
                     // The same first row is reloaded on submit; with an empty table it is null,
                     // and the resulting exception is caught below as an update failure, so nothing

@@ -87,7 +87,7 @@ namespace quaveria.admin.page.role
                                 result &= SaveSetRolePermission(role);
                                 if (result)
                                 {
-                                    SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "权限编辑页面", 20, role);
+                                    SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "权限编辑页面", (int)ButtonList.添加, role);
                                 }
                                 else
                                 {
@@ -124,7 +124,7 @@ namespace quaveria.admin.page.role
                                 result &= SaveSetRolePermission(role);
                                 if (result)
                                 {
-                                    SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "权限编辑页面", 40, role, oldRole);
+                                    SetLog.SetOperLog(operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "权限编辑页面", (int)ButtonList.编辑, role, oldRole);
                                 }
                                 else
                                 {

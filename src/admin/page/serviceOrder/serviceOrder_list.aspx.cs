@@ -64,7 +64,7 @@ namespace quaveria.admin.page.serviceOrder
                 List<SqlParameter> sqlParams = new List<SqlParameter>();
                 // For role 2, the shop whose name equals the signed-in admin name always replaces
                 // the dropdown choice; if none matches, no order is exported.
-                if (sessionModel.roleId == 2)
+                if (sessionModel.roleId == (int)RoleEnum.Type.门店)
                 {
                     var shop = db.Sys_Shop.FirstOrDefault(s => s.shopName == sessionModel.adminName);
                     if (shop != null)
@@ -147,7 +147,7 @@ namespace quaveria.admin.page.serviceOrder
                 ExcelHelper.ExcelDownload(dttt, excelconfig);
                 // The export is logged after the file is written, using the referring page name; a
                 // missing referrer logs no page name.
-                SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", 190, null);
+                SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", (int)Configure.OperatorType.导出, null);
             }
             catch (Exception exp)
             {
