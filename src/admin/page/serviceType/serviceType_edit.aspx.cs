@@ -59,8 +59,7 @@ namespace quaveria.admin.page.serviceType
             {
                 //核查名称是否重复
                 Sys_ServiceType check = new Sys_ServiceType();
-                string dd = txtServiceTypeName.Text.Trim().ToString();
-                check.serviceTypeName = dd;
+                check.serviceTypeName = txtServiceTypeName.Text.Trim().ToString();
                 check.isDelete = Convert.ToInt32(IsDelete.N);
                 Sys_ServiceType checkResult = baseDao.GetEntityByQuery(check);
                 Sys_ServiceType model = null;
