@@ -107,8 +107,8 @@ namespace quaveria.admin.page.feedBack
 
                 // Only the four FeedBackExcel properties are filled. Other columns returned by
                 // SELECT * are ignored.
-                List<FeedBackExcel> book = db.Database.SqlQuery<FeedBackExcel>(sql, parameters.ToArray()).ToList();
-                DataTable dt = ToDataTable.LINQToDataTable1(book);
+                List<FeedBackExcel> rows = db.Database.SqlQuery<FeedBackExcel>(sql, parameters.ToArray()).ToList();
+                DataTable dt = ToDataTable.LINQToDataTable1(rows);
 
                 MelsaVex.Util.ExcelConfig ec = new MelsaVex.Util.ExcelConfig();
 
@@ -123,9 +123,9 @@ namespace quaveria.admin.page.feedBack
                 List<MelsaVex.Util.ColumnModel> models = new List<MelsaVex.Util.ColumnModel>();
 
                 //实体类成员反射
-                var ss = typeof(FeedBackExcel);
+                var type = typeof(FeedBackExcel);
                 // The order of these properties sets the column order in the sheet.
-                System.Reflection.PropertyInfo[] properties = ss.GetProperties();
+                System.Reflection.PropertyInfo[] properties = type.GetProperties();
 
                 foreach (var item in properties)
                 {

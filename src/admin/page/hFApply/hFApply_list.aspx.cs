@@ -189,7 +189,7 @@ namespace quaveria.admin.page.hFApply
                 System.Reflection.PropertyInfo[] pi = t.GetProperties();
                 foreach (var v in pi)
                 {
-                    string name2 = v.Name;
+                    string attributeName = v.Name;
                     // hfsiIds is only the raw input for hfsiName, so it gets no Excel column; the
                     // column names must match the DataTable column names taken from the same
                     // properties.
@@ -198,7 +198,7 @@ namespace quaveria.admin.page.hFApply
                         continue;
                     }
                     ColumnModel cmodel = new ColumnModel();
-                    cmodel.Column = name2;//对应DataTable中的列名称
+                    cmodel.Column = attributeName;//对应DataTable中的列名称
                     cmodel.ExcelColumn = SetLog.GetAttributeDesc(v);
                     listcol.Add(cmodel);
                 }

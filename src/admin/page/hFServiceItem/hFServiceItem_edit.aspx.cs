@@ -128,13 +128,13 @@ namespace quaveria.admin.page.hFServiceItem
                         {
                             // A copy is taken before SetValue changes the entity, so the log can
                             // record the before and after values.
-                            Sys_HFServiceItem hFServiceItem2 = BindHelper.CloneV2<Sys_HFServiceItem, Sys_HFServiceItem>.Trans(hFServiceItem);
+                            Sys_HFServiceItem oldHFServiceItem = BindHelper.CloneV2<Sys_HFServiceItem, Sys_HFServiceItem>.Trans(hFServiceItem);
                             SetValue(hFServiceItem);
                             bool b = baseDao.Update(hFServiceItem);
                             if (b)
                             {
                                 //操作日志记录
-                                SetLog.SetOperLog<Sys_HFServiceItem>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "婚房服务项编辑", EnumButton.修改, hFServiceItem, hFServiceItem2, null);
+                                SetLog.SetOperLog<Sys_HFServiceItem>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(), "婚房服务项编辑", EnumButton.修改, hFServiceItem, oldHFServiceItem, null);
                                 string urlStr = System.Web.HttpContext.Current.Request.Url.Query;
                                 Response.Redirect("hFServiceItem_list.aspx" + urlStr, false);
                             }

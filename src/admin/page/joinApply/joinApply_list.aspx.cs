@@ -124,8 +124,8 @@ namespace quaveria.admin.page.joinApply
 
                         List<ColumnModel> ColumnList = new List<ColumnModel>();
                         Type listType = typeof(JoinApplyExcel);
-                        PropertyInfo[] peoperties = listType.GetProperties();
-                        foreach (PropertyInfo item in peoperties)
+                        PropertyInfo[] properties = listType.GetProperties();
+                        foreach (PropertyInfo item in properties)
                         {
                             string str_name = item.Name;
                             ColumnModel cm = new ColumnModel();

@@ -60,7 +60,7 @@ namespace quaveria.admin.page.serviceOrder
                 int shopId = Convert.ToInt32(ddlShopId.SelectedValue);
                 int orderState = Convert.ToInt32(ddlOrderState.SelectedValue);
                 // " 1=1 " lets every filter be appended uniformly with "and".
-                string parms = " 1=1 ";
+                string sqlWhere = " 1=1 ";
                 List<SqlParameter> sqlParams = new List<SqlParameter>();
                 // For role 2, the shop whose name equals the signed-in admin name always replaces
                 // the dropdown choice; if none matches, no order is exported.
@@ -69,11 +69,11 @@ namespace quaveria.admin.page.serviceOrder
                     var shop = db.Sys_Shop.FirstOrDefault(s => s.shopName == sessionModel.adminName);
                     if (shop != null)
                     {
-                        parms += " and o.shopId = " + shop.id;
+                        sqlWhere += " and o.shopId = " + shop.id;
                     }
                     else
                     {
-                        parms += " and 1=0";
+                        sqlWhere += " and 1=0";
                     }
                 }
                 else
@@ -82,43 +82,43 @@ namespace quaveria.admin.page.serviceOrder
                     {
                         // shopId and orderState are ints parsed from the dropdowns, so
                         // concatenating them only adds digits to the SQL.
-                        parms += " and o.shopId = " + "'" + shopId + "'";
+                        sqlWhere += " and o.shopId = " + "'" + shopId + "'";
                     }
                 }
                 if (orderNO != "")
                 {
-                    parms += " and o.orderNO like @orderNO";
+                    sqlWhere += " and o.orderNO like @orderNO";
                     // Text filters go through parameters and match anywhere in the field, e.g.
                     // "123" finds "SO1234".
                     sqlParams.Add(new SqlParameter("@orderNO", "%" + orderNO + "%"));
                 }
                 if (name != "")
                 {
-                    parms += " and o.name like @name";
+                    sqlWhere += " and o.name like @name";
                     sqlParams.Add(new SqlParameter("@name", "%" + name + "%"));
                 }
                 if (orderState != 0)
                 {
-                    parms += " and o.orderState =" + "'" + orderState + "'";
+                    sqlWhere += " and o.orderState =" + "'" + orderState + "'";
                 }
                 if (startDate != "")
                 {
-                    parms += " and o.insDateTime >= @startDate";
+                    sqlWhere += " and o.insDateTime >= @startDate";
                     sqlParams.Add(new SqlParameter("@startDate", startDate));
                 }
                 if (endDate != "")
                 {
-                    parms += " and o.insDateTime <= @endDate";
+                    sqlWhere += " and o.insDateTime <= @endDate";
                     // The end date is extended to the last second of that day, so an end of
                     // 2020-01-05 includes orders created on the 5th.
                     sqlParams.Add(new SqlParameter("@endDate", endDate + " 23:59:59"));
                 }
                 string sqlText = "";
                 sqlText += "SELECT o.*,s.shopName FROM Sys_ServiceOrder o inner join Sys_Shop s on s.id=o.shopId ";
-                sqlText += " where " + parms;
+                sqlText += " where " + sqlWhere;
                 // Columns are mapped to ServiceOrderExcel by name; shopName comes from the join.
-                List<ServiceOrderExcel> dt = db.Database.SqlQuery<ServiceOrderExcel>(sqlText, sqlParams.ToArray()).ToList();
-                DataTable dttt = ToDataTable.LINQToDataTable1(dt);
+                List<ServiceOrderExcel> list = db.Database.SqlQuery<ServiceOrderExcel>(sqlText, sqlParams.ToArray()).ToList();
+                DataTable dt = ToDataTable.LINQToDataTable1(list);
 
                 ExcelConfig excelconfig = new ExcelConfig();
                 excelconfig.Title = "服务订单数据";
@@ -144,7 +144,7 @@ namespace quaveria.admin.page.serviceOrder
                     }
                 }
                 excelconfig.ColumnEntity = columns;
-                ExcelHelper.ExcelDownload(dttt, excelconfig);
+                ExcelHelper.ExcelDownload(dt, excelconfig);
                 // The export is logged after the file is written, using the referring page name; a
                 // missing referrer logs no page name.
                 SetLog.SetOperLog<Model.Sys_ServiceOrder>(operLog, Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务订单列表", (int)Configure.OperatorType.导出, null);
