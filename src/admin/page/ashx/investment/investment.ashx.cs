@@ -188,7 +188,7 @@ namespace quaveria.admin.page.ashx.investment
                             // The rows are read before DeleteRange so the log can keep the deleted
                             // records.
                             var oldList = db.Database.SqlQuery<Sys_Investment>(findSql).ToList();
-                            var b = bll.DeleteRange(ids);
+                            bll.DeleteRange(ids);
                             //保存操作日志
                             SetLog.SetOperLog<Sys_Investment>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "招商人员列表", OperTypeEnum.批量删除, null, null, oldList);
                         }

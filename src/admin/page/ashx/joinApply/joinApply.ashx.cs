@@ -183,7 +183,7 @@ namespace quaveria.admin.page.ashx.joinApply
                             string findSql = "select * from Sys_JoinApply where id in (" + ids + ")";
                             // These rows are captured before the delete for the operation log.
                             var oldList = db.Database.SqlQuery<Sys_JoinApply>(findSql).ToList();
-                            var b = bll.DeleteRange(ids);
+                            bll.DeleteRange(ids);
                             //保存操作日志
                             SetLog.SetOperLog<Sys_JoinApply>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "加盟申请列表", OperTypeEnum.批量删除, null, null, oldList);
                         }

@@ -182,7 +182,7 @@ namespace quaveria.admin.page.ashx.role
                                 //获取要删除的数据
                                 var roleList = db.Database.SqlQuery<Sys_Role>(selSql).ToList();
                                 //执行删除操作
-                                bool result = dao.DeleteRange(ids);
+                                dao.DeleteRange(ids);
                                 //记录日志
                                 SetLog.SetOperLog<Sys_Role>(operLog, context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "权限列表页面", (int)OperatorType.DeleteRange, null, null, roleList);
                             }

@@ -190,7 +190,7 @@ namespace quaveria.admin.page.ashx.service
                                     // log holds their earlier state.
                                     List<Sys_Service> queryList = this.db.Database.SqlQuery<Sys_Service>(queryListSql).ToList();
                                     string sql = "update Sys_Service set isDelete = 1 where id in (" + safeIds + ")";
-                                    int delnamount = this.db.Database.ExecuteSqlCommand(sql);
+                                    this.db.Database.ExecuteSqlCommand(sql);
 
                                     this.operLog.SetOperLog<Sys_Service>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务列表", (int)Common.Define.Configure.OperType.BatchDelete, null, null, queryList);
                                 }                               

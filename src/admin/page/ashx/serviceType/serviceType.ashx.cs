@@ -225,7 +225,7 @@ namespace quaveria.admin.page.ashx.serviceType
                                         // statement, and only when none of them holds a live
                                         // service; otherwise none change.
                                         string sql = "update Sys_ServiceType set isDelete = 1 where id in (" + safeIds + ")";
-                                        int delnamount = this.db.Database.ExecuteSqlCommand(sql);
+                                        this.db.Database.ExecuteSqlCommand(sql);
 
                                         this.operLog.SetOperLog<Sys_ServiceType>(context.Request.UrlReferrer?.ToString().Split('/').Last().Split('?').First(), "服务分类列表", (int)Common.Define.Configure.OperType.BatchDelete, null, null, queryList);
                                     }

@@ -159,7 +159,7 @@ namespace quaveria.admin.page.ashx.shop
                                 var shops = db.Database.SqlQuery<Sys_Shop>(querySql).ToList();
 
                                 var sql = "update Sys_Shop set isDelete = 1 where id in (" + ids + ")";
-                                var t = db.Database.ExecuteSqlCommand(sql);
+                                db.Database.ExecuteSqlCommand(sql);
                                 foreach (var s in shops)
                                 {
                                     adminDao.Delete(db.Sys_Admin.FirstOrDefault(a => a.adminName == s.shopName));
